@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using evranex.com.magic.config;
+using MvvmFoundation.Wpf;
+using System.Windows.Forms;
+using evranex.com.magic.model;
+using evranex.com.magic.vo;
+using evranex.com.utils;
+using evranex.com.magic.vm.classes;
+using evranex.com.magic.ui.views;
+using evranex.com.magic.ui.features.photo;
+using evranex.com.magic.ui.controls;
+using evranex.com.cs.activitylogger;
+using csharpkioskcode.com.kiosk.ui;
+using csharpkioskcode.com.kiosk.vo;
+using evranex.com.magic.interfaces;
+using FocusVMLib;
+
+namespace evranex.com.magic.vm.assignments
+{
+    public partial class AssignmentsVM : ObservableObject, IActionableObject
+    {
+        /// <summary>
+        /// Starts one teacher picture download; the product ID rides along in ExtraInfo so the
+        /// completion handler can find the matching assignment.
+        /// </summary>
+        private void StartAsynchronousDownload(string strURL, string strLocation, string strProductID)
+        {
+            // A new client per call replaces the field, so only the latest download is reachable
+            // through it; earlier ones still report through their own sender.
+            _objDownloadClient = new DownloadFileAsyncExtended();
+            _objDownloadClient.DownloadCompleted += new EventHandler<FileDownloadCompletedEventArgs>(TeacherProfileImageDownloadCompleted);
+            DownloadParams objNewProductDownload = new DownloadParams();
+            objNewProductDownload.Uri = new Uri(strURL);
+            objNewProductDownload.Path = strLocation;
+            objNewProductDownload.ExtraInfo = strProductID;
+
+            _objDownloadClient.DowloadFileAsync(strURL, strLocation, objNewProductDownload, false, true);
+        }
+
+        private void TeacherProfileImageDownloadCompleted(object sender, FileDownloadCompletedEventArgs e)
+        {
+            try
+            {
+                DownloadFileAsyncExtended objDownLoadClient = (DownloadFileAsyncExtended)sender;
+                // Unhooks this handler from the client that finished, so a reused client cannot
+                // deliver the same completion twice.
+                objDownLoadClient.DownloadCompleted -= new EventHandler<FileDownloadCompletedEventArgs>(TeacherProfileImageDownloadCompleted);
+                DownloadParams param = (DownloadParams)e.userToken;
+                AssignmentVM objAssignment = _objAssignments.ToList().Find(delegate(AssignmentVM objTemp) { return objTemp.ID == param.ExtraInfo; });
+                if (objAssignment != null)
+                {
+                    objAssignment.TeacherProfileImagePath = "file:///" + param.Path.ToString().Replace("\\", "/");
+                    string strQuery = "update AssignmentDetails set TeacherProfileImagePath = '" + EscapeSqlLiteral(objAssignment.TeacherProfileImagePath) + "' where AssignmentID = '" + EscapeSqlLiteral(objAssignment.ID) + "'";
+                    DatabaseManager.Instance.UpdateAssignmentDetails(strQuery);
+                }
+                else
+                {
+                    // No assignment has this ID yet, so the path is kept by numeric ID; a
+                    // non-numeric ID throws here and is only logged.
+                    objKeyValuePairList.Add(new KeyValuePair<int, string>(Convert.ToInt32(param.ExtraInfo), "file:///" + param.Path.ToString().Trim().Replace("\\", "/")));
+                }
+            }
+            catch (Exception exc)
+            {
+                HandleException.ExceptionLogging(Config.LogFile, "DownloadCompleted() " + exc.Message, exc.StackTrace, Config.WriteLog);
+            }
+        }
+
+        /// <summary>
+        /// Doubles single quotes so a value cannot end the quoted SQL literal; null becomes an
+        /// empty literal.
+        /// </summary>
+        private static string EscapeSqlLiteral(object value)
+        {
+            return value == null ? string.Empty : value.ToString().Replace("'", "''");
+        }
+    }
+}

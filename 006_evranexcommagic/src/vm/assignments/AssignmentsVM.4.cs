@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using FocusVMLib;
+using System.Data.Linq;
+using MvvmFoundation.Wpf;
+using System.Windows.Automation;
+
+using excel;
+using csecure;
+using evranex.com.magic.vm.evidence;
+using evranex.com.magic.vo;
+using evranex.com.magic.DAO;
+using evranex.com.magic.managers;
+using evranex.com.magic.status;
+using evranex.com.magic.components;
+using evranex.com.magic.vm.letters;
+using System.Windows.Threading;
+using System.Windows;
+using evranex.com.magic.vo.sco;
+using sharedlib.exceptions;
+using System.Security.Cryptography;
+using evranex.com.magic.vm.maintenance;
+
+using System.Data.SqlClient;
+using Microsoft.Win32;
+using evranex.com.magic.vms;
+using evranex.com.magic.interfaces;
+using evranex.com.magic.utils;
+using evranex.com.magic.util;
+using evranex.com.magic.vm.evaluationactivity;
+
+using System.IO.Packaging;
+using System.Security;
+using System.Xml.Serialization;
+using TinCanAPILibrary;
+
+using Newtonsoft.Json;
+using NAudio.Wave;
+using evranex.com.magic.vo.responses;
+using evranex.com.magic.vo.configuration;
+using evranex.com.magic.vo.k12;
+
+namespace evranex.com.magic.vm.assignments
+{
+    public partial class AssignmentsVM : ObservableObject, IActionableObject
+    {
+        // create a AssignmentResponse from a dynamic AssignmentInfo object   
+        private evranex.com.magic.vo.AssignmentResponse CreateResponseVO(dynamic dynAssignmentInfo)
+        {
+            // Returned as is, with no fields set, when the stored response object is null.
+            evranex.com.magic.vo.AssignmentResponse assignmentResponseVO = new evranex.com.magic.vo.AssignmentResponse();
+
+            // Temp patch in for bad data in DB that we are migrating
+            if (dynAssignmentInfo.assignmentResponseSO != null)
+            {
+                assignmentResponseVO.Status = dynAssignmentInfo.assignmentResponseSO.status;
+                assignmentResponseVO.AssignmentID = dynAssignmentInfo.assignmentResponseSO.assignmentId;
+                assignmentResponseVO.ResponseText = dynAssignmentInfo.assignmentResponseSO.responseText;
+                assignmentResponseVO.ModifiedDate = dynAssignmentInfo.assignmentResponseSO.timeStampData;
+
+                // The comparison is exact and case-sensitive against the lower-case word, so a
+                // status stored in other casing gets no submission date.
+                if(assignmentResponseVO.Status == "submitted".ToLower())
+                {
+                     // The timestamp must convert to DateTime here; a value that cannot bind
+                     // throws at run time.
+                     DateTime tryCompleted = dynAssignmentInfo.assignmentResponseSO.timeStampData;
+                     // Month-day-year with dashes; a timestamp of 7 March 2011 gives "03-07-2011".
+                     assignmentResponseVO.SubmittedDate = tryCompleted.ToString("MM-dd-yyyy");
+                }
+
+                // if the user has some atachments... then add them as well
+                dynamic attachmentList = dynAssignmentInfo.assignmentResponseSO.attachemtSOList;
+
+                if (attachmentList != null)
+                {
+                    // A null Count means the value is treated as one attachment object rather than
+                    // a list, and it is passed whole.
+                    if (attachmentList.Count == null)
+                    {
+                        // The identifier comes from the outer assignment info, not from the
+                        // response object.
+                        AssignmentAttachment aAtach = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList);
+                        // A null from CreateAttachment is skipped, so the record can hold fewer
+                        // attachments than the list.
+                        if (aAtach != null)
+                        {
+                            assignmentResponseVO.Attachments.Add(aAtach);
+                        }
+                    }
+                    else
+                    {
+                        // An empty list adds nothing.
+                        for (int i = 0; i < attachmentList.Count; i++)
+                        {
+                            AssignmentAttachment aAtach = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList[i]);
+                            if (aAtach != null)
+                            {
+                                assignmentResponseVO.Attachments.Add(aAtach);
+                            }
+                        }
+                    }
+                }
+            }
+            return assignmentResponseVO;
+        }
+
+    }
+    
+}
