@@ -13,7 +13,6 @@ using evranex.com.magic.enums;
 using evranex.com.magic.events;
 using evranex.com.magic.config;
 using evranex.com.magic.constants;
-using evranex.com.magic.receivalobj;
 using evranex.com.utils;
 using System.Security.Cryptography;
 using System.Net.NetworkInformation;
@@ -25,6 +24,9 @@ namespace evranex.com.magic.model
         #region Variables
 
         #region Events
+
+        // Backing fields of the events declared below with add/remove accessors.
+        private EventHandler<RestServiceResponseEventArgs> au, av, aw, ax, ay, az, ba;
 
         public event EventHandler<RestServiceResponseEventArgs> ForgetPasswordResponseReceived
         {
@@ -244,7 +246,7 @@ namespace evranex.com.magic.model
         {
             // The delegate is copied first so an unsubscribe between the check and the call cannot
             // cause a null call.
-            EventHandler evtSynchronizeComplete = am;
+            EventHandler evtSynchronizeComplete = OnSynchronizeComplete;
             if (evtSynchronizeComplete != null)
             {
                 evtSynchronizeComplete(this, new EventArgs());
@@ -273,7 +275,7 @@ namespace evranex.com.magic.model
                 // an error report never breaks the caller.
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    EventHandler<SynchronizeErrorEventArgs> sendServiceErrorEvent = al;
+                    EventHandler<SynchronizeErrorEventArgs> sendServiceErrorEvent = OnSynchronizeError;
                     if (sendServiceErrorEvent != null)
                     {
                         SynchronizeErrorEventArgs eventArgs = new SynchronizeErrorEventArgs();
@@ -289,14 +291,13 @@ namespace evranex.com.magic.model
         private void DownloadProductsInPackets()
         {
             _iTotalThumbnailsToDownload = _iTotalDownloadedThumbnails + 1;
-            // Packet mode walks the list one item at a time. The target is always one past the
-            // completed count, so each finished download starts exactly the next one. When the
-            // target index reaches the list length, the run is over. With 3 items and 2 done, the
-            // target is 3, which is not less than 3, so the lists are cleared and completion is
-            // reported.
-            if (_iTotalThumbnailsToDownload < _objList.Count)
+            // Packet mode walks the list one item at a time: the item at the completed count is
+            // started and the target is one past it, so each finished download starts exactly the
+            // next one. With 3 items and 2 done, item 2 starts with target 3; its completion brings
+            // the count to 3, the list length, and OnProductThumbnailsDownload ends the run.
+            if (_iTotalDownloadedThumbnails < _objList.Count)
             {
-                DownloadGridThumbnailImage(_objList[_iTotalThumbnailsToDownload].Key);
+                DownloadGridThumbnailImage(_objList[_iTotalDownloadedThumbnails].Key);
             }
             else
             {
@@ -565,7 +566,7 @@ namespace evranex.com.magic.model
 
         private void OnProductDataRetrieved(Product objProject)
         {
-            EventHandler<ProductAddedEventArgs> productDataRetrieved = y;
+            EventHandler<ProductAddedEventArgs> productDataRetrieved = ProductAdded;
             if (productDataRetrieved != null)
             {
                 ProductAddedEventArgs eventArgs = new ProductAddedEventArgs();
@@ -589,7 +590,7 @@ namespace evranex.com.magic.model
         {
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                EventHandler evtProfileImageDownloadComplete = an;
+                EventHandler evtProfileImageDownloadComplete = ProfileImageDownloadComplete;
                 if (evtProfileImageDownloadComplete != null)
                 {
                     evtProfileImageDownloadComplete(this, new EventArgs());

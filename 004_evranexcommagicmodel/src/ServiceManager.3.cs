@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
 using evranex.com.magic.config;
-using evranex.com.magic.rest;
 using evranex.com.utils;
 using evranex.com.magic.vo;
-using restservices = evranex.com.magic.rest;
-using evranex.com.magic.navigation;
 
 namespace evranex.com.magic.model
 {
@@ -121,7 +118,7 @@ namespace evranex.com.magic.model
                 // When the whole list fits in one chunk, it is sent as a single final batch.
                 GetJSONfromService(idsToGetProcessed, strUserName, true, idsToGetProcessed, arrProductIDs.Length);
             }
-            else if (arrProductIDs.Length > iStartIndex + Config.ProductMetadataChunkSize - 1)
+            else if (arrProductIDs.Length > iStartIndex + Config.ProductMetadataChunkSize)
             {
                 string strTempIds = string.Empty;
 
@@ -133,9 +130,9 @@ namespace evranex.com.magic.model
                 // This drops the trailing comma.
                 strTempIds = strTempIds.Substring(0, (strTempIds.Length - 1));
 
-                GetJSONfromService(strTempIds, strUserName, false, idsToGetProcessed, iStartIndex + Config.ProductMetadataChunkSize - 1);
+                GetJSONfromService(strTempIds, strUserName, false, idsToGetProcessed, iStartIndex + Config.ProductMetadataChunkSize);
             }
-            else if (arrProductIDs.Length <= iStartIndex + Config.ProductMetadataChunkSize - 1)
+            else if (arrProductIDs.Length <= iStartIndex + Config.ProductMetadataChunkSize)
             {
                 string strTempIds = string.Empty;
 

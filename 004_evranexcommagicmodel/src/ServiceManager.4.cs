@@ -2,19 +2,10 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Text;
-using evranex.com.magic.entity;
 using evranex.com.magic.enums;
 using evranex.com.magic.vo;
 using evranex.com.utils;
-using evranex.com.magic.logger;
 using evranex.com.magic.config;
-using evranex.com.services;
-using evranex.com.services.admin;
-using evranex.com.magic.encryption;
-using evranex.com.exceptions.network;
-using evranex.com.exceptions.platform;
-using evranex.com.exceptions.database;
-using evranex.com.exceptions.service;
 
 namespace evranex.com.magic.model {
     /// <summary>
@@ -23,7 +14,7 @@ namespace evranex.com.magic.model {
     public partial class ServiceManager {
         /// <summary>
         /// Builds a Product from one catalog entry. Returns null when productId is empty, when
-        /// cartImage or thumnailImage is missing or not a valid URL, or when a non-WEBLINK product
+        /// cartImage or thumnailImage is missing or not a valid URL, or when a non-EXT_RESOURCE product
         /// has no valid downloadPath; every other field falls back to a default.
         /// </summary>
         private Product ConvertJsonToProduct(dynamic data) {
@@ -83,7 +74,7 @@ namespace evranex.com.magic.model {
             strTmp = data.downloadPath != null ? data.downloadPath.Value : string.Empty;
             // Web links have no package to download, so their server path is blank and the
             // downloadPath URL check is skipped.
-            if (reqProductData.Type == ProductType.WEBLINK) {
+            if (reqProductData.Type == ProductType.EXT_RESOURCE) {
                 strTmp = string.Empty;
                 reqProductData.ProductServerPath = strTmp;
             } else {
@@ -106,9 +97,9 @@ namespace evranex.com.magic.model {
             reqProductData.RenderMetadata = string.IsNullOrEmpty(strTmp) ? string.Empty : strTmp;
 
             strTmp = data.subject;
-            reqProductData.Subject = string.IsNullOrEmpty(strTmp) ? SubjectType.ALL : GetSubjectType(strTmp);
+            reqProductData.Subject = string.IsNullOrEmpty(strTmp) ? SubjectType.BLANK : GetSubjectType(strTmp);
             strTmp = data.subject2;
-            reqProductData.Subject2 = string.IsNullOrEmpty(strTmp) ? SubjectType.ALL : GetSubjectType(strTmp);
+            reqProductData.Subject2 = string.IsNullOrEmpty(strTmp) ? SubjectType.BLANK : GetSubjectType(strTmp);
 
             strTmp = data.gradeFrom;
             // "-5" is the default grade when the service sends none.
@@ -209,7 +200,7 @@ namespace evranex.com.magic.model {
                 }
             }
 
-            reqProductData.UpdateType = ContentUpdateType.ALL;
+            reqProductData.UpdateType = ContentUpdateType.NONE;
 
             // Overwrites the Version chosen above: the stored Version always ends up as the
             // service's contentVersion (empty if absent), whatever the update branch set.

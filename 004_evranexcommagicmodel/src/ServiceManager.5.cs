@@ -96,7 +96,7 @@ namespace evranex.com.magic.model
                     return ProductType.PDF;
 
                 case "ext_resource":
-                    return ProductType.EXTERNAL;
+                    return ProductType.EXT_RESOURCE;
 
                 default:
                     throw new Exception(strProductType + " is not a valid product type.");
@@ -105,24 +105,24 @@ namespace evranex.com.magic.model
 
         private SubjectType GetSubjectType(string strSubject)
         {
-            // Matching ignores case. Unknown subjects become OTHER instead of throwing, and all
+            // Matching ignores case. Unknown subjects become BLANK instead of throwing, and all
             // four spellings of math map to MATH.
             switch (strSubject.ToLower())
             {
                 case "language arts":
-                    return SubjectType.ENGLISH;
+                    return SubjectType.LANGUAGE_ARTS;
 
                 case "science":
                     return SubjectType.SCIENCE;
 
                 case "general knowledge":
-                    return SubjectType.GENERAL;
+                    return SubjectType.GENERAL_STUDIES;
 
                 case "social studies":
-                    return SubjectType.SOCIAL;
+                    return SubjectType.SOCIAL_STUDIES;
 
                 case "health & sports":
-                    return SubjectType.HEALTH;
+                    return SubjectType.HEALTH_SPORTS;
 
                 case "math":
                 case "maths":
@@ -132,7 +132,7 @@ namespace evranex.com.magic.model
 
 
                 default:
-                    return SubjectType.OTHER;
+                    return SubjectType.BLANK;
             }
         }
 
@@ -236,13 +236,13 @@ namespace evranex.com.magic.model
                     _iTotalThumbnailsToDownload = _objList.Count;
                     _iTotalDownloadedThumbnails = 0;
 
-                    if (ProductInfoReceived != null)
+                    if (ProductsInfoReceived != null)
                     {
                         ProductInfoReceivedEventArgs objProductInfoReceivedEventArgs = new ProductInfoReceivedEventArgs();
                         // The count sent here comes from _arrThumbnailsToDownload, not from
                         // _objList.Count.
                         objProductInfoReceivedEventArgs.ProductsCount = _arrThumbnailsToDownload.Count();
-                        ProductInfoReceived(this, objProductInfoReceivedEventArgs);
+                        ProductsInfoReceived(this, objProductInfoReceivedEventArgs);
                     }
 
                     // Cover downloads run on their own thread, so this method returns before they
@@ -267,12 +267,13 @@ namespace evranex.com.magic.model
                 SendSynchronizeCompleteEvent();
             }
 
-            // ContentInfoReceived fires on every path, errors included. A failing handler is
-            // logged and does not reach the caller.
+            // DeleteExpiredProducts fires on every path, errors included, so expired products are
+            // checked against the server date just parsed. A failing handler is logged and does
+            // not reach the caller.
             try
             {
-                if (ContentInfoReceived != null)
-                    ContentInfoReceived(this, new EventArgs());
+                if (DeleteExpiredProducts != null)
+                    DeleteExpiredProducts(this, new EventArgs());
             }
             catch (Exception ex)
             {
@@ -347,7 +348,7 @@ namespace evranex.com.magic.model
                 // Stored update flags show only while content update notification is on in Config.
                 objProduct.OptionalUpdate = (DecodeData(dr["OptionalUpdate"].ToString()).ToLower() == "true") && Config.ContentUpdateNotification;
                 objProduct.ForceUpdate = (DecodeData(dr["ForceUpdate"].ToString()).ToLower() == "true") && Config.ContentUpdateNotification;
-                objProduct.UpdateType = ContentUpdateType.BOOKMARK_DATA;
+                objProduct.UpdateType = ContentUpdateType.NONE;
                 objProduct.Version = dr["Version"].ToString();
                 objProduct.KeyWords = DecodeData(dr["KeyWords"].ToString());
                 objProduct.ReaderThemeID = dr["ReaderThemeID"].ToString();
@@ -459,15 +460,6 @@ namespace evranex.com.magic.model
             }
         }
 
-        void HideLogInScreen()
-        {
-            // The login-required event is raised only when no sync is running.
-            if (!Syncing)
-            {
-                if (LogInRequired != null)
-                    LogInRequired(this, new EventArgs());
-            }
-        }
         #endregion Private Methods
     }
 }

@@ -3,17 +3,12 @@ using System.Data.SQLite;
 using System.Reflection;
 using System.Text;
 using System.Windows;
-using calterio.com.security;
+using csecure.com.security;
 using evranex.com.magic.config;
 using evranex.com.magic.constants;
-using evranex.com.magic.data;
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
-using evranex.com.magic.log;
-using evranex.com.magic.logic;
-using evranex.com.magic.model.@abstract;
 using evranex.com.utils;
-using evranex.com.view.login;
 using Newtonsoft.Json;
 
 namespace evranex.com.magic.model
@@ -25,9 +20,8 @@ namespace evranex.com.magic.model
         private void OnSynchronizeFailure(int iErrorCode)
         {
             EventHandler<LogOutEventArgs> objHandler;
-            // One args object is shared by every case. It is created as LogOutEventArgs so the
-            // casts below are valid.
-            MessageEventArgs objArgs = new LogOutEventArgs();
+            // One args object is shared by every case.
+            LogOutEventArgs objArgs = new LogOutEventArgs();
 
             // Codes -3005, -780 and -784 always raise the sign-out event. During a sync the error
             // is sent directly and the event carries an empty message; otherwise the message
@@ -38,32 +32,32 @@ namespace evranex.com.magic.model
                     //Session Expired
                     if (Syncing)
                     {
-                        SendServiceError(Error.SESSION_EXPIRED, "COD3005: ", true);
+                        SendServiceError(Errors.SESSION_EXPIRED, "COD3005: ", true);
                         objArgs.Message = "";
                     }
                     else
                     {
-                        objArgs.Message = Errors.GetMessage(Error.SESSION_EXPIRED, "COD3005: ", _objUserType);
+                        objArgs.Message = Errors.GetMessage(Errors.SESSION_EXPIRED, "COD3005: ", _objUserType);
                     }
 
                     // The handler is copied to a local first, so an unsubscribe between the null
                     // check and the call cannot cause a null call.
-                    if ((objHandler = aq) != null)
+                    if ((objHandler = LogOut) != null)
                         objHandler(this, (LogOutEventArgs) objArgs);
                     break;
                 case -1104:
                     //No Products assigned
                     HideLogInScreen();
-                    SendServiceError(Error.SCHOOL_SETUP_INCOMPLETE, "COD1104: ", true);
+                    SendServiceError(Errors.NO_ACCESS_CODE_ASSIGNED, "COD1104: ", true);
                     break;
                 case -779:
                     //Username Password mismatch 
                     HideLogInScreen();
-                    SendServiceError(Error.USERNAME_PASSWORD_MISMATCH, "COD779: ", true);
+                    SendServiceError(Errors.INVALID_USERNAME_PASSWORD, "COD779: ", true);
                     if (Syncing)
                     {
                         objArgs.Message = "";
-                        if ((objHandler = aq) != null)
+                        if ((objHandler = LogOut) != null)
                             objHandler(this, (LogOutEventArgs) objArgs);
                     }
                     break;
@@ -71,40 +65,40 @@ namespace evranex.com.magic.model
                     //Username Password OK but Products not available on this device
                     if (Syncing)
                     {
-                        SendServiceError(Error.PRODUCT_NOT_SUPPORTED, "COD780: ", true);
+                        SendServiceError(Errors.INVALID_DEVICE_APP_CODE_FOR_TENANT_ERROR, "COD780: ", true);
                         objArgs.Message = "";
                     }
                     else
                     {
-                        objArgs.Message = Errors.GetMessage(Error.PRODUCT_NOT_SUPPORTED, "COD780: ", _objUserType);
+                        objArgs.Message = Errors.GetMessage(Errors.INVALID_DEVICE_APP_CODE_FOR_TENANT_ERROR, "COD780: ", _objUserType);
                     }
 
-                    if ((objHandler = aq) != null)
+                    if ((objHandler = LogOut) != null)
                         objHandler(this, (LogOutEventArgs) objArgs);
                     break;
                 case -781:
                     //Username Password OK but Products not available
                     HideLogInScreen();
-                    SendServiceError(Error.PRODUCT_NOT_ASSIGNED, "COD781: ", true);
+                    SendServiceError(Errors.NO_ACCESS_CODE_ASSIGNED, "COD781: ", true);
                     break;
                 case -783:
                     // No products to be activated
                     HideLogInScreen();
-                    SendServiceError(Error.NO_PRODUCTS_TO_ACTIVATE, "COD783: ", true);
+                    SendServiceError(Errors.LEARNER_PRODUCT_EMPTY, "COD783: ", true);
                     break;
                 case -784:
                     // Products to be activated but not available
                     if (Syncing)
                     {
-                        SendServiceError(Error.PRODUCT_NOT_AVAILABLE, "COD784: ", true);
+                        SendServiceError(Errors.INACTIVE_LICENSE_ERROR, "COD784: ", true);
                         objArgs.Message = "";
                     }
                     else
                     {
-                        objArgs.Message = Errors.GetMessage(Error.PRODUCT_NOT_AVAILABLE, "COD784: ", _objUserType);
+                        objArgs.Message = Errors.GetMessage(Errors.INACTIVE_LICENSE_ERROR, "COD784: ", _objUserType);
                     }
 
-                    if ((objHandler = aq) != null)
+                    if ((objHandler = LogOut) != null)
                         objHandler(this, (LogOutEventArgs) objArgs);
                     break;
                 // During a sync, connection errors are ignored here and nothing is reported.
@@ -115,7 +109,7 @@ namespace evranex.com.magic.model
                     {
                         //No internet connection or internet connection issue
                         HideLogInScreen();
-                        SendServiceError(Error.INTERNET_NOT_AVAILABLE, "COD500: ", true);
+                        SendServiceError(Errors.INTERNET_UNAVAILABLE, "COD500: ", true);
                         HandleException.ExceptionLogging(Config.LogFile,
                             "FetchIdsFromServer() Service returned Error Code: -500", string.Empty,
                             Config.WriteLog);
@@ -128,7 +122,7 @@ namespace evranex.com.magic.model
                     {
                         //No internet connection or internet connection issue
                         HideLogInScreen();
-                        SendServiceError(Error.INTERNET_NOT_AVAILABLE, "COD0: ", true);
+                        SendServiceError(Errors.INTERNET_UNAVAILABLE, "COD0: ", true);
                         HandleException.ExceptionLogging(Config.LogFile,
                             "FetchIdsFromServer() Service returned Error Code: 0", string.Empty,
                             Config.WriteLog);
@@ -157,7 +151,7 @@ namespace evranex.com.magic.model
                         !string.IsNullOrEmpty(CommonUtil._strAssignmentsData) ||
                         !string.IsNullOrEmpty(CommonUtil._strNotificationsResponse))
                     {
-                        var objEventArgs = ap;
+                        var objEventArgs = SavePersistentLogInData;
                         if (objEventArgs != null)
                             objEventArgs(null, null);
                     }
@@ -316,14 +310,14 @@ namespace evranex.com.magic.model
                     strTokenRequest.Append("}}");
                 }
 
-                GetResponseFromRESTServicesWithPostData(Config.GetTokenURL, strTokenRequest.ToString(), OnResponseReceived(aa));
+                GetResponseFromRESTServicesWithPostData(Config.GetTokenURL, strTokenRequest.ToString(), OnResponseReceived(OnGetTokenResponseReceived));
             }
             catch (Exception ex)
             {
                 HandleException.ExceptionLogging(Config.LogFile,
                 "GetToken() " + ex.Message, ex.StackTrace,
                 Config.WriteLog);
-                SendServiceError(Error.GET_TOKEN_ERROR, "COD0: ", true);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", true);
             }
         }
 
@@ -366,7 +360,7 @@ namespace evranex.com.magic.model
                 if (!Network.IsAvailable)
                 {
                     SendSynchronizeCompleteEvent();
-                    SendServiceError(Error.NETWORK_NOT_AVAILABLE);
+                    SendServiceError(Errors.INTERNET_UNAVAILABLE);
                     return;
                 }
                 Assembly objAssembly = Assembly.GetExecutingAssembly();
@@ -388,7 +382,7 @@ namespace evranex.com.magic.model
                 HandleException.ExceptionLogging(Config.LogFile,
                 "ActivateTeacherProducts() " + ex.Message, ex.StackTrace,
                 Config.WriteLog);
-                SendServiceError(Error.GET_TOKEN_ERROR, "COD0: ", true);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", true);
             }
             
         }
@@ -401,8 +395,8 @@ namespace evranex.com.magic.model
                 {
                     // Sends the learner-products subscriber an empty response when offline, so it
                     // completes the same way it would after a failed request.
-                    OnResponseReceived(ac).DynamicInvoke(string.Empty);
-                    SendServiceError(Error.NETWORK_NOT_AVAILABLE);
+                    OnResponseReceived(LearnerProductsResponseReceived).DynamicInvoke(string.Empty);
+                    SendServiceError(Errors.INTERNET_UNAVAILABLE);
                     return;
                 }
 
@@ -419,7 +413,7 @@ namespace evranex.com.magic.model
                    .Replace("[OS_VERSION]", Environment.OSVersion.ToString().Replace(" ", "_"))
                    .Replace("[APP_VERSION]", objAssembly.GetName().Version.ToString());
 
-                GetResponseFromRESTServices(strURL, OnResponseReceived(ac));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(LearnerProductsResponseReceived));
                 objAssembly = null;
             }
             catch (Exception ex)
@@ -427,7 +421,7 @@ namespace evranex.com.magic.model
                 HandleException.ExceptionLogging(Config.LogFile,
                 "GetLearnerProducts() " + ex.Message, ex.StackTrace,
                 Config.WriteLog);
-                SendServiceError(Error.GET_TOKEN_ERROR, "COD0: ", true);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", true);
             }
             
         }
@@ -445,14 +439,14 @@ namespace evranex.com.magic.model
 
                 string strURL = Config.NotificationsURL.Replace("[USERNAME]", strUserName).Replace("[TOKEN]", strToken);
 
-                GetResponseFromRESTServices(strURL, OnResponseReceived(ad));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(NotificationsResponseReceived));
             }
             catch (Exception ex)
             {
                 HandleException.ExceptionLogging(Config.LogFile,
                 "GetNotifications() " + ex.Message, ex.StackTrace,
                 Config.WriteLog);
-                SendServiceError(Error.GET_TOKEN_ERROR, "COD0: ", true);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", true);
             }
         }
 
@@ -467,7 +461,7 @@ namespace evranex.com.magic.model
                 }
                 string strURL = Config.GetAssessmentAssignmentCount.Replace("[TOKEN]", strToken);
 
-                GetResponseFromRESTServices(strURL, OnResponseReceived(at));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(GetAssessmentAssignmentCountResponseReceived));
             }
             catch (Exception ex)
             {

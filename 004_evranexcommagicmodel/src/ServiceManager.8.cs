@@ -69,7 +69,7 @@ namespace evranex.com.magic.model
                     data.Append("\"}}");
 
                     string strURL = Config.NotificationsReadStatusUpdateURL + "?token=" + strToken;
-                    GetResponseFromRESTServicesWithPostData(strURL, data.ToString(), OnResponseReceived(ab));
+                    GetResponseFromRESTServicesWithPostData(strURL, data.ToString(), OnResponseReceived(NotificationReadStatusUpdatedResponseReceived));
                 }
             }
             catch (Exception e)
@@ -92,7 +92,7 @@ namespace evranex.com.magic.model
             {
                 if (Network.IsAvailable)
                 {
-                    GetResponseFromRESTServicesWithPostData(Config.AnnotationSyncURL, strData, OnResponseReceived(ae, OnCompleteHandler));
+                    GetResponseFromRESTServicesWithPostData(Config.AnnotationSyncURL, strData, OnResponseReceived(UpdateProductDataResponseRecieved, OnCompleteHandler));
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace evranex.com.magic.model
                     builder.Append("&tenant=");
                     builder.Append(Config.Tenant);
 
-                    GetResponseFromRESTServices(builder.ToString(), OnResponseReceived(af, OnCompleteHandler));
+                    GetResponseFromRESTServices(builder.ToString(), OnResponseReceived(SyncProductDataWithServerResponseRecieved, OnCompleteHandler));
                 }
                 else
                 {
@@ -178,7 +178,7 @@ namespace evranex.com.magic.model
 
                     // The token travels in the query string, not in the body.
                     string strURL = Config.SubmitPollURL + "?token=" + strToken;
-                    GetResponseFromRESTServicesWithPostData(strURL, data.ToString(), OnResponseReceived(ag));
+                    GetResponseFromRESTServicesWithPostData(strURL, data.ToString(), OnResponseReceived(SubmitPollDataResponseReceived));
                 }
             }
             catch (Exception e)
@@ -204,7 +204,7 @@ namespace evranex.com.magic.model
                     strBLPurchasedSrvURL.Append(strUserName);
                     strBLPurchasedSrvURL.Append("&token=");
                     strBLPurchasedSrvURL.Append(strToken);
-                    GetResponseFromRESTServices(strBLPurchasedSrvURL.ToString(), OnResponseReceived(ah));
+                    GetResponseFromRESTServices(strBLPurchasedSrvURL.ToString(), OnResponseReceived(PollGetDataResponseReceived));
                 }
             }
             catch (Exception e)
@@ -235,7 +235,7 @@ namespace evranex.com.magic.model
 
                 // The same URL is used twice: once as a JSON service call and once as a file
                 // download to Config.ProfileImagePath, so each call issues two requests.
-                GetResponseFromRESTServices(strProfileURL.ToString(), OnResponseReceived(ai), "application/json");
+                GetResponseFromRESTServices(strProfileURL.ToString(), OnResponseReceived(FetchProfileImageResponseReceived), "application/json");
                 StartAsynchronousDownload(strProfileURL.ToString(), Config.ProfileImagePath, "ProfileImage");
             }
             catch (Exception iException)
@@ -256,7 +256,7 @@ namespace evranex.com.magic.model
                 strAssignmentURL.Replace("[USERNAME]", strUserName);
                 strAssignmentURL.Replace("[TOKEN]", strToken);
                 strAssignmentURL.Replace("[TENANT]", Config.Tenant);
-                GetResponseFromRESTServices(strAssignmentURL.ToString(), OnResponseReceived(ak));
+                GetResponseFromRESTServices(strAssignmentURL.ToString(), OnResponseReceived(AssignmentsDataReveived));
             }
             catch (Exception e)
             {
@@ -325,7 +325,7 @@ namespace evranex.com.magic.model
                                                  .Replace("[TENANT]", Config.Tenant).Replace("[APPID]", Config.AppID);
             // There is no try/catch and no network check here, so an exception while building the
             // URL or starting the request goes to the caller.
-            GetResponseFromRESTServices(strMasterkeyURL, OnResponseReceived(aj));
+            GetResponseFromRESTServices(strMasterkeyURL, OnResponseReceived(OnMasterKeyReceived));
         }
 
         /// <summary>

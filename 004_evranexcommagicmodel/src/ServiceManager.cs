@@ -1,17 +1,4 @@
-using csecure.com.configuration;
-using csecure.com.database.nosql;
-using csecure.com.dataimport;
-using csecure.com.debug;
-using csecure.com.exceptions;
-using csecure.com.file;
-using csecure.com.lottie;
-using csecure.com.network;
-using csecure.com.scheduler;
 using csecure.com.security;
-using csecure.com.security.CryptRSA;
-using csecure.com.security.passwords;
-using csecure.com.security.utils;
-using csecure.com.serialization;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,13 +12,6 @@ using System.Threading;
 using System.Windows;
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
-using evranex.com.magic.helpers;
-using evranex.com.magic.model.data;
-using evranex.com.magic.model.enums;
-using evranex.com.magic.model.helpers;
-using evranex.com.magic.model.interfaces;
-using evranex.com.magic.model.responses;
-using evranex.com.magic.model.serialization;
 
 namespace evranex.com.magic.model
 {
@@ -44,6 +24,11 @@ namespace evranex.com.magic.model
         private int _iTotalDownloadedThumbnails;
         private int _iTotalThumbnailsToDownload;
 
+        // FOREIGN_LIBRARY_CODE is never defined: the blocks under it are written against another
+        // program's classes (UserManager, Globals, KeepLoggedInManager, LibraryWatchManager,
+        // NetworkManager, DebugManager, RestService) that this application does not have, and
+        // nothing calls them. They stay in the file but out of the build (see the README).
+#if FOREIGN_LIBRARY_CODE
         /// <summary>
         /// It retrieves half of the buffered products list.
         /// </summary>
@@ -54,9 +39,11 @@ namespace evranex.com.magic.model
             // holds is decided by UserManager.
             return UserManager.GetInstance().GetBufferedProductsIDs(30);
         }
+#endif
 
         public event EventHandler<ProductAddedEventArgs> ProductAdded;
 
+#if FOREIGN_LIBRARY_CODE
         /// <summary>
         /// Invokes the handler that will update the images into the PouchContainer's product locator control.
         /// </summary>
@@ -74,6 +61,7 @@ namespace evranex.com.magic.model
                 ProductAdded(this, argObjProductAddedEventArgs);
             }
         }
+#endif
 
         public event EventHandler<ProductInfoReceivedEventArgs> ProductsInfoReceived;
 
@@ -110,6 +98,7 @@ namespace evranex.com.magic.model
 
         public event EventHandler HideLogInScreenEvent;
         public event EventHandler<RestServiceResponseEventArgs> GetAssessmentAssignmentCountResponseReceived;
+#if FOREIGN_LIBRARY_CODE
         /// <summary>
         /// This method is responsible for calling all the download web services.
         /// </summary>
@@ -186,15 +175,17 @@ namespace evranex.com.magic.model
                 }
             }
         }
+#endif
 
         private static ServiceManager _objInstance;
         /// <summary>
         /// The download task starts on a seperate thread.
         /// </summary>
         private Thread _thrdStartDownload;
-        private SecurityManager _objContentSecurer;
+        private csecure.com.security.SecurityManager _objContentSecurer;
         private UserType _objUserType;
 
+#if FOREIGN_LIBRARY_CODE
         /// <summary>
         /// Logs out the user from the service.
         /// </summary>
@@ -231,6 +222,7 @@ namespace evranex.com.magic.model
                 DebugManager.GetInstance().Error(ex);
             }
         }
+#endif
 
         #region profile image related
         public void DispatchProfileImageDownloadComplete()
@@ -245,13 +237,15 @@ namespace evranex.com.magic.model
         #region UI Interaction
         public void HideLogInScreen()
         {
-            if (HideLogInScreenEvent != null)
+            // The log-in screen is hidden only when no sync is running.
+            if (!Syncing && HideLogInScreenEvent != null)
             {
                 HideLogInScreenEvent(this, EventArgs.Empty);
             }
         }
         #endregion
 
+#if FOREIGN_LIBRARY_CODE
         #region User Data Sync
         public void DoSynchronizeUserData()
         {
@@ -271,5 +265,6 @@ namespace evranex.com.magic.model
             }
         }
         #endregion
+#endif
     }
 }

@@ -78,7 +78,7 @@ namespace ContentServer
 
         public static int Main(string[] args)
         {
-            _strDataDir = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "data"));
+            _strDataDir = Path.GetFullPath(args.Length > 0 && args[0].Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "data"));
             string strDataFile = Path.Combine(_strDataDir, "data.json");
             if (!File.Exists(strDataFile))
             {

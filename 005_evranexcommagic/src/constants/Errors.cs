@@ -44,6 +44,7 @@ namespace evranex.com.magic.constants
         public const int LEARNER_PRODUCT_EMPTY = 27;
 
         public const int LICENSE_DEACTIVATED_ON_DEVICE = 28;
+        public const int SESSION_EXPIRED = 29;
         
         /// <summary>
         /// Same as the three-argument overload with no code prefix.
@@ -170,6 +171,12 @@ namespace evranex.com.magic.constants
                 case Errors.LICENSE_DEACTIVATED_ON_DEVICE:
                     {
                         strMessage = strErrorCode + Properties.Resources.LICENSE_DEACTIVATED_ON_DEVICE_MSG;
+
+                        break;
+                    }
+                case Errors.SESSION_EXPIRED:
+                    {
+                        strMessage = strErrorCode + Properties.Resources.SESSION_EXPIRED_MSG;
 
                         break;
                     }

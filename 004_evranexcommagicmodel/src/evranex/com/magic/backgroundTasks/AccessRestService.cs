@@ -58,7 +58,7 @@ namespace evranex.com.magic.backgroundTasks
         private void DoWork(object sender, DoWorkEventArgs e)
         {
             this._objData = ((BackgroundTaskVO<AccessRestServiceVO>)e.Argument).Data;
-            this._onCompleteHandler = ((BackgroundTaskVO<AccessRestServiceVO>)e.Argument).CompleteHandler;
+            this._onCompleteHandler = (Delegate)((BackgroundTaskVO<AccessRestServiceVO>)e.Argument).CompleteHandler;
 
             BackgroundWorker worker = (BackgroundWorker)sender;
             this.Execute(worker, e);
@@ -84,6 +84,12 @@ namespace evranex.com.magic.backgroundTasks
             catch (Exception ex)
             {
                 //Error calling service.
+                // An error reply (non-2xx) holds a connection too until it is closed.
+                WebException objWebException = ex as WebException;
+                if (objWebException != null && objWebException.Response != null)
+                {
+                    objWebException.Response.Close();
+                }
                 this._dynObj = String.Empty;
             }
         }
@@ -110,6 +116,8 @@ namespace evranex.com.magic.backgroundTasks
             StreamReader objReader = new StreamReader(objResponseStream);
 
             String strContent = objReader.ReadToEnd();
+            // Closing the response hands its connection back to the pool for the next call.
+            response.Close();
             // Only an exact "application/json" match parses the reply; any other value, including
             // a charset suffix, yields the raw string.
             if (strContentType == "application/json")
@@ -140,6 +148,7 @@ namespace evranex.com.magic.backgroundTasks
             WebResponse response = objRequest.GetResponse();
             var streamReader= new StreamReader(response.GetResponseStream());
             String strContent = streamReader.ReadToEnd();
+            response.Close();
 
             // POST replies are always parsed as JSON, whatever the request content type.
             this._dynObj = JsonConvert.DeserializeObject(strContent);
