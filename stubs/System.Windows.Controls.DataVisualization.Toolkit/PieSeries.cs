@@ -15,6 +15,9 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public static readonly DependencyProperty DependentValuePathProperty =
             DependencyProperty.Register("DependentValuePath", typeof(string), typeof(PieSeries));
 
+        public static readonly DependencyProperty DataPointStyleProperty =
+            DependencyProperty.Register("DataPointStyle", typeof(Style), typeof(PieSeries));
+
         public IEnumerable ItemsSource
         {
             get { return (IEnumerable)GetValue(ItemsSourceProperty); }
@@ -31,6 +34,15 @@ namespace System.Windows.Controls.DataVisualization.Charting
         {
             get { return (string)GetValue(DependentValuePathProperty); }
             set { SetValue(DependentValuePathProperty, value); }
+        }
+
+        /// <summary>
+        /// Style of each slice (a PieDataPoint); the poll sets the slice colour from its item.
+        /// </summary>
+        public Style DataPointStyle
+        {
+            get { return (Style)GetValue(DataPointStyleProperty); }
+            set { SetValue(DataPointStyleProperty, value); }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
 		/// <param name="bReadSessionData"></param>
 		protected override void OpenFile(Boolean bReadSessionData)
 		{
-			if (vm.LoginVM.Instance.UserInfo.Type != enums.UserType.GUEST && config.Config.MReadOfflineEnabled && utils.Network.IsAvailable)
+			if (vm.LoginVM.Instance.UserInfo.Type != enums.UserType.ANONYMOUS && config.Config.MReadOfflineEnabled && utils.Network.IsAvailable)
 			{
 				Action evSyncProductData = OnSyncAtProductLaunchComplete;
 				vm.AnnotationsManager.Instance.UpdateProductDataOnServer(_strID, evSyncProductData);
@@ -293,13 +293,13 @@ namespace evranex.com.magic.WindowFormAndBrowser
 					sbScriptToExecute.Append(e.Data);
 					sbScriptToExecute.Append("'");
 					break;
-				case enums.JSPropertyType.JSON_ANNOTATION:
+				case enums.JSPropertyType.OBJECT:
 					String strData = e.Data;
 					if (strData == string.Empty || strData == null)
 						strData = "null";
 					sbScriptToExecute.Append(JsonConvert.DeserializeObject(strAnnotationData1 + strData + strAnnotationData2));
 					break;
-				case enums.JSPropertyType.JSON_EXTERNAL_LINK:
+				case enums.JSPropertyType.INT:
 				case enums.JSPropertyType.BOOL:
 					sbScriptToExecute.Append(e.Data);
 					break;
@@ -332,7 +332,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
 			sbAddressUrl.Append("&domain=" + config.Config.ServerURL.Replace("http://", "").Replace("https://", ""));
 			sbAddressUrl = sbAddressUrl.Replace("\\", "/");
 
-			if (vm.LoginVM.Instance.UserInfo.Type != enums.UserType.GUEST)
+			if (vm.LoginVM.Instance.UserInfo.Type != enums.UserType.ANONYMOUS)
 			{
 				sbAddressUrl.Append("&username=");
 				sbAddressUrl.Append(vm.LoginVM.Instance.UserInfo.LoginID);

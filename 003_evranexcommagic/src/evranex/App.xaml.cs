@@ -12,6 +12,7 @@ namespace evranex
 	public partial class App : Application
 	{
 		private MainView view;
+		private SplashScreen splashScreen;
 		
 		public static event EventHandler ReleaseEventsOnAppExit;
 		
@@ -29,17 +30,33 @@ namespace evranex
 			
 			view = new MainView();
 			view.DataContext = MainViewModel.Instance;	
-			// When an upgrade is pending and the network is available, the view is not shown here.
-			// It appears only when SplashScreen raises ShowViewEvent.
-			if(!Config.AppUpgradeAvailable || !Network.IsAvailable)
-				view.Show();
+			// GeckoFx is started once, after MainViewModel has read Config.xml and before the
+			// views create their browsers (on Loaded, once the window is shown).
+			Gecko.Xpcom.Initialize(Config.XULRunnerPath);
 			
 			SplashScreen.ShowViewEvent += OnShowView;
+			// When an upgrade is pending and the network is available, the view is not shown here.
+			// The splash screen runs the upgrade check, and the view appears only when it raises
+			// ShowViewEvent.
+			if(!Config.AppUpgradeAvailable || !Network.IsAvailable)
+				view.Show();
+			else
+			{
+				splashScreen = new SplashScreen();
+				splashScreen.ShowWindow();
+			}
 		}
 
 		private void OnShowView(object sender, EventArgs e)
 		{
 			view.Show();
+			// ShowViewEvent can come twice (a declined upgrade); the splash is closed once.
+			if(splashScreen != null)
+			{
+				splashScreen.AllowClosing(true);
+				splashScreen.Close();
+				splashScreen = null;
+			}
 		}
 		private void Application_Exit(object sender, ExitEventArgs e)
 		{

@@ -1,5 +1,3 @@
-using evranex.com.magic.model.response;
-using evranex.com.magic.utilities;
 using evranex.com.magic.vm;
 using System.Windows;
 using System.Windows.Controls;

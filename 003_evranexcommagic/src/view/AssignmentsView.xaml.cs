@@ -7,7 +7,6 @@ using evranex.com.magic.vm.assignments;
 using evranex.com.magic.WindowFormAndBrowser;
 using evranex.com.utils;
 using System.ComponentModel;
-using evranex.com.magic.data;
 using evranex.com.magic.vo;
 using System.Diagnostics;
 using evranex.com.magic.events;
@@ -39,7 +38,6 @@ using Label = System.Windows.Controls.Label;
 using ProgressBar = System.Windows.Controls.ProgressBar;
 using Component = evranex.com.magic.enums.Component;
 using System.Collections.Generic;
-using evranex.com.magic.model.analytics.vo;
 using Gecko;
 
 namespace evranex.com.magic.view
@@ -68,18 +66,22 @@ namespace evranex.com.magic.view
         public AssignmentsView()
         {
             InitializeComponent();
+            // Shown while AssignmentsVM's viewer is open. Hidden (not collapsed) otherwise, so the
+            // list items are laid out and loaded before the first assignment is selected.
+            SetBinding(VisibilityProperty, CommonUtil.GetBinding("AssignmentViewerVisible", new evranex.com.magic.converter.BoolToVisibilityConverter(), AssignmentsVM.Instance, PropertyType.VISIBILITY));
         }
         #endregion
 
         #region Private Methods
         /// <summary>
-        /// Hide the assignment details if shelf is hide
+        /// Hide the assignment details when another component replaces the assignment view
+        /// (AssignmentsVM has already hidden the view by then, so its Visibility is not tested).
         /// </summary>
         /// <param name="sender">Object of object class</param>
         /// <param name="e">Event arguments</param>
         private void ComponentViewManager_ShowComponentEvent(object sender, ShowComponentEventArgs e)
         {
-            if (e.Type == Component.ASSIGNMENT && Visibility == Visibility.Visible)
+            if (e.Type != Component.ASSIGNMENT_VIEW)
             {
                 if (_objShelfView != null)
                     _objShelfView.MouseDown -= UnloadRecorder;
@@ -175,7 +177,8 @@ namespace evranex.com.magic.view
                     TinCanTransaction objTransaction = new TinCanTransaction();
                     objTransaction.ID = objData.transactionID;
                     objTransaction.Data = JsonConvert.SerializeObject(objData.data);
-                    objTransaction.AdditionalInfo = Component.ASSIGNMENT.ToString().ToLower();
+                    // AssignmentsVM.OnTransactionSynchronized handles only transactions tagged "assignment".
+                    objTransaction.AdditionalInfo = "assignment".ToLower();
                     AnalyticsManager.Instance.AddTransactionData(objTransaction);
 
                     //Save start transaction ID to AssignmentVM class

@@ -94,8 +94,9 @@ namespace evranex.com.magic.view
                     return new GridLength(0);
                 else return nValue;
             }
-            // With no parent Grid, the column is 0 wide whether it is visible or not.
-            return new GridLength(0);    //We don't have a parent grid - just return 0, but this will also never occur
+            // XAML sets Width before the column is added to its Grid, so without a parent only
+            // Visible decides: a visible column keeps the incoming width.
+            return colDef.Visible ? nValue : new GridLength(0);
         }
     }
 }

@@ -85,6 +85,7 @@ namespace evranex.com.magic.view
                 Rect rect = new Rect(point, pointSize);
                 DynamicFilterPopUp.PlacementRectangle = rect;
                 setBindingToView(GrdViewItemsControl);
+                LblNoFilter.Content = Properties.Resources.NO_FILTER_AVAILABLE;
 
                 // This field is static, so the most recently loaded instance sets the scroll
                 // container for every ChildFilter.
@@ -103,7 +104,7 @@ namespace evranex.com.magic.view
         private void setBindingToView(ItemsControl objElement)
         {
             FiltersViewModel oFilters = MainViewModel.Instance.FiltersVM;
-            Binding objBinding = CommonUtil.GetBinding("Filters", oFilters, PropertyType.NotifyOneWay);
+            Binding objBinding = CommonUtil.GetBinding("Filters", oFilters, PropertyType.OBJECT);
             objElement.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, objBinding);
         }
 

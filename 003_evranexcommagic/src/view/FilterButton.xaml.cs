@@ -3,7 +3,6 @@
 
 using System;
 using System.Windows.Controls;
-using evranex.com.db;
 using evranex.com.interfaces;
 using System.Windows;
 using System.Windows.Controls.Primitives;

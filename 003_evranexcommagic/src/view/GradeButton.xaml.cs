@@ -8,7 +8,7 @@ namespace evranex.com.magic.view
     /// <summary>
     /// Interaction logic for GradeButton.xaml
     /// </summary>
-    public partial class GradeButton : UserControl, interfaces.IDisposableFilterButton
+    public partial class GradeButton : UserControl, evranex.com.interfaces.IDisposableFilterButton
     {
         public GradeButton()
         {

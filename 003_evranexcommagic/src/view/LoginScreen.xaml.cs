@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using evranex.domain.vo;
 using evranex.com.magic.config;
 using evranex.com.utils;
 using evranex.com.magic.vm;
@@ -41,9 +40,9 @@ namespace evranex.com.magic.view
                 InverseBoolToVisibilityConverter InverseboolConverterTextBox = new InverseBoolToVisibilityConverter();
                 InverseboolConverterTextBox.Value_False = Visibility.Collapsed;
 
-                WPRegisterNewUser.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowRegisterNewUser", boolConverter, ComponentVisibilityManager.Instance, PropertyType.OneWay));
-                WPForgotPassword.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowForgotPassword", boolConverter, ComponentVisibilityManager.Instance, PropertyType.OneWay));
-                CleverLogin.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("CleverLogInVisibility", boolConverter, ComponentVisibilityManager.Instance, PropertyType.OneWay));
+                WPRegisterNewUser.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowRegisterNewUser", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
+                WPForgotPassword.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowForgotPassword", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
+                CleverLogin.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("CleverLogInVisibility", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
 
                 BitmapImage bi = new BitmapImage();
 
@@ -110,6 +109,14 @@ namespace evranex.com.magic.view
             if(e.FocusedProperty=="Password")
             {
                 txtPwd.Focus();
+            }
+            else if (e.FocusedProperty == "UserName")
+            {
+                txtUsername.Focus();
+            }
+            else if (e.FocusedProperty == "UserNameEmailId")
+            {
+                TxtUsernameEmailId.Focus();
             }
         }
 

@@ -1,4 +1,3 @@
-using evranex.com.magic.components;
 using evranex.com.magic.converter;
 using evranex.com.magic.vm;
 using evranex.com.utils;

@@ -22,17 +22,17 @@ namespace evranex.com.magic.view
 
         void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // DataContext must be a NotificationItemsVM. All bindings are OneTime, so later
-            // changes in the view model are not shown.
+            // DataContext must be a NotificationItemsVM; the detail fields follow its changes.
             NotificationItemsVM viewModel = (NotificationItemsVM)this.DataContext;
-            txtTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("NotificationSectionTitle", viewModel, PropertyType.OneTime));
-            txtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Message", viewModel, PropertyType.OneTime));
-            txtDiscription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("NotificationSectionDescription", viewModel, PropertyType.OneTime));
-            txtEntityTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("EntitySectionTitle", viewModel, PropertyType.OneTime));
+            txtTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("NotificationSectionTitle", viewModel, PropertyType.STRING));
+            txtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Message", viewModel, PropertyType.STRING));
+            txtDiscription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("NotificationSectionDescription", viewModel, PropertyType.STRING));
+            txtEntityTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("EntitySectionTitle", viewModel, PropertyType.STRING));
             // This handler removes itself after its first call, so the 18-pixel cap is checked on
             // the first size change only.
             txtEntityTitle.SizeChanged += new SizeChangedEventHandler(txtEntityTitle_SizeChanged);
-            txtEntityDescription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("EntitySectionDescription", viewModel, PropertyType.OneTime));
+            txtEntityDescription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("EntitySectionDescription", viewModel, PropertyType.STRING));
+            txtEntityDescription.SizeChanged += new SizeChangedEventHandler(txtEntityDescription_SizeChanged);
         }
 
         private void Action_Click(object sender, RoutedEventArgs e)

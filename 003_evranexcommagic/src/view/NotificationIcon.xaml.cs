@@ -36,9 +36,9 @@ namespace evranex.com.magic.view
 
                 // Bindings are built from DataContext as it is at load time, so DataContext must
                 // already be set.
-                this.lblUnreadCount.SetBinding(Label.ContentProperty, CommonUtil.GetBinding("UnreadNoificationsToDisplay", null, this.DataContext, enums.PropertyType.METHOD));
-                this.lblUnreadCount.SetBinding(Label.VisibilityProperty, CommonUtil.GetBinding("UnreadNotifications", intValueToVisibilityConverter, this.DataContext, enums.PropertyType.PROPERTY));
-                this.imgNotificationIcon.SetBinding(Image.SourceProperty, CommonUtil.GetBinding("UnreadNotifications", converterInstance, this.DataContext, enums.PropertyType.FIELD));
+                this.lblUnreadCount.SetBinding(Label.ContentProperty, CommonUtil.GetBinding("UnreadNoificationsToDisplay", null, this.DataContext, enums.PropertyType.STRING));
+                this.lblUnreadCount.SetBinding(Label.VisibilityProperty, CommonUtil.GetBinding("UnreadNotifications", intValueToVisibilityConverter, this.DataContext, enums.PropertyType.VISIBILITY));
+                this.imgNotificationIcon.SetBinding(Image.SourceProperty, CommonUtil.GetBinding("UnreadNotifications", converterInstance, this.DataContext, enums.PropertyType.OBJECT));
 
             }
             catch (Exception)

@@ -1,6 +1,5 @@
 namespace evranex.com.magic.view {
     using evranex.com.magic.enums;
-    using evranex.com.magic.widgets;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -126,14 +125,14 @@ namespace evranex.com.magic.view {
 
             // These size handlers run once and clamp height on the first size change.
             this.txtTitle.SizeChanged += this.txtTitle_SizeChanged;
-            this.txtTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Title", objData, PropertyType.ONE_WAY));
+            this.txtTitle.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Title", objData, PropertyType.STRING));
             if (string.IsNullOrEmpty(txtTitle.Text)) {
                 this.txtTitle.Visibility = Visibility.Collapsed;
             }
 
             this.txtDescription.SizeChanged += this.txtDescription_SizeChanged;
-            this.txtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Message", objData, PropertyType.ONE_WAY));
-            this.txtDescription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Description", objData, PropertyType.ONE_WAY));
+            this.txtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Message", objData, PropertyType.STRING));
+            this.txtDescription.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("Description", objData, PropertyType.STRING));
 
 
             NotificationItemVM objNotificationItemVM = (NotificationItemVM)this.DataContext;

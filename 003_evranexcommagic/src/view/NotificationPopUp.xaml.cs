@@ -24,6 +24,15 @@ namespace evranex.com.magic.view
         public NotificationPopUp() 
         {
             InitializeComponent();
+            TxtNoNotifications.Text = evranex.Properties.Resources.NO_NOTIFICATION_MSG;
+        }
+
+        /// <summary>
+        /// Back from a notification's detail to the list.
+        /// </summary>
+        private void BtnBack_Click(object sender, RoutedEventArgs e)
+        {
+            NotificationItemsVM.Instance.NotificationDetailedViewVisibility = false;
         }
 
         private void OnActionTriggered(object sender, EventArgs e)

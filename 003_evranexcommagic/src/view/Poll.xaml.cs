@@ -27,16 +27,17 @@ namespace evranex.com.magic.view
             // The chart's DataContext is the view model's PollValues collection itself, not the
             // view model.
             MyPie.DataContext = _objPollVM.PollValues;
+            SubmitPoll.Content = evranex.Properties.Resources.SUBMIT_BUTTON_TEXT;
             
             var pollInfoConverter = this.Resources["PollInfoConverter"] as PollInfoConverter;
-            YesPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("YesPercent", pollInfoConverter, _objPollVM, PropertyType.ViewModelProperty));
-            NoPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("NoPercent", pollInfoConverter, _objPollVM, PropertyType.ViewModelProperty));
+            YesPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("YesPercent", pollInfoConverter, _objPollVM, PropertyType.STRING));
+            NoPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("NoPercent", pollInfoConverter, _objPollVM, PropertyType.STRING));
             var visibilityConverter = new BoolToVisibilityConverter();
             new InverseBoolToVisibilityConverter();
-            GrdPollErrorMsg.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollErrorMsgVisibility", visibilityConverter, _objPollVM, PropertyType.ValueConverterProperty));
-            GrdPoll.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollVisibility", visibilityConverter, _objPollVM, PropertyType.ValueConverterProperty));
-            PieChart.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollAttempted", visibilityConverter, _objPollVM, PropertyType.ValueConverterProperty));
-            GridSubmitPoll.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollQuestionVisibility", visibilityConverter, _objPollVM, PropertyType.ValueConverterProperty));
+            GrdPollErrorMsg.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollErrorMsgVisibility", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
+            GrdPoll.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollVisibility", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
+            PieChart.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollAttempted", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
+            GridSubmitPoll.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollQuestionVisibility", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
 
             // ResetPollSelection is static, so it would keep this control reachable; it is removed
             // again in UserControl_Unloaded.

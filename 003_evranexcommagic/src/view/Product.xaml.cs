@@ -12,7 +12,6 @@ using evranex.com.magic.vm;
 using evranex.com.utils;
 using System.Windows.Forms;
 using evranex.com.magic.converter;
-using evranex.com.magic.service;
 
 namespace evranex.com.magic.view
 {
@@ -114,17 +113,17 @@ namespace evranex.com.magic.view
                 // stays collapsed.
                 switch (LoginVM.Instance.UserInfo.Type)
                 {
-                    case UserType.Admin:
+                    case UserType.SCHOOL_ADMIN:
                         ProductMenuToggleButton.Visibility = Visibility.Collapsed;
                         BtnInkPad.Visibility = (ComponentVisibilityManager.Instance.InkPadButtonVisible) ? Visibility.Visible : Visibility.Hidden;
-                        ProductMenuToggleButton.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ProductMenuVisibility", objBoolToVisibilityConverter, objProductViewModel)); break;
+                        ProductMenuToggleButton.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ProductMenuVisibility", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY)); break;
 
-                    case UserType.Publisher:
+                    case UserType.PUBLISHER:
                         BtnInkPad.Visibility = Visibility.Hidden;
                         ProductMenuToggleButton.Visibility = Visibility.Collapsed; break;
                     default:
                         BtnInkPad.Visibility = Visibility.Hidden;
-                        ProductMenuToggleButton.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ProductMenuVisibility", objBoolToVisibilityConverter, objProductViewModel)); break;
+                        ProductMenuToggleButton.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ProductMenuVisibility", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY)); break;
                 }
 
                 Clickable.StylusDown += Clickable_StylusDown;
@@ -151,7 +150,7 @@ namespace evranex.com.magic.view
                 ImgGridThumbNailUndownloaded.Source = Resources["UndownloadedProduct"] as BitmapImage;
                 ImgGridThumbNailUndownloaded.Height = height;
                 ImgGridThumbNailUndownloaded.Width = width;
-                ImgGridThumbNailUndownloaded.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", converterProductDownloaded, objProductViewModel));
+                ImgGridThumbNailUndownloaded.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", converterProductDownloaded, objProductViewModel, PropertyType.VISIBILITY));
 
                 ForceUpdateVisibilityConverter objForceUpdateVisibilityConverter = new ForceUpdateVisibilityConverter();
                 objForceUpdateVisibilityConverter.SetValues("-1", true);
@@ -161,14 +160,19 @@ namespace evranex.com.magic.view
                 // OnForceUpdateValueChanged later sets ForceUpdate to false through this field;
                 // the value copied above is only the state at load time.
                 _objForceUpdateVisibilityConverter = objForceUpdateVisibilityConverter;
+                // The forced-update overlay shows on a downloaded product that must be updated;
+                // the optional one while OptionalUpdate is set.
+                GrdForceUpdate.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", objForceUpdateVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
+                GrdOptionalUpdate.SetBinding(VisibilityProperty, CommonUtil.GetBinding("OptionalUpdate", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
+                BtnOptionalUpdate.Content = Properties.Resources.UPDATE_CONTENT_TEXT;
 
-                LblDownload.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", converterProductDownloaded, objProductViewModel));
+                LblDownload.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", converterProductDownloaded, objProductViewModel, PropertyType.VISIBILITY));
 
                 //Progress bar is visible while the product is downloading
-                pbDownloadGrid.SetBinding(VisibilityProperty, CommonUtil.GetBinding("IsDownloading", objBoolToVisibilityConverter, objProductViewModel));
+                pbDownloadGrid.SetBinding(VisibilityProperty, CommonUtil.GetBinding("IsDownloading", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
 
                 //DownloadProgress value depend on the progress of the file downloading
-                pbDownloadGrid.SetBinding(RangeBase.ValueProperty, CommonUtil.GetBinding("DownloadedPercentage", objProductViewModel));
+                pbDownloadGrid.SetBinding(RangeBase.ValueProperty, CommonUtil.GetBinding("DownloadedPercentage", objProductViewModel, PropertyType.DOUBLE));
 
                 ImgGridThumbNailDownloading.Source = Resources["DownloadingProduct"] as BitmapImage;
                 ImgGridThumbNailDownloading.Height = height;
@@ -176,10 +180,10 @@ namespace evranex.com.magic.view
                 // Configures the instance from this control's Resources, separate from
                 // converterProductDownloaded, so the two overlays can use different settings.
                 objIntValueToVisibilityConverter.SetValues("-1,100", false);
-                ImgGridThumbNailDownloading.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", objIntValueToVisibilityConverter, objProductViewModel));
+                ImgGridThumbNailDownloading.SetBinding(VisibilityProperty, CommonUtil.GetBinding("DownloadedPercentage", objIntValueToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
 
                 ImgGridThumbNailSelect.Source = Resources["SelectDownloadedProduct"] as BitmapImage;
-                ImgGridThumbNailSelect.SetBinding(VisibilityProperty, CommonUtil.GetBinding("Selected", objBoolToVisibilityConverter, objProductViewModel));
+                ImgGridThumbNailSelect.SetBinding(VisibilityProperty, CommonUtil.GetBinding("Selected", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
 
                 // Subscribe before setting Text so the first size change from the title is seen;
                 // the handler then unsubscribes itself.
@@ -206,8 +210,8 @@ namespace evranex.com.magic.view
                 lblDownloadGrid.Width = width;
 
                 // Hides the download info label while the product is downloading.
-                lblDownloadGrid.SetBinding(VisibilityProperty, CommonUtil.GetBinding("IsDownloading", objInverseBoolToVisibilityConverter, objProductViewModel));
-                lblDownloadGrid.SetBinding(ContentProperty, CommonUtil.GetMultiBinding(objPropertyValues, Resources["DownloadInfoConverter"] as DownloadInfoConverter, objProductViewModel, PropertyType.MemberField));
+                lblDownloadGrid.SetBinding(VisibilityProperty, CommonUtil.GetBinding("IsDownloading", objInverseBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
+                lblDownloadGrid.SetBinding(ContentProperty, CommonUtil.GetMultiBinding(objPropertyValues, Resources["DownloadInfoConverter"] as DownloadInfoConverter, objProductViewModel, PropertyType.STRING));
 
                 ImgGridThumbNail.Width = 136;
                 ImgGridThumbNail.Height = 176;
@@ -217,7 +221,7 @@ namespace evranex.com.magic.view
                 // in the catch below.
                 ImgGridThumbNail.Source = new BitmapImage(new Uri(Config.GridThumbnailPath + objProductViewModel.ID + CommonUtil.ConcatenateString(".", "png"), UriKind.Absolute));
 
-                viewAnimation.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ShowAnimation", objBoolToVisibilityConverter, objProductViewModel));
+                viewAnimation.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ShowAnimation", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
 
                 ProductMenuControl.ProductMenuPopup.Closed += ProductMenuPopup_Closed;
                 ProductMenuToggleButton.StylusUp += ProductMenuToggleButton_StylusUp;
@@ -280,9 +284,9 @@ namespace evranex.com.magic.view
         #endregion
 
         /// <summary>
-        /// Does nothing while archiving. In ADDING mode it selects the product without asking;
+        /// Does nothing while archiving. In SELECT mode it selects the product without asking;
         /// otherwise, when not animating, Yes hides the overlay and upgrades (offline shows a
-        /// message instead) and No opens the product. Animating outside ADDING does nothing.
+        /// message instead) and No opens the product. Animating outside SELECT does nothing.
         /// </summary>
         private void OptionalUpdate()
         {
@@ -308,7 +312,7 @@ namespace evranex.com.magic.view
             Action actProductDetails = () => objProductViewModel.SelectProduct.Execute(null);
 
             if (objProductViewModel.ShowAnimation == false
-                && ProductsViewModel.Instance.Mode != ProductMode.ADDING)
+                && ProductsViewModel.Instance.Mode != ProductMode.SELECT)
             {
                 // Captions apply only to message boxes shown while registered, so set them,
                 // register, show, then unregister to keep other dialogs standard.
@@ -318,7 +322,7 @@ namespace evranex.com.magic.view
                 CommonUtil.ShowMessage(Properties.Resources.OPTIONAL_UPDATE_CONTENT_MSG, MessageBoxButton.YesNo, actUpdateProduct, actProductDetails);
                 MessageBoxManager.Unregister();
             }
-            else if (ProductsViewModel.Instance.Mode == ProductMode.ADDING)
+            else if (ProductsViewModel.Instance.Mode == ProductMode.SELECT)
             {
                 objProductViewModel.SelectProduct.Execute(null);
             }
@@ -352,7 +356,7 @@ namespace evranex.com.magic.view
             };
 
             if (objProductViewModel.ShowAnimation == false
-                && ProductsViewModel.Instance.Mode != ProductMode.ADDING)
+                && ProductsViewModel.Instance.Mode != ProductMode.SELECT)
             {
                 // Only the OK caption is replaced; Cancel keeps its standard text.
                 MessageBoxManager.OK = Properties.Resources.UPDATE_CONTENT_TEXT;
@@ -360,7 +364,7 @@ namespace evranex.com.magic.view
                 CommonUtil.ShowMessage(Properties.Resources.OPTIONAL_UPDATE_CONTENT_MSG, MessageBoxButton.OKCancel, actUpdateProduct, null);
                 MessageBoxManager.Unregister();
             }
-            else if (ProductsViewModel.Instance.Mode == ProductMode.ADDING)
+            else if (ProductsViewModel.Instance.Mode == ProductMode.SELECT)
             {
                 objProductViewModel.SelectProduct.Execute(null);
             }
@@ -414,6 +418,8 @@ namespace evranex.com.magic.view
             BindingOperations.ClearAllBindings(ImgGridThumbNailDownloading);
             BindingOperations.ClearAllBindings(ImgGridThumbNailUndownloaded);
             BindingOperations.ClearAllBindings(viewAnimation);
+            BindingOperations.ClearAllBindings(GrdForceUpdate);
+            BindingOperations.ClearAllBindings(GrdOptionalUpdate);
             BindingOperations.ClearAllBindings(this);
 
             Clickable.StylusDown -= Clickable_StylusDown;

@@ -23,6 +23,7 @@ namespace evranex.com.magic.view
         #region functions
         private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            TxtArchive.Text = evranex.Properties.Resources.ARCHIVE_TEXT;
         }
 
         private void ArchiveProduct(object sender, MouseButtonEventArgs e)

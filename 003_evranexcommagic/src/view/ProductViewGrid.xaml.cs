@@ -50,7 +50,7 @@ namespace evranex.com.magic.view
                 LoadProduct();
             }
 
-            this.SetBinding(VisibilityProperty, CommonUtil.GetBinding("Visible", _objProductVM, PropertyType.TwoWay));
+            this.SetBinding(VisibilityProperty, CommonUtil.GetBinding("Visible", _objProductVM, PropertyType.VISIBILITY));
         }
         #endregion
 

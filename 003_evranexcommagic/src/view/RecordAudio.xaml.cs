@@ -62,19 +62,19 @@ namespace evranex.com.magic.view
             Binding objRecordGridVisibility = CommonUtil.GetBinding("RecordAudioGridVisibility"
                                                                   , objBoolToVisibility
                                                                   , _objRecordAudioVM
-                                                                  , PropertyType.Normal);
+                                                                  , PropertyType.VISIBILITY);
             RecordGrid.SetBinding(Grid.VisibilityProperty, objRecordGridVisibility);
 
             Binding objPlayAudioGridVisibility = CommonUtil.GetBinding("PlayAudioGridVisibility"
                                                                   , objBoolToVisibility
                                                                   , _objRecordAudioVM
-                                                                  , PropertyType.Normal);
+                                                                  , PropertyType.VISIBILITY);
             PlayGrid.SetBinding(Grid.VisibilityProperty, objPlayAudioGridVisibility);
 
             Binding objPlayAudioVisibility = CommonUtil.GetBinding("PlayAudioVisibility"
                                                                   , objBoolToVisibility
                                                                   , _objRecordAudioVM
-                                                                  , PropertyType.Normal);
+                                                                  , PropertyType.VISIBILITY);
             Play.SetBinding(Button.VisibilityProperty, objPlayAudioVisibility);
             // The XAML gives Play no content, so its label comes only from this resource string.
             Play.Content = evranex.Properties.Resources.RECORDER_PLAY;
@@ -82,7 +82,7 @@ namespace evranex.com.magic.view
             Binding objReplayAudioVisibility = CommonUtil.GetBinding("ReplayAudioVisibility"
                                                                   , objBoolToVisibility
                                                                   , _objRecordAudioVM
-                                                                  , PropertyType.Normal);
+                                                                  , PropertyType.VISIBILITY);
             Replay.SetBinding(Button.VisibilityProperty, objReplayAudioVisibility);
 
             // One Binding object serves both Attach and RecordAgain, so those two buttons are
@@ -90,9 +90,15 @@ namespace evranex.com.magic.view
             Binding objAttachAudioEnability = CommonUtil.GetBinding("AttachAudioEnability"
                                                                   , null
                                                                   , _objRecordAudioVM
-                                                                  , PropertyType.Mixed);
+                                                                  , PropertyType.BOOL);
             Attach.SetBinding(Button.IsEnabledProperty, objAttachAudioEnability);
             RecordAgain.SetBinding(Button.IsEnabledProperty, objAttachAudioEnability);
+
+            // The recording time, counted in half seconds, shown as hh : mm : ss.
+            Duration.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("TimeElapsedInRecording"
+                                                                  , new AudioRecordingTimeConverter()
+                                                                  , _objRecordAudioVM
+                                                                  , PropertyType.STRING));
         }
         #endregion UserControl_Loaded
 

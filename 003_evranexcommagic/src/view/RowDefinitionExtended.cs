@@ -78,9 +78,9 @@ namespace evranex.com.magic.view
                     return new GridLength(0);
                 return nValue;
             }
-            // Until the row belongs to a Grid, its height is coerced to zero whatever Visible
-            // says.
-            return new GridLength(0);
+            // XAML sets Height before the row is added to its Grid, so without a parent only
+            // Visible decides: a visible row keeps the incoming height.
+            return objRowDef.Visible ? nValue : new GridLength(0);
         }
     }
 }

@@ -62,16 +62,16 @@ namespace evranex.com.magic.view
             }
             txtDashboardTitle.Text = global::evranex.Properties.Resources.DASHBOARD_ICON_TEXT;
             txtLibraryTitle.Text = global::evranex.Properties.Resources.LIBRARY_ICON_TEXT;
+            txtBranding.Text = Config.ApplicationName;
 
         }
 
         private void OnLoginSuccess(object sender, EventArgs e)
         {
-            // Any user type other than STUDENT or ANONYMOUS, GUEST included, gets the teacher view
-            // and header.
+            // Any user type other than LEARNER or ANONYMOUS gets the teacher view and header.
             switch (MainViewModel.Instance.LoginManager.UserInfo.Type)
             {
-                case UserType.STUDENT:
+                case UserType.LEARNER:
 
                     AddPrimaryView(new StudentView(), MainViewModel.Instance);
                     AddHeaderControl(new LearnerHeaderPanel(), MainViewModel.Instance);
@@ -192,8 +192,8 @@ namespace evranex.com.magic.view
                 }
             }
 
-            // Guests never return to the shelf from here, though the steps above still run.
-            if (LoginVM.Instance.UserInfo.Type != UserType.GUEST)
+            // Anonymous (guest) users never return to the shelf from here, though the steps above still run.
+            if (LoginVM.Instance.UserInfo.Type != UserType.ANONYMOUS)
                 ComponentViewManager.ShowComponent(Component.SHELF);
         }
 

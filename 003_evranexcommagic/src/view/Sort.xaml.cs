@@ -1,4 +1,5 @@
 using evranex.com.magic.config;
+using evranex.com.magic.vm;
 using System.Windows;
 namespace evranex.com.magic.view
 {
@@ -28,6 +29,7 @@ namespace evranex.com.magic.view
             // popup below the control, ending at its left edge.
             Rect rect = new Rect(offset, point);
             SortPopup.PlacementRectangle = rect;
+            NotificationsItemsControl.ItemsSource = SortingVM.Instance.Items;
         }
 
         public void ShowSortPopUp()

@@ -68,9 +68,9 @@ namespace evranex.com.magic.view
         /// </summary>
         private void SetBindings()
         {
-            MessagePopUp.SetBinding(Grid.VisibilityProperty, CommonUtil.GetBinding("DisplaySplashScreenMessagePopup", new BoolToVisibilityConverter(), MainViewModel.Instance.PopupManager, enums.PropertyType.PROPERTY));
-            pbReaderDownloadSatus.SetBinding(System.Windows.Controls.ProgressBar.ValueProperty, CommonUtil.GetBinding("SplashScreenProgressBarValue", MainViewModel.Instance.PopupManager, enums.PropertyType.VALUE));
-            TxtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("SplashScreenPopupMessage", MainViewModel.Instance.PopupManager, enums.PropertyType.METHOD));
+            MessagePopUp.SetBinding(Grid.VisibilityProperty, CommonUtil.GetBinding("DisplaySplashScreenMessagePopup", new BoolToVisibilityConverter(), MainViewModel.Instance.PopupManager, enums.PropertyType.VISIBILITY));
+            pbReaderDownloadSatus.SetBinding(System.Windows.Controls.ProgressBar.ValueProperty, CommonUtil.GetBinding("SplashScreenProgressBarValue", MainViewModel.Instance.PopupManager, enums.PropertyType.DOUBLE));
+            TxtMessage.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("SplashScreenPopupMessage", MainViewModel.Instance.PopupManager, enums.PropertyType.STRING));
         }
 
         private void SplashScreen_Closing(object sender, CancelEventArgs e)

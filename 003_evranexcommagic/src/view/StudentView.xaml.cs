@@ -19,7 +19,7 @@ namespace evranex.com.magic.view
             InitializeComponent();
             // The poll panel follows ComponentVisibilityManager's PollVisibility flag. False maps
             // to Hidden, which is the converter's default.
-            PollView.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollVisibility", new BoolToVisibilityConverter(), ComponentVisibilityManager.Instance, PropertyType.UI));
+            PollView.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollVisibility", new BoolToVisibilityConverter(), ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)

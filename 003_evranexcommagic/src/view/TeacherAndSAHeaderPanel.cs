@@ -21,7 +21,7 @@ namespace evranex.com.magic.view
             syncVisibilityOfComponent.Value_False = Visibility.Collapsed;
 
             // Tracks SyncVisibility on the shared ComponentVisibilityManager instance.
-            SyncGrid.SetBinding(Grid.VisibilityProperty, CommonUtil.GetBinding("SyncVisibility", syncVisibilityOfComponent, ComponentVisibilityManager.Instance, PropertyType.Visibility));
+            SyncGrid.SetBinding(Grid.VisibilityProperty, CommonUtil.GetBinding("SyncVisibility", syncVisibilityOfComponent, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
 
             // Static event. It is removed on Unloaded so it does not keep this panel alive.
             ComponentViewManager.ShowComponentEvent += OnShowComponentEvent;
@@ -34,11 +34,11 @@ namespace evranex.com.magic.view
         /// <param name="e"></param>
         private void OnShowComponentEvent(object sender, ShowComponentEventArgs e)
         {
-            if (e.Type == Component.HeaderPanel)
+            if (e.Type == Component.SHELF)
             {
                 // The role is compared by enum name against the string from login. It must be
-                // Teacher or SchoolAdmin, and the config switch must also allow the button.
-                ComponentVisibilityManager.Instance.AdminButtonVisible = (LoginVM.Instance.UserTypeInJSON == UserType.Teacher.ToString() || LoginVM.Instance.UserTypeInJSON == UserType.SchoolAdmin.ToString()) && Config.AdminButtonVisible;
+                // TEACHER or SCHOOL_ADMIN, and the config switch must also allow the button.
+                ComponentVisibilityManager.Instance.AdminButtonVisible = (LoginVM.Instance.UserTypeInJSON == UserType.TEACHER.ToString() || LoginVM.Instance.UserTypeInJSON == UserType.SCHOOL_ADMIN.ToString()) && Config.AdminButtonVisible;
 
                 return;
             }

@@ -74,7 +74,7 @@ namespace evranex.com.magic.view
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            BindingBase oBinding = CommonUtil.GetBinding("FirstName", LoginVM.Instance.UserInfo, PropertyType.ONEWAY);
+            BindingBase oBinding = CommonUtil.GetBinding("FirstName", LoginVM.Instance.UserInfo, PropertyType.STRING);
             // StringFormat must be set before SetBinding, because a binding in use can no longer
             // be changed. Braces inside HELLO_TEXT would be read as format items.
             oBinding.StringFormat = Properties.Resources.HELLO_TEXT + " {0}";

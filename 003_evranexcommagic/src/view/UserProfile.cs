@@ -147,6 +147,8 @@ namespace evranex.com.magic.view
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             WebCamManager.Instance.PropertyChanged += Instance_PropertyChanged;
+            UserName.SetBinding(TextBlock.TextProperty, CommonUtil.GetBinding("FirstName", LoginVM.Instance.UserInfo, PropertyType.STRING));
+            LoadProfileImage();
         }
 
         /// <summary>

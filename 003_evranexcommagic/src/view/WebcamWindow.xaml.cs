@@ -197,7 +197,7 @@ namespace evranex.com.magic.view
                 int iWidth = (int)this.WebcamCtrl.Width - 5;
                 int iHeight = (int)this.WebcamCtrl.Height;
 
-                System.Drawing.Imaging.ImageFormat imageFormat = System.Drawing.Imaging.ImageFormat.Jpeg;
+                System.Drawing.Imaging.ImageFormat imageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 string path = Config.UserProfileImage + @"\UserProfileImage" + CommonUtil.ConcatenateString(".", "png");
                 var parent = VisualTreeHelper.GetParent(this.WebcamCtrl) as UIElement;
                 Point currentTransform = WebcamCtrl.TranslatePoint(new Point(0, 0), parent);

@@ -5,7 +5,6 @@ using evranex.com.magic.enums;
 using evranex.com.magic.vm;
 using evranex.com.utils;
 
-using evranex.com.magic.grid.support;
 
 namespace evranex.com.magic.view
 {
@@ -61,17 +60,17 @@ namespace evranex.com.magic.view
 				converter.Value_True = System.Windows.Visibility.Visible;
 
 				evranex.com.magic.converter.InverseBoolToVisibilityConverter converterInverse = new evranex.com.magic.converter.InverseBoolToVisibilityConverter();
-				converter.Value_False = System.Windows.Visibility.Collapsed;
-				converter.Value_True = System.Windows.Visibility.Visible;
+				converterInverse.Value_False = System.Windows.Visibility.Collapsed;
+				converterInverse.Value_True = System.Windows.Visibility.Visible;
 
 				// Both buttons are bound to the same flag, and select-all goes through the inverse
 				// converter.
-				BtnSelectAllFilter.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("DeselectAllFilterVisibility", converterInverse, _objFilterViewModel, PropertyType.Normal));
-				BtnDeselectAllFilter.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("DeselectAllFilterVisibility", converter, _objFilterViewModel, PropertyType.Normal));
+				BtnSelectAllFilter.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("DeselectAllFilterVisibility", converterInverse, _objFilterViewModel, PropertyType.VISIBILITY));
+				BtnDeselectAllFilter.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("DeselectAllFilterVisibility", converter, _objFilterViewModel, PropertyType.VISIBILITY));
 
-				LblFilterTitle.SetBinding(Label.ContentProperty, CommonUtil.GetBinding("FilterBy", null, _objFilterViewModel, PropertyType.Binding));
-				BtnSelectAllFilter.SetBinding(Button.ContentProperty, CommonUtil.GetBinding("SelectAllFilterType", null, _objFilterViewModel, PropertyType.Binding));
-				BtnDeselectAllFilter.SetBinding(Button.ContentProperty, CommonUtil.GetBinding("DeselectAllFilterType", null, _objFilterViewModel, PropertyType.Binding));
+				LblFilterTitle.SetBinding(Label.ContentProperty, CommonUtil.GetBinding("FilterBy", null, _objFilterViewModel, PropertyType.STRING));
+				BtnSelectAllFilter.SetBinding(Button.ContentProperty, CommonUtil.GetBinding("SelectAllFilterType", null, _objFilterViewModel, PropertyType.STRING));
+				BtnDeselectAllFilter.SetBinding(Button.ContentProperty, CommonUtil.GetBinding("DeselectAllFilterType", null, _objFilterViewModel, PropertyType.STRING));
 
 				DynamicFilter.Dispose += Dispose;
 				setBindingToView(FilterButtonItemsControl);
@@ -87,8 +86,10 @@ namespace evranex.com.magic.view
 			// With 3 groups, panels take 0, 1 and 2, and a fourth fails the check above because 3
 			// > 3 is false.
 			FilterViewModel objFilterView = MainViewModel.Instance.FiltersVM.Filters[iIndex++];
+			if (objFilterView.ID != null && objFilterView.ID.ToLower().Contains("grade"))
+				objElement.ItemTemplate = (System.Windows.DataTemplate)Resources["GradeButtonTemplate"];
 
-			System.Windows.Data.Binding objBindingView = CommonUtil.GetBinding("FilterButtons", objFilterView, PropertyType.Collection);
+			System.Windows.Data.Binding objBindingView = CommonUtil.GetBinding("FilterButtons", objFilterView, PropertyType.OBJECT);
 
 			objElement.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, objBindingView);
 
@@ -118,8 +119,6 @@ namespace evranex.com.magic.view
 
 			if (DisposeFilterButtons != null)
 				DisposeFilterButtons(this, new EventArgs());
-
-			((IDisposable)FilterButtonItemsControl).Dispose();
 		}
 	}
 }

@@ -8,12 +8,9 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using evranex.com.magic.view;
-using evranex.com.magic.view.customui.button;
 using evranex.com.magic.enums;
-using evranex.com.magic.view.dialog;
 using System.Windows;
 using System.Windows.Controls.DataVisualization.Charting;
-using evranex.com.magic.view.charts;
 using System.Windows.Input;
 using System.Windows.Data;
 using evranex.com.magic.converter;
@@ -85,21 +82,24 @@ namespace evranex.com.magic.view
 
 				BoolToVisibilityConverter visibilityConverter = new BoolToVisibilityConverter();
 				visibilityConverter.Value_False = System.Windows.Visibility.Collapsed;
-				// ORGANIZATION hides both Settings and Sort. CHILD hides Settings and binds Sort
+				// The filter and settings buttons follow their ComponentVisibilityManager flags.
+				FilterToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("FilterVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
+				SettingToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("SettingVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
+				// PUBLISHER hides both Settings and Sort. LEARNER hides Settings and binds Sort
 				// to SortingVisibility. Every other type keeps Settings and binds Sort the same
 				// way.
 				switch (LoginVM.Instance.UserInfo.Type)
 				{
-					case UserType.ORGANIZATION:
+					case UserType.PUBLISHER:
 						SettingToggleButton.Visibility = System.Windows.Visibility.Collapsed;
 						SortToggleButton.Visibility = System.Windows.Visibility.Collapsed;
 						break;
-					case UserType.CHILD:
+					case UserType.LEARNER:
 						SettingToggleButton.Visibility = System.Windows.Visibility.Collapsed;
-						SortToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("SortingVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.GRAPH));
+						SortToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("SortingVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
 						break;
 					default:
-						SortToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("SortingVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.GRAPH));
+						SortToggleButton.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("SortingVisibility", visibilityConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
 						break;
 				}
 
@@ -152,7 +152,10 @@ namespace evranex.com.magic.view
 
 				// Static, so every ProductViewGrid shares this one scroll container.
 				ProductViewGrid.ParentScrollContainer = GridScrollViewer;
+				// Scrolling loads the tiles of the rows in view (ScrollProducts).
+				GridScrollViewer.ScrollChanged += new ScrollChangedEventHandler(GridScrollViewer_ScrollChanged);
 				MainViewModel.Instance.BaseUserManager.ProductsAdded += new EventHandler(BaseUserManager_ProductsAdded);
+				LblNoContent.Content = Properties.Resources.NO_CONTENT_AVAILABLE;
 			}
 			catch (Exception)
 			{ }
@@ -177,11 +180,9 @@ namespace evranex.com.magic.view
 			//Uses ChildFilter to set first epredicates(not end users)
 			if (MainViewModel.Instance.FiltersVM.Filters.Count <= iFilterVM)
 				return;
-			// The post-increment means that after this line iFilterVM holds the number of filters
-			// handled so far, this one included. The branches below test that count, not the index
-			// that was just read.
-			FilterViewModel objVm = MainViewModel.Instance.FiltersVM.Filters[iFilterVM++];
-			Binding objBinding = CommonUtil.GetBinding("FilterButtons", objVm, PropertyType.FILTER);
+			// The branches below test the index of this filter; it is counted after them.
+			FilterViewModel objVm = MainViewModel.Instance.FiltersVM.Filters[iFilterVM];
+			Binding objBinding = CommonUtil.GetBinding("FilterButtons", objVm, PropertyType.OBJECT);
 
 			if (iFilterVM == 0)
 			{
@@ -217,15 +218,16 @@ namespace evranex.com.magic.view
 			else if (iFilterVM == 14)
 				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
 			else if (iFilterVM == 15)
-				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+				ScrollableFilterItemsControl16.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
 			else if (iFilterVM == 16)
-				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+				ScrollableFilterItemsControl17.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
 			else if (iFilterVM == 17)
-				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+				ScrollableFilterItemsControl18.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
 			else if (iFilterVM == 18)
-				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+				ScrollableFilterItemsControl19.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
 			else if (iFilterVM == 19)
-				ScrollableFilterItemsControl15.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+				ScrollableFilterItemsControl20.SetBinding(ItemsControl.ItemsSourceProperty, objBinding);
+			iFilterVM++;
 
 			// Runs when the last filter has been bound. The filter scroller is shown 2 seconds
 			// later.
@@ -251,7 +253,7 @@ namespace evranex.com.magic.view
 		private void setBindingToView(ItemsControl objElement)
 		{
 			ProductsViewModel objVm = MainViewModel.Instance.ProductsVM;
-			objElement.SetBinding(ItemsControl.ItemsSourceProperty, CommonUtil.GetBinding("Products", objVm, PropertyType.FILTER));
+			objElement.SetBinding(ItemsControl.ItemsSourceProperty, CommonUtil.GetBinding("Products", objVm, PropertyType.OBJECT));
 		}
 
 		private void FilterToggleButton_Click(object sender, EventArgs e)
@@ -314,9 +316,9 @@ namespace evranex.com.magic.view
 			{
 				item.MinWidth = ProductViewGrid.MIN_WIDTH;
 			}
-			// For accounts that are not ORGANIZATION, the persistent-login flag is cleared after
+			// For accounts that are not PUBLISHER, the persistent-login flag is cleared after
 			// the first shelf layout.
-			if (!MainViewModel.Instance.LoginManager.UserInfo.Type.Equals(UserType.ORGANIZATION) && CommonUtil._bPersistentLogIn)
+			if (!MainViewModel.Instance.LoginManager.UserInfo.Type.Equals(UserType.PUBLISHER) && CommonUtil._bPersistentLogIn)
 			{
 				CommonUtil._bPersistentLogIn = false;
 			}

@@ -1,6 +1,5 @@
 using evranex.com.magic.config;
 using evranex.com.magic.enums;
-using evranex.com.magic.util;
 using evranex.com.magic.vm;
 using System;
 using System.Linq;
@@ -77,7 +76,7 @@ namespace evranex.com.magic.view
             ProductsViewModel viewModel = ProductsViewModel.Instance;
             bool bSelect = false;
 
-            if(viewModel.Mode == ProductMode.Select)
+            if(viewModel.Mode == ProductMode.SELECT)
             {
                bSelect = true;
             }
@@ -85,7 +84,7 @@ namespace evranex.com.magic.view
             SelectMultipleRow.Visible = !bSelect;
             SelectAllRow.Visible = bSelect;
             // Archive appears only in select mode, and never for anonymous users.
-            ArchiveRow.Visible = LoginVM.Instance.UserInfo.Type != UserType.Anon ? bSelect : false;
+            ArchiveRow.Visible = LoginVM.Instance.UserInfo.Type != UserType.ANONYMOUS ? bSelect : false;
             
             MoveToCollectionsRow.Visible = false;
             BackToSettingsRow.Visible = bSelect;
@@ -95,7 +94,7 @@ namespace evranex.com.magic.view
 
         void SetToSelectMode(object sender, MouseButtonEventArgs e)
         {
-            ClosePopup(ProductMode.Select, "ToggleButtonBackToSelect");            
+            ClosePopup(ProductMode.SELECT, "ToggleButtonBackToSelect");            
         }
 
         void RemoveSelectMode(object sender, MouseButtonEventArgs e)
@@ -149,7 +148,7 @@ namespace evranex.com.magic.view
         
         void ResetAndClosePopup()
         {
-            ClosePopup(ProductMode.Normal, "ToggleButtonSelect");
+            ClosePopup(ProductMode.DOWNLOAD_AND_LAUNCH, "ToggleButtonSelect");
             SetSelectDelectAllButtonState(false);
         }
 

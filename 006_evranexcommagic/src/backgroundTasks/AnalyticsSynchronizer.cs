@@ -116,6 +116,8 @@ namespace evranex.com.magic.backgroundTasks
                     WebResponse response = request.GetResponse();
                     StreamReader reqReader = new StreamReader(response.GetResponseStream());
                     string tcDataJSON = reqReader.ReadToEnd();
+                    // Closing the response hands its connection back for the next statement.
+                    response.Close();
             
                     this.OnResponseReceived(JsonConvert.DeserializeObject(tcDataJSON));
                 }

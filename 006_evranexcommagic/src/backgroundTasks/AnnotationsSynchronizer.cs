@@ -6,9 +6,6 @@ using evranex.com.magic.config;
 using evranex.com.magic.model;
 using System.Data.Linq;
 using System.Windows;
-using evranex.com.magic.widgets;
-using evranex.com.magic.objects;
-using evranex.com.magic.views;
 
 namespace evranex.com.magic.backgroundTasks
 {

@@ -9,7 +9,6 @@ namespace evranex.com.magic.backgroundTasks
     using System;
     using System.ComponentModel;
     using System.Threading;
-    using evranex.com.magic.model.events;
     using System.Windows;
 
     /// <summary>

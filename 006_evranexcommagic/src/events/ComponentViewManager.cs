@@ -5,7 +5,6 @@ using System;
 using evranex.com.magic.enums;
 using evranex.com.magic.config;
 using System.Windows;
-using evranex.com.magic.database;
 using System.Windows.Automation.Peers;
 
 #endregion
@@ -23,8 +22,8 @@ namespace evranex.com.magic.events
 
         public static void ShowComponent(Component Type)
         {
-            // Any single component turns off visibility syncing; ALL leaves it unchanged.
-            if (Type != Component.ALL)
+            // Any component but the shelf turns off visibility syncing; the shelf leaves it unchanged.
+            if (Type != Component.SHELF)
             {
                 ComponentVisibilityManager.Instance.SyncVisibility = false;
             }

@@ -50,9 +50,7 @@ namespace evranex.com.magic.vm
             set
             {
                 _bAccountVisibility = value;
-                // The change is raised under the name "PollVisibility", so bindings to
-                // AccountVisibility get no notice.
-                RaisePropertyChanged("PollVisibility");
+                RaisePropertyChanged("AccountVisibility");
             }
         }
 

@@ -67,7 +67,7 @@ namespace evranex.com.magic.vm {
         List<ProductViewModel> lstProd = new List<ProductViewModel>();
         lstProd.Add(objProduct);
         _objProductList = lstProd;
-        Action<bool, string> onArchiveComplete = (isProductValid) ? OnArchiveProductsComplete : null;
+        Action<bool, string> onArchiveComplete = (isProductValid) ? new Action<bool, string>(OnArchiveProductsComplete) : null;
         backgroundTasks.Archive.Instance.StartTask(lstProd, onArchiveComplete);
       }
       catch (Exception e) {
@@ -102,7 +102,7 @@ namespace evranex.com.magic.vm {
           _iProductCount = lstProducts.Count;
           PopupViewModel.Instance.PopupMessage = evranex.Properties.Resources.ARCHIVING_IN_PROGRESS;
           try {
-            backgroundTasks.Archive.Instance.StartTask(lstProducts, OnArchiveProductsComplete);
+            backgroundTasks.Archive.Instance.StartTask(lstProducts, new Action<bool, string>(OnArchiveProductsComplete));
           }
           catch (Exception e) {
             utils.HandleException.ExceptionLogging(config.Config.LogFile, "ArchiveProducts() " + e.Message, e.StackTrace,config.Config.WriteLog);

@@ -235,7 +235,7 @@ namespace evranex.com.magic.vm
             if (HeaderPanelVM.Instance.SyncFlag)
                 SortingVM.Instance.SetSorting(HeaderPanelVM.Instance.SelectedSortTypeOnSync, true);
             else
-                SortingVM.Instance.SetSorting(SortType.SORT_BY_SHELF, true);
+                SortingVM.Instance.SetSorting(SortType.PRODUCT_ORDER, true);
             DispatchProductsAddedEvent();
         }
 

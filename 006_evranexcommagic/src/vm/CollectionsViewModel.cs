@@ -530,7 +530,7 @@ namespace evranex.com.magic.vm
                     objFilter.DeselectAll.Execute(null);
                 }
 
-                ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.COLLECTION_CHANGED);
+                ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.COLELCTIONS);
             }
 
         }

@@ -5,11 +5,9 @@ using evranex.com.magic.vo;
 using evranex.com.magic.vo.backgroundTasks;
 using evranex.com.magic.events;
 using evranex.com.magic.model;
-using evranex.com.magic.viewManager;
 using evranex.com.magic.backgroundTasks;
 using evranex.com.magic.config;
 using evranex.com.utils;
-using evranex.com.usage.vo;
 
 namespace evranex.com.magic.vm
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using evranex.com.magic.click;
 using evranex.com.magic.commands;
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
@@ -310,7 +309,7 @@ namespace evranex.com.magic.vm
             
             // FilterList rewrites Visible on products, so the view is refreshed and any active
             // search is run again afterwards to narrow the new result.
-            ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.Filter);
+            ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.VIEW_FILTER);
             if (ProductsViewModel.Instance.SearchFilterApplied)
             {
                 ProductsViewModel.Instance.SearchClick.Execute(null);
@@ -327,7 +326,7 @@ namespace evranex.com.magic.vm
 
             FilterList();
 
-            ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.Filter);
+            ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.VIEW_FILTER);
             if (ProductsViewModel.Instance.SearchFilterApplied)
             {
                 ProductsViewModel.Instance.SearchClick.Execute(null);

@@ -59,7 +59,7 @@ namespace evranex.com.magic.vm
                 ServiceManager.Instance.Syncing = _bSync;
                 if (_bSync == false)
                 {
-                    SelectedSortTypeOnSync = SortType.Popular;
+                    SelectedSortTypeOnSync = SortType.PRODUCT_ORDER;
                 }
                 RaisePropertyChanged("SyncFlag");
             }
@@ -83,8 +83,8 @@ namespace evranex.com.magic.vm
                     {
                         // Set before any work so a second call made during this sync is ignored.
                         SyncFlag = true;
-                        // Defaults to Popular when no sort item is marked Selected.
-                        SelectedSortTypeOnSync = SortType.Popular;
+                        // Defaults to the shelf order when no sort item is marked Selected.
+                        SelectedSortTypeOnSync = SortType.PRODUCT_ORDER;
                         foreach (SortItemVM objSortItem in SortingVM.Instance.Items)
                         {
                             if (objSortItem.Selected)
@@ -106,7 +106,7 @@ namespace evranex.com.magic.vm
 
                         if (ProductsViewModel.Instance.IsAnyDownloadInProgress)
                         {
-                            ProductsViewModel.Instance.CancelAllDownloads(true);
+                            ProductsViewModel.Instance.CancelAllDownloads(false);
                         }
                         ProductsViewModel.Instance.Reset();
                         SecurityVM.Instance.GetMasterKey();

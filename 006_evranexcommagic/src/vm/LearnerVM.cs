@@ -9,10 +9,8 @@ using MvvmFoundation.Wpf;
 
 using Newtonsoft.Json;
 
-using com.magic.configurations;
 using evranex.com.magic.config;
 using evranex.com.magic.events;
-using evranex.com.magic.helpers;
 using evranex.com.magic.model;
 using evranex.com.magic.vm.Analytics;
 using evranex.com.magic.vm.assignments;

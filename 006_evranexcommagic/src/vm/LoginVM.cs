@@ -509,7 +509,7 @@ namespace evranex.com.magic.vm
             try
             {
                 int c;
-                int.TryParse(e.Response.code.ToString(), out c);
+                int.TryParse(((dynamic)e.Response).code.ToString(), out c);
                 switch (c)
                 {
                     case (int)ServerResponse.Success:
@@ -544,7 +544,7 @@ namespace evranex.com.magic.vm
             try
             {
                 int c;
-                int.TryParse(e.Response.userTypeUrlLinkSrvRes.code.ToString(), out c);
+                int.TryParse(((dynamic)e.Response).userTypeUrlLinkSrvRes.code.ToString(), out c);
                 switch (c)
                 {
                     case (int)ServerResponse.Success:
@@ -702,12 +702,12 @@ namespace evranex.com.magic.vm
                 case "LEARNER":
                 case "IND_LEARNER":
                     {
-                        UserInfo.Type = UserType.Learner;
+                        UserInfo.Type = UserType.LEARNER;
                         break;
                     }
                 case "SCHOOL_ADMIN":
                     {
-                        UserInfo.Type = UserType.TeacherAdmin;
+                        UserInfo.Type = UserType.SCHOOL_ADMIN;
                         break;
                     }
                 case "SUP_PUBLISHER":
@@ -718,12 +718,12 @@ namespace evranex.com.magic.vm
                 case "PUBLISHER":
                 case "MAGIC_SUPER_ADMIN":
                     {
-                        UserInfo.Type = UserType.PublisherRole;
+                        UserInfo.Type = UserType.PUBLISHER;
                         break;
                     }
                 case "IND_USER":
                     {
-                        UserInfo.Type = UserType.TeacherNoAdmin;
+                        UserInfo.Type = UserType.TEACHER;
                         AccountPanelManager.Instance.AccountVisibility = true;
                         ComponentVisibilityManager.Instance.AdminButtonVisible = false;
                         break;
@@ -731,19 +731,19 @@ namespace evranex.com.magic.vm
                 case "IND_TEACHER":
                     {
                         AccountPanelManager.Instance.AccountVisibility = true;
-                        UserInfo.Type = UserType.TeacherNoAdmin;
+                        UserInfo.Type = UserType.TEACHER;
                         break;
                     }
                 case "ECOM_USER":
                     {
-                        UserInfo.Type = UserType.TeacherNoAdmin;
+                        UserInfo.Type = UserType.TEACHER;
                         ComponentVisibilityManager.Instance.AdminButtonVisible = false;
                         break;
                     }
                 case "TEACHER":
                 default:
                     {
-                        UserInfo.Type = UserType.TeacherNoAdmin;
+                        UserInfo.Type = UserType.TEACHER;
                         break;
                     }
             }
@@ -805,7 +805,7 @@ namespace evranex.com.magic.vm
             AllowLogin = false;
 
             // Give user a default user type
-            UserInfo.Type = UserType.AnonymousUser;
+            UserInfo.Type = UserType.ANONYMOUS;
 
             HideLoginScreen();
             MainViewModel.Instance.BaseUserManager = new AnonymousUserVM();
@@ -972,7 +972,7 @@ namespace evranex.com.magic.vm
                 default:
                     {
                         ForgotPasswordSuccessMsg = string.Empty;
-                        ForgotPasswordErrorMsg = Errors.GetMessage((int)ServerResponse.CommunicationError, "COD500: ", UserType.AnonymousUser);
+                        ForgotPasswordErrorMsg = Errors.GetMessage((int)ServerResponse.CommunicationError, "COD500: ", UserType.ANONYMOUS);
                         RaiseMoveFocus("UserNameEmailId");
                         ForgotPasswordErrorVisibility = true;
                         ForgotPasswordSuccessVisibility = false;
@@ -1147,7 +1147,7 @@ namespace evranex.com.magic.vm
                     RaiseMoveFocus("UserName");
                     AllowLogin = true;
                     LogInErrorVisibililty = true;
-                    LogInErrorMsg = Errors.GetMessage((int)ServerResponse.CommunicationError, "COD500: ", UserType.AnonymousUser);
+                    LogInErrorMsg = Errors.GetMessage((int)ServerResponse.CommunicationError, "COD500: ", UserType.ANONYMOUS);
                 }
                 else
                 {
@@ -1206,7 +1206,7 @@ namespace evranex.com.magic.vm
 
 
 
-            ComponentViewManager.ShowComponent(Component.MainScreen);
+            ComponentViewManager.ShowComponent(Component.SHELF);
             if (MainViewModel.Instance.BaseUserManager != null)
             {
                 MainViewModel.Instance.BaseUserManager.Dispose();
@@ -1328,7 +1328,7 @@ namespace evranex.com.magic.vm
             CommonUtil._strExternalLinkInfo = string.IsNullOrEmpty(CommonUtil._strExternalLinkInfo) == true ? "" : CommonUtil._strExternalLinkInfo;
             objStringBuilder.Append(CommonUtil._strExternalLinkInfo + "</ExternalLinkInfo>"
                                         + "\n\t" + "<ProductList>");
-            if (Instance.UserInfo.Type == UserType.Learner)
+            if (Instance.UserInfo.Type == UserType.LEARNER)
             {
                 objStringBuilder.Append(CommonUtil._strProducts + "</ProductList>"
                                             + "\n\t" + "<PollData>");
@@ -1383,7 +1383,7 @@ namespace evranex.com.magic.vm
                     strAccessToken = strResponseData.Split(new char[] { '=' })[1];
                 }
             }
-            objStringBuilder.Append("}");
+            objStringBuilder.Append("}}");
             CommonUtil._strCleverResponseData = objStringBuilder.ToString();
             CommonUtil._strCleverResponseData = CommonUtil._strCleverResponseData.Replace("\",}", "\"}");
             AllowLogin = false;
@@ -1394,7 +1394,7 @@ namespace evranex.com.magic.vm
         {
             ScreenVisibility = Visibility.Visible;
             InternalBrowserManager.Instance.NavigateToURL("about:blank");
-            ComponentViewManager.ShowComponent(Component.MainScreen);
+            ComponentViewManager.ShowComponent(Component.SHELF);
             if(OnClearHistory != null)
             {
                 OnClearHistory(this, new System.EventArgs());

@@ -277,6 +277,9 @@ namespace evranex.com.magic.vm
 
             }
 
+            // Building the language list applies the language saved by the last switch (MultiLanguageViewModel.ApplyLanguage).
+            MultiLanguageViewModel objMultiLanguageVM = MultiLanguageVM;
+
         }
 
         public void CheckPersistentLogIn()
@@ -432,7 +435,7 @@ namespace evranex.com.magic.vm
                 objProduct.IsArchivable = false;
                 objProduct.IsProductExtracted = false;
                 objProduct.IsDownloaded = true;
-                objProduct.Type = magic.enums.ProductType.EBOOK;
+                objProduct.Type = magic.enums.ProductType.BOOK;
                 objProduct.ShowReadingLevelInfo = false;
                 objProduct.CollectionChangable = false;
                 objProduct.ModifiedDate = DateTime.Now.AddYears(100).ToString("yyyy/MM/dd HH:mm:ss.fff");

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
 using evranex.com.magic.config;
 using evranex.com.magic.enums;
 using evranex.com.magic.model;
@@ -91,7 +93,7 @@ namespace evranex.com.magic.vm
                 string strLanguageName = string.Empty;
                 switch (enumLanguage)
                 {
-                    case Languages.English_US:
+                    case Languages.EnglishUS:
                         bFlag = ComponentVisibilityManager.Instance.EnglishUsLanguageVisibility;
                         strLanguageName = Resources.ENGLISH_US_LANGUAGE_TEXT;
                         break;
@@ -139,11 +141,13 @@ namespace evranex.com.magic.vm
             if (objSet != null)
             {
                 string strLanguageName = string.Empty;
+                string strLanguageCode = string.Empty;
                 DataRowCollection objRowCollection = objSet.Tables["LanguageApplied"].Rows;
                 // If several rows are stored, the last one wins.
                 foreach (DataRow objDataRow in objRowCollection)
                 {
                     strLanguageName = objDataRow["Language"].ToString();
+                    strLanguageCode = objDataRow["Name"].ToString();
                 }
 
                 if (!string.IsNullOrEmpty(strLanguageName))
@@ -160,6 +164,11 @@ namespace evranex.com.magic.vm
                         // A saved language that is no longer enabled falls back to the first
                         // listed language.
                         objItemVM = MultiLanguageItems[0];
+                    }
+                    else
+                    {
+                        // The saved language's culture code is applied over the config locale.
+                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(strLanguageCode);
                     }
 
                     SetLanguage(objItemVM.Language.ToString(), false);
@@ -231,9 +240,10 @@ namespace evranex.com.magic.vm
 
             if (bRestartApp)
             {
-                // The stored value is the display Name of the item.
-                UpdateSelectedLanguage(objSelectedLanguage.Name.ToString());
-                Process.Start(Config.ApplicationPath + "\\" + Config.ApplicationName + ".exe");
+                // The stored value is the enum name of the item, which ApplyLanguage finds again.
+                UpdateSelectedLanguage(objSelectedLanguage.Language.ToString());
+                // The running program's own file is started again (its name need not be ApplicationName).
+                Process.Start(Process.GetCurrentProcess().MainModule.FileName);
                 // The new process is started before exiting so the app comes back up and reads the
                 // stored language on load.
                 System.Environment.Exit(0);

@@ -10,8 +10,6 @@ using evranex.com.magic.config;
 using evranex.com.magic.events;
 using evranex.com.magic.commands;
 using evranex.com.utils;
-using evranex.com.magic.views;
-using evranex.com.magic.views.wizards;
 
 namespace evranex.com.magic.vm
 {

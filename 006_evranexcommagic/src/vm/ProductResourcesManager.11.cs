@@ -26,7 +26,7 @@ namespace evranex.com.magic.vm
                 string strResponseFunction = dynData.responseFunction;
 
                 // The file URL prefix is stripped so the media player gets a plain local path.
-                strPath = dynData.Value.file.Replace("file:///","");
+                strPath = dynData.file.Value.Replace("file:///","");
 
                 playerMedia = new WindowsMediaPlayer();
                 media = playerMedia.newMedia(strPath);
@@ -46,7 +46,7 @@ namespace evranex.com.magic.vm
             {
                 // The handler is copied to a local so that a subscriber removed in between cannot
                 // leave a null delegate to be called.
-                EventHandler<ProductResourceEventArgs> handler = gl;
+                EventHandler<ProductResourceEventArgs> handler = InvokeReaderMethodWithProductResourceData;
                 if (handler != null)
                 {
                     ProductResourceEventArgs e = new ProductResourceEventArgs();

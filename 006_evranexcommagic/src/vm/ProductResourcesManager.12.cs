@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using System.Windows;
 using evranex.com.magic.vm.assignments;
 using evranex.com.magic.vm.Analytics;
-using evranex.com.magic.localwebserver;
 
 namespace evranex.com.magic.vm
 {

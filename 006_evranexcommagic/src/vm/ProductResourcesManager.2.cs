@@ -1,13 +1,8 @@
 using System;
 using System.Windows.Forms;
 using evranex.com.magic.model;
-using evranex.com.magic.views;
-using evranex.com.magic.dac;
-using evranex.com.magic.sharedlib;
 using System.Windows;
-using evranex.com.magic.views.vidya_mitra;
 using Microsoft.Win32;
-using evranex.com.magic.Properties;
 using evranex.com.magic.config;
 using System.Collections.Generic;
 

@@ -3,15 +3,9 @@ using System.IO;
 using System.Windows;
 using System.Collections.Generic;
 using evranex.com.magic.config;
-using com.evranex.data;
-using com.evranex.webservices;
-using com.magic.file.filedownload.business;
-using com.magic.file.filedownload.vo;
 
 using evranex.com.magic.vo;
-using evranex.com.magic.helper;
 
-using com.evranex.sharedlib;
 using System.Windows.Threading;
 
 

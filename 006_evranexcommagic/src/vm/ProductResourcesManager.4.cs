@@ -598,7 +598,7 @@ namespace evranex.com.magic.vm
         {
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot cause a null invocation.
-            EventHandler<MReadBrowserEventArgs> eh1 = this.gm;
+            EventHandler<MReadBrowserEventArgs> eh1 = this.UnblockUI;
             if (eh1 != null)
             {
                 MReadBrowserEventArgs args = new MReadBrowserEventArgs();
@@ -721,13 +721,17 @@ namespace evranex.com.magic.vm
             }
 
             // A deleter is created only when a known resource type produced both a URL and a file
-            // path.
+            // path; any other entry is counted as done at once, so the sync still completes.
             if (objStringBuilder != null && !string.IsNullOrEmpty(strFileLocation))
             {
                 FileDeleter _objFileDeleter = new FileDeleter(objStringBuilder.ToString(), objProductResource.ObjectID, objProductResource.HotSpotID, objProductResource.ResourceType, strFileLocation, objProductResource.ProductID.ToString());
                 _objFileDeleter.DeleteComplete += OnDeleteComplete;
                 _objFileDeleter.DeleteError += OnDeleteError;
                 _objFileDeleter.DeleteFile();
+            }
+            else
+            {
+                OnProducteResourceDeletedOrUploaded();
             }
 
             objProductResource = null;
@@ -795,6 +799,11 @@ namespace evranex.com.magic.vm
                 _objFileUploader.UploadComplete += OnUploadComplete;
                 _objFileUploader.UploadError += OnUploadError;
                 _objFileUploader.Upload();
+            }
+            else
+            {
+                // Nothing to upload (file missing or unknown type): counted as done at once.
+                OnProducteResourceDeletedOrUploaded();
             }
 
             objProductResource = null;

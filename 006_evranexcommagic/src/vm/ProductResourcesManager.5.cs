@@ -57,7 +57,7 @@ namespace evranex.com.magic.vm
                 !string.IsNullOrEmpty(ProductResourcesTeacherSubmissionDataResponseMethod) &&
                 !string.IsNullOrEmpty(_strProductResourcesTecherSubmissionData))
             {
-                if (null != gl)
+                if (null != InvokeReaderMethodWithProductResourceData)
                 {
                     ProductResourceEventArgs objProductResourceEventArgs = new ProductResourceEventArgs();
 
@@ -67,7 +67,7 @@ namespace evranex.com.magic.vm
                     // The same event args object is reused for the second call. Its Data and
                     // ResponseFunction are overwritten only after the first handler returns, so a
                     // handler that keeps the object will see it change.
-                    gl(this, objProductResourceEventArgs);
+                    InvokeReaderMethodWithProductResourceData(this, objProductResourceEventArgs);
 
                     ProductResourcesDataResponseMethod = string.Empty;
                     _strProductResourcesData = string.Empty;
@@ -75,7 +75,7 @@ namespace evranex.com.magic.vm
                     objProductResourceEventArgs.Data = _strProductResourcesTecherSubmissionData;
                     objProductResourceEventArgs.ResponseFunction = ProductResourcesTeacherSubmissionDataResponseMethod;
 
-                    gl(this, objProductResourceEventArgs);
+                    InvokeReaderMethodWithProductResourceData(this, objProductResourceEventArgs);
 
                     ProductResourcesTeacherSubmissionDataResponseMethod = string.Empty;
                     _strProductResourcesTecherSubmissionData = string.Empty;
@@ -95,14 +95,14 @@ namespace evranex.com.magic.vm
                 string.IsNullOrEmpty(ProductResourcesTeacherSubmissionDataResponseMethod) == false &&
                 !string.IsNullOrEmpty(_strProductResourcesTecherSubmissionData))
             {
-                if (null != gl)
+                if (null != InvokeReaderMethodWithProductResourceData)
                 {
                     ProductResourceEventArgs objProductResourceEventArgs = new ProductResourceEventArgs();
 
                     objProductResourceEventArgs.Data = _strProductResourcesTecherSubmissionData;
                     objProductResourceEventArgs.ResponseFunction = ProductResourcesTeacherSubmissionDataResponseMethod;
 
-                    gl(this, objProductResourceEventArgs);
+                    InvokeReaderMethodWithProductResourceData(this, objProductResourceEventArgs);
 
                     ProductResourcesTeacherSubmissionDataResponseMethod = string.Empty;
                     _strProductResourcesTecherSubmissionData = string.Empty;
@@ -119,14 +119,14 @@ namespace evranex.com.magic.vm
                 !string.IsNullOrEmpty(_strProductResourcesData) &&
                 Config.SyncProductResourcesTeacherSubmission == false)
             {
-                if (null != gl)
+                if (null != InvokeReaderMethodWithProductResourceData)
                 {
                     ProductResourceEventArgs objProductResourceEventArgs = new ProductResourceEventArgs();
 
                     objProductResourceEventArgs.Data = _strProductResourcesData;
                     objProductResourceEventArgs.ResponseFunction = ProductResourcesDataResponseMethod;
 
-                    gl(this, objProductResourceEventArgs);
+                    InvokeReaderMethodWithProductResourceData(this, objProductResourceEventArgs);
 
                     ProductResourcesDataResponseMethod = string.Empty;
                     _strProductResourcesData = string.Empty;
@@ -610,7 +610,7 @@ namespace evranex.com.magic.vm
                 // returns code 200, with an empty diagMessage.
                 if (string.IsNullOrEmpty(strResponseFunction) == false)
                 {                    
-                    if (gl != null)
+                    if (InvokeReaderMethodWithProductResourceData != null)
                     {
                         evranex.com.magic.events.ProductResourceEventArgs objProductResourceEventArgs = new evranex.com.magic.events.ProductResourceEventArgs();
                         if (bSuccess)
@@ -622,7 +622,7 @@ namespace evranex.com.magic.vm
                             objProductResourceEventArgs.Data = "{\"object\":{\"code\":404,\"diagMessage\":\"Failure\"}}";
                         }
                         objProductResourceEventArgs.ResponseFunction = strResponseFunction;
-                        gl(this, objProductResourceEventArgs);
+                        InvokeReaderMethodWithProductResourceData(this, objProductResourceEventArgs);
                     }
                 }
 

@@ -11,11 +11,9 @@ using evranex.com.magic.events;
 using evranex.com.magic.model;
 using evranex.com.utils;
 using NAudio.Wave;
-using evranex.com.manager;
 using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using System.Diagnostics;
-using evranex.com.magic.utils;
 
 namespace evranex.com.magic.vm
 {
@@ -44,7 +42,9 @@ namespace evranex.com.magic.vm
                 {
                     strProductDataPath = Config.ProductSessionDataPath;
                 }
-                string strAudioDataPath = strProductDataPath + _objProductViewModel.ID + @"\UserData\AudioRecordings\";
+                // Outside read-only mode takes go to the user's own folder, where stop, sync and
+                // delete look for them.
+                string strAudioDataPath = strProductDataPath + _objProductViewModel.ID + (Config.ReadOnlyMode ? @"\UserData\AudioRecordings\" : @"\UserData\" + LoginVM.Instance.UserName + @"\AudioRecordings\");
 
                 if (!Directory.Exists(strAudioDataPath))
                 {
@@ -116,7 +116,7 @@ namespace evranex.com.magic.vm
             {
                 // Runs on success and failure alike, so the web content always gets a 200 or 404
                 // reply.
-                EventHandler<ProductResourceEventArgs> handler = ProductResourceResponse;
+                EventHandler<ProductResourceEventArgs> handler = InvokeReaderMethodWithProductResourceData;
                 if (handler != null)
                 {
                     handler(this, new ProductResourceEventArgs()

@@ -12,7 +12,7 @@ namespace evranex.com.magic.vm
     {
 /// <summary>
 /// Finishes a recording: stops capture, copies the numbered temp clip over the page or hotspot
-/// clip, records it in the database unless read-only, and always raises ProductResourceResponse
+/// clip, records it in the database unless read-only, and always raises InvokeReaderMethodWithProductResourceData
 /// with a JSON status for responseFunction.
 /// </summary>
 public void StopRecording(string strData)
@@ -164,7 +164,7 @@ public void StopRecording(string strData)
             }
             finally
             {
-                EventHandler<ProductResourceEventArgs> handler = ProductResourceResponse;
+                EventHandler<ProductResourceEventArgs> handler = InvokeReaderMethodWithProductResourceData;
                 if (handler != null)
                     {
                     ProductResourceEventArgs objProductResourceEventArgs = new ProductResourceEventArgs();

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using evranex.com.csecure;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
 using evranex.com.utils;
@@ -8,7 +7,6 @@ using System.IO;
 using System.Data;
 using Newtonsoft.Json;
 using evranex.com.magic.events;
-using evranex.com.customui;
 
 namespace evranex.com.magic.vm
 {
@@ -129,11 +127,11 @@ namespace evranex.com.magic.vm
             {
                 // This runs even after an exception, so the page always gets a reply. It is 200
                 // only if blnResult ended true.
-                if (ProductResourceEvent != null)
+                if (InvokeReaderMethodWithProductResourceData != null)
                 {
                     // data stays null when the JSON failed to parse, so no responseFunction can be
                     // passed back.
-                    ProductResourceEvent(this, new ProductResourceEventArgs { Data = blnResult ? "{\"object\":{\"code\":200,\"diagMessage\":\"Success\"}}" : "{\"object\":{\"code\":404,\"diagMessage\":\"Failure\"}}", ResponseFunction = data != null ? data.responseFunction : null });
+                    InvokeReaderMethodWithProductResourceData(this, new ProductResourceEventArgs { Data = blnResult ? "{\"object\":{\"code\":200,\"diagMessage\":\"Success\"}}" : "{\"object\":{\"code\":404,\"diagMessage\":\"Failure\"}}", ResponseFunction = data != null ? data.responseFunction : null });
                 }
             }
         }

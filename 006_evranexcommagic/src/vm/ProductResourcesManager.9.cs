@@ -9,7 +9,6 @@ using evranex.com.magic.config;
 
 using evranex.com.magic.model;
 using evranex.com.magic.events;
-using evranex.com.enums;
 using evranex.com.magic.vm;
 using Newtonsoft.Json;
 
@@ -65,7 +64,7 @@ namespace evranex.com.magic.vm
             finally
             {
                 // A reply is sent only when a listener is subscribed.
-                if (gl != null)
+                if (InvokeReaderMethodWithProductResourceData != null)
                 {
                     ProductResourceEventArgs eventArgs = new ProductResourceEventArgs();
 
@@ -87,7 +86,7 @@ namespace evranex.com.magic.vm
                     }
                // The caller's response function is echoed back so the screen can route the reply.
                eventArgs.ResponseFunction = parsedData.responseFunction;
-                   gl(this, eventArgs);
+                   InvokeReaderMethodWithProductResourceData(this, eventArgs);
                     parsedData = null;
                     strAudioRecordingPath = string.Empty;
                     strAudioFileName = string.Empty;

@@ -12,7 +12,6 @@ using System.Data;
 using System.Windows;
 using evranex.com.utils;
 using evranex.com.magic.events;
-using evranex.com.magic.commons;
 
 
 //----------------------------------------------

@@ -493,7 +493,7 @@ namespace evranex.com.magic.vm {
             if (!ConfirmProductValidity()) {
                 return;
             }
-            if (ProductsViewModel.Instance.Mode == ProductMode.MULTI_SELECT) {
+            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT) {
                 toggleSelection();
             } else if (!IsDownloaded) {
                 if (!IsDownloading)
@@ -502,7 +502,7 @@ namespace evranex.com.magic.vm {
                     PauseDownload();
             } else {
                 if (ForceUpdate) {
-                    UpdateType = ContentUpdateType.FORCE_UPDATE;
+                    UpdateType = ContentUpdateType.FORCE;
                     IsDownloading = true;
                     DownloadedPercentage = 0;
                     ArchiveVM.Instance.ArchiveProduct(this);
@@ -518,12 +518,12 @@ namespace evranex.com.magic.vm {
             if (!ConfirmProductValidity()) {
                 return;
             }
-            if (ProductsViewModel.Instance.Mode == ProductMode.MULTI_SELECT) {
+            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT) {
                 toggleSelection();
             } else if (IsDownloaded) {
                 IsDownloading = true;
                 Archiving = true;
-                UpdateType = ContentUpdateType.UPGRADE;
+                UpdateType = ContentUpdateType.OPTIONAL;
                 DownloadedPercentage = 0;
                 ProductMenuVisibility = false;
                 ArchiveVM.Instance.ArchiveProduct(this);
@@ -677,8 +677,8 @@ namespace evranex.com.magic.vm {
                 IsReaderThemeDownloading = false;
                 DownloadFileAsyncExtended objBackgroundWorker = (DownloadFileAsyncExtended)sender;
                 Thread.Sleep(100);
-                _objReaderThemeDownloadClient.DownloadProgressChanged -= DownloadProgressChanged;
-                _objReaderThemeDownloadClient.DownloadCompleted -= DownloadCompleted;
+                _objReaderThemeDownloadClient.DownloadProgressChanged -= ReaderThemeDownloadProgressChanged;
+                _objReaderThemeDownloadClient.DownloadCompleted -= ReaderThemeDownloadCompleted;
                 if (objDownloadParams.ReceivedByte == objDownloadParams.TotalByte && objDownloadParams.TotalByte != 0) {
                     UnzipReaderTheme();
                 } else {
@@ -740,9 +740,9 @@ namespace evranex.com.magic.vm {
         }
 
         private void OnInvalidZip() {
-            UpdateType = ContentUpdateType.INVALID;
+            UpdateType = ContentUpdateType.NONE;
             ShowAnimation = false;
-            if (LoginVM.Instance.UserInfo.Type == UserType.CHILD)
+            if (LoginVM.Instance.UserInfo.Type == UserType.LEARNER)
                 PopupViewModel.Instance.PopupMessage = Resources.INVALID_ZIP_LEARNER;
             else
                 PopupViewModel.Instance.PopupMessage = Resources.INVALID_ZIP_OTHERS.Replace("{{supportmail}}", Config.SupportEmail);
@@ -912,7 +912,7 @@ namespace evranex.com.magic.vm {
             TotalSize = -1;
             ProductMenuVisibility = false;
 
-            if (Type.Equals(ProductType.PROGRAM)) {
+            if (Type.Equals(ProductType.AUDIO)) {
                 IsArchived = true;
             }
 
@@ -961,19 +961,19 @@ namespace evranex.com.magic.vm {
         /// </summary>
         /// <param name="bErrorOnArchive"></param>
         public void ForceUpdateOnArchiveComplete(bool bErrorOnArchive) {
-            if (UpdateType.Equals(ContentUpdateType.FORCE_UPDATE)) {
+            if (UpdateType.Equals(ContentUpdateType.FORCE)) {
                 OptionalUpdate = false;
                 ForceUpdate = true;
-            } else if (UpdateType.Equals(ContentUpdateType.UPGRADE)) {
+            } else if (UpdateType.Equals(ContentUpdateType.OPTIONAL)) {
                 OptionalUpdate = true;
                 ForceUpdate = false;
             } else {
                 OptionalUpdate = false;
                 ForceUpdate = false;
             }
-            if (!bErrorOnArchive && !UpdateType.Equals(ContentUpdateType.INVALID))
+            if (!bErrorOnArchive && !UpdateType.Equals(ContentUpdateType.NONE))
                 Download();
-            else if (!UpdateType.Equals(ContentUpdateType.INVALID)) {
+            else if (!UpdateType.Equals(ContentUpdateType.NONE)) {
                 IsDownloading = false;
                 ProductMenuVisibility = true;
             }
@@ -987,7 +987,7 @@ namespace evranex.com.magic.vm {
             _objServiceManager.GetProductData(ID, LoginVM.Instance.UserName, (objProduct) => {
                 try {
                     if (objProduct != null) {
-                        UpdateType = ContentUpdateType.INVALID;
+                        UpdateType = ContentUpdateType.NONE;
                         OptionalUpdate = false;
                         ForceUpdate = false;
                         _objDatabaseManager.UpdateProductInfo(objProduct, OptionalUpdate, ForceUpdate);

@@ -16,18 +16,14 @@ using csecure.com.security;
 using evranex.com.magic.vm;
 using evranex.com.magic.model;
 using evranex.com.magic.vo;
-using evranex.com.magic.locators;
 using evranex.com.magic.commands;
 using evranex.com.magic.enums;
 using evranex.com.magic.interfaces;
 using evranex.com.magic.vm.externalComponents;
 using evranex.com.utils;
-using evranex.com.localserver.commands;
 using evranex.com.magic.config;
 using evranex.Properties;
-using evranex.com.magic.vm.custom;
 using evranex.com.magic.vm.Analytics;
-using evranex.com.magic.view.Links;
 
 namespace evranex.com.magic.vm
 {
@@ -62,7 +58,7 @@ namespace evranex.com.magic.vm
             else
             {                
                 _objInstance = this;
-                Mode = ProductMode.Online;
+                Mode = ProductMode.DOWNLOAD_AND_LAUNCH;
                 StartIndex = INITIAL_START_INDEX;
                 EndIndex = INITIAL_END_INDEX;
 
@@ -178,7 +174,7 @@ namespace evranex.com.magic.vm
             set { _objBookReader.CheckForProblematicProcesses = value; }
         }
 
-        public BaseReaderManager BookReader
+        public MReadManager BookReader
         {
             get
             {
@@ -212,7 +208,7 @@ namespace evranex.com.magic.vm
         {
             // External resources are dropped entirely when they are hidden, so they never enter
             // either list.
-            if (objProductInfo.Type == ProductType.ExternalResource && !ComponentVisibilityManager.Instance.ShowExternalResources)
+            if (objProductInfo.Type == ProductType.EXT_RESOURCE && !ComponentVisibilityManager.Instance.ShowExternalResources)
             {
                 return;
             }
@@ -267,7 +263,7 @@ namespace evranex.com.magic.vm
 
                     //only those products selected that are downloaded and are not currently archived and are archivable
                     if ((objProduct.IsDownloaded && objProduct.IsArchivable && objProduct.IsProductExtracted) && 
-                        (!objProduct.ForceUpdate || !objProduct.UpdateType.Equals(ContentUpdateType.Update)))
+                        (!objProduct.ForceUpdate || !objProduct.UpdateType.Equals(ContentUpdateType.FORCE)))
                     {
                         lstProductsSelected.Add(objProduct);
                     }
@@ -322,18 +318,18 @@ namespace evranex.com.magic.vm
                 {
                     switch (objEach)
                     {
-                        case ViewUpdateBeginPoint.Filter:
+                        case ViewUpdateBeginPoint.VIEW_FILTER:
                             CollectionsViewModel.Instance.FilterList(_objAllProducts);
                             break;
 
-                        case ViewUpdateBeginPoint.CollectionEdit:
+                        case ViewUpdateBeginPoint.COLELCTIONS:
                             CollectionsViewModel.Instance.DoneEditCollectionClick.Execute(null);
-                            // This flag is still true when the Search stage is reached in the same
+                            // This flag is still true when the SORTING stage is reached in the same
                             // pass, so SortList knows the cascade came through a collection edit.
                             bIsEditingCollection = true;
                             break;
 
-                        case ViewUpdateBeginPoint.Search:
+                        case ViewUpdateBeginPoint.SORTING:
                             // A changed sort order goes through SortList. Otherwise only the
                             // lazy-load window is recomputed.
                             if (SortingVM.Instance.OrderChanged)
@@ -444,7 +440,7 @@ namespace evranex.com.magic.vm
             // throws otherwise.
             CollectionsViewModel.Instance.CollectionSelected(CollectionsViewModel.Instance.CollectionItems.First<CollectionViewModel>(), false);
             FiltersViewModel.Instance.Dispose();
-            SortingVM.Instance.SetSorting(SortType.Title, false);
+            SortingVM.Instance.SetSorting(SortType.TITLE, false);
 
             // At this point the user manager may be null, so unsubscribing is guarded.
             // SetEventsOnLogin subscribes without a guard.
@@ -528,22 +524,22 @@ namespace evranex.com.magic.vm
         {
             switch (Type)
             {
-                case ProductType.EBook:
+                case ProductType.BOOK:
                     return "ebook".ToLower();
 
-                case ProductType.Audio:
+                case ProductType.AUDIO:
                     return "audio".ToLower();
 
-                case ProductType.Video:
+                case ProductType.VIDEO:
                     return "video".ToLower();
 
-                case ProductType.Game:
+                case ProductType.GAME:
                     return "game".ToLower();
 
-                case ProductType.Simulation:
+                case ProductType.SIMULATION:
                     return "simulation".ToLower();
 
-                case ProductType.Pdf:
+                case ProductType.PDF:
                     return "pdf";
 
                 case ProductType.SCORM:
@@ -560,8 +556,10 @@ namespace evranex.com.magic.vm
         /// </summary>
         public void DownloadReaderThemes()
         {
-            // Only extracted, downloaded, non-external products are considered.
-            List<ProductViewModel> lstDownloadedProducts = _lstAllProducts.FindAll(objTemp => objTemp.IsProductExtracted & objTemp.IsDownloaded && !objTemp.Type.Equals(ProductType.ExternalResource));
+            // Only extracted, downloaded, non-external products are considered. The list starts
+            // empty on each call, so themes refreshed by an earlier sync are not fetched again.
+            _lstReaderThemes.Clear();
+            List<ProductViewModel> lstDownloadedProducts = _lstAllProducts.FindAll(objTemp => objTemp.IsProductExtracted & objTemp.IsDownloaded && !objTemp.Type.Equals(ProductType.EXT_RESOURCE));
 
             foreach (ProductViewModel objProduct in lstDownloadedProducts)
             {
@@ -572,8 +570,6 @@ namespace evranex.com.magic.vm
                     {
                         if (!objDataSet.Tables["ReaderThemeInfo"].Rows[0]["ReaderThemeVersion"].ToString().Trim().Equals(objProduct.ReaderThemeVersion.Trim()))
                         {
-                            // _lstReaderThemes is not cleared here, so entries from earlier calls
-                            // remain and stay visible through LstReaderThemes.
                             _lstReaderThemes.Add(new KeyValuePair<string, string>(objProduct.ID, objProduct.ReaderThemeID));
                         }
                     }
@@ -628,7 +624,7 @@ namespace evranex.com.magic.vm
 
                 if (objProductViewModel.IsDownloaded && objProductViewModel.IsProductExtracted)
                 {
-                    Mode = ProductMode.Online;
+                    Mode = ProductMode.DOWNLOAD_AND_LAUNCH;
                     objProductViewModel.SelectProduct.Execute(null);
                 }
                 else
@@ -750,7 +746,7 @@ namespace evranex.com.magic.vm
 
             switch (objViewModel.Type)
             {
-                case ProductType.EBook:
+                case ProductType.BOOK:
                    
                     // GetLauncher returns a reader only for e-books, which is why it is called
                     // only in this case.
@@ -759,17 +755,17 @@ namespace evranex.com.magic.vm
                     ProductResourcesManager.Instance.SyncProductResources(objViewModel.ID , objViewModel );
                     break;
 
-                case ProductType.Pdf:                    
+                case ProductType.PDF:                    
                     // PDF and video Open results decide whether the product is moved to the front
                     // under Recent sorting.
                     bInternalFlag = PDFManager.Instance.Open(objViewModel.ID, objViewModel.Name, objViewModel.Key);
                     break;
 
-                case ProductType.Video:
+                case ProductType.VIDEO:
                     bInternalFlag = VideoManager.Instance.Open(objViewModel.ID, objViewModel.Name, objViewModel.Key);
                     break;
 
-                case ProductType.Audio:
+                case ProductType.AUDIO:
                     // The redownload and archive flags are consumed by this launch and cleared
                     // afterwards.
                     AudioManager.Instance.Open(objViewModel.ID, objViewModel.Name, objViewModel.Key, objViewModel.IsRedownloaded);
@@ -777,8 +773,8 @@ namespace evranex.com.magic.vm
 				    objViewModel.IsArchived = false;
                     break;
 
-                case ProductType.Game:
-                case ProductType.Simulation:
+                case ProductType.GAME:
+                case ProductType.SIMULATION:
                 case ProductType.SCORM:
 					
 					StringBuilder productFilePath = new StringBuilder();
@@ -802,7 +798,7 @@ namespace evranex.com.magic.vm
                     AnalyticsEnabledInternalBrowserManager.Instance.Open(sb.ToString(), objViewModel.ID, objViewModel.Name, objViewModel.Type, objVerb);
                     break;
 
-                case ProductType.ExternalResource:
+                case ProductType.EXT_RESOURCE:
                     // Returning early also skips the Recent reordering below.
                     if (!Network.IsAvailable)
                     {
@@ -820,7 +816,7 @@ namespace evranex.com.magic.vm
 
             // Under Recent sorting the launched product moves to position 0. The "help" product
             // and launches whose viewer reported false keep their place.
-            if (SortingVM.Instance.SelectedSortType == SortType.Recent)
+            if (SortingVM.Instance.SelectedSortType == SortType.RECENT)
             {
                 if( objViewModel.ID != "help" )
                 {
@@ -841,10 +837,10 @@ namespace evranex.com.magic.vm
         {
             switch (objProductInfo.Type)
             {
-                case ProductType.Audio:
+                case ProductType.AUDIO:
                     return new AudioProductViewModel(objProductInfo);
                     
-                case ProductType.ExternalResource:
+                case ProductType.EXT_RESOURCE:
                     return new ExternalResourceProductViewModel(objProductInfo);
 
                 default:
@@ -872,16 +868,16 @@ namespace evranex.com.magic.vm
 
         #region Buy More New Implementation
 
-        private BaseReaderManager _objBookReader;
+        private MReadManager _objBookReader;
 
         /// <summary>
         /// Only e-books have a reader manager. Every other type gets null.
         /// </summary>
-        private BaseReaderManager GetLauncher(ProductViewModel objProduct)
+        private MReadManager GetLauncher(ProductViewModel objProduct)
         {
             switch (objProduct.Type)
             {
-                case ProductType.EBook:
+                case ProductType.BOOK:
                     return MReadManager.Instance;                    
             }
 
@@ -954,7 +950,7 @@ namespace evranex.com.magic.vm
                         }
                     }
                 }
-                UpdateView(ViewUpdateBeginPoint.Search);
+                UpdateView(ViewUpdateBeginPoint.SORTING);
             }
             else
             {

@@ -5,7 +5,6 @@ using Ionic.Zip;
 using evranex.Properties;
 using evranex.com.magic.vo.backgroundTasks;
 using evranex.com.magic.vo;
-using evranex.com.magic.viewManager;
 using evranex.com.magic.backgroundTasks;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
@@ -229,6 +228,7 @@ namespace evranex.com.magic.vm
             }
             catch (Exception error)
             {
+                OnUpdateComplete();
                 HandleException.ExceptionLogging(Config.LogFile,
                     "StartDownload() " + error.Message, error.StackTrace, Config.WriteLog);
             }
@@ -278,6 +278,7 @@ namespace evranex.com.magic.vm
             }
             catch (Exception error)
             {
+                OnUpdateComplete();
                 HandleException.ExceptionLogging(Config.LogFile,
                     "DownloadCompleted() " + error.Message, error.StackTrace, Config.WriteLog);
             }
@@ -310,7 +311,7 @@ namespace evranex.com.magic.vm
                         unzipTaskVO.DeleteZipAfterExtraction = false;
 
                         Unzip objExtractor = new Unzip();
-                        objExtractor.StartTask(unzipTaskVO, () =>
+                        objExtractor.StartTask(unzipTaskVO, new Action(() =>
                         {
                             string versionXMLFilePath = LocalRootPath + "\\version.xml";
                             if (File.Exists(versionXMLFilePath))
@@ -342,7 +343,11 @@ namespace evranex.com.magic.vm
                             {
                                 OnUpdateComplete();
                             }
-                        });
+                        }));
+                    }
+                    else
+                    {
+                        OnNoValidZip(bCheckForUpdateAfterUnzip);
                     }
                 }//try
                 catch (Exception error)
@@ -352,6 +357,27 @@ namespace evranex.com.magic.vm
                         "Unzip() " + error.Message, error.StackTrace, Config.WriteLog);
                 }
             }//if (objFileInfo.Exists)
+            else
+            {
+                OnNoValidZip(bCheckForUpdateAfterUnzip);
+            }
+        }
+
+        /// <summary>
+        /// No usable reader.zip: with no valid local reader the server is asked for one (as after a
+        /// failed checksum), otherwise the update ends here.
+        /// </summary>
+        private void OnNoValidZip(bool bCheckForUpdate)
+        {
+            if (bCheckForUpdate)
+            {
+                Version = "0.1";
+                CheckForUpdate();
+            }
+            else
+            {
+                OnUpdateComplete();
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using MvvmFoundation.Wpf;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
 using evranex.com.magic.events;
-using evranex.com.magic.vm.messenger;
 using evranex.com.utils;
 
 namespace evranex.com.magic.vm

@@ -19,10 +19,7 @@ using evranex.com.magic.vo;
 using evranex.com.magic.events;
 using evranex.com.magic.backgroundTasks;
 using System.Windows.Threading;
-using evranex.com.comm.file;
 using Ionic.Zip;
-using evranex.com.comm;
-using evranex.com.comm.remoting;
 #endregion
 
 namespace evranex.com.magic.vm
@@ -700,9 +697,8 @@ namespace evranex.com.magic.vm
                         CurrentProcess = "play".ToLower();
                         background = new MediaPlayer();
 
-                        // Even when a local copy exists, the remote URL is opened rather than
-                        // _strAudioFile, and this branch runs without the dispatcher.
-                        background.Open(new Uri(strAudioFilePath));
+                        // The local copy is played; this branch runs without the dispatcher.
+                        background.Open(new Uri(_strAudioFile));
                         background.Play();
                         background.MediaEnded += new EventHandler(background_MediaEnded);
                     }

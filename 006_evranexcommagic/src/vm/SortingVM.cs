@@ -91,7 +91,7 @@ namespace evranex.com.magic.vm
                         bIsVisible = ComponentVisibilityManager.Instance.RecentSortVisible;
                         strName = Resources.SORT_BY_RECENT_TEXT;
                         break;
-                    case SortType.LEXILE_LEVEL:
+                    case SortType.LEXILE:
                         bIsVisible = ComponentVisibilityManager.Instance.LexileSortVisible;
                         strName = Resources.SORT_BY_LEXILE_LEVEL_TEXT;
                         break;
@@ -141,7 +141,7 @@ namespace evranex.com.magic.vm
                 if (bUpdateView)
                 {
                     _bSortOrderChanged = true;
-                    ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.SORTING_CHANGED);
+                    ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.SORTING);
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace evranex.com.magic.vm
                     objList = objList.OrderByDescending(obj => obj.ModifiedDate).ToList<ProductViewModel>();
                     break;
 
-                case SortType.LEXILE_LEVEL:
+                case SortType.LEXILE:
                     objList = objList.OrderBy(obj => obj.ReadingLevelAsInteger).ToList<ProductViewModel>();
 
                     break;

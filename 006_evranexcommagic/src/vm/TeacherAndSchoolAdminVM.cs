@@ -1,10 +1,6 @@
 using evranex.com.magic.backgroundTasks;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
-using evranex.com.magic.util;
-using evranex.com.magic.views;
-using evranex.com.magic.widgets;
-using evranex.com.magic.widgets.peek;
 using evranex.com.utils;
 using System;
 using System.Windows;

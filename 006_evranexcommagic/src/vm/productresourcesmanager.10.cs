@@ -1,6 +1,5 @@
 using System;
 using evranex.com.magic.model;
-using evranex.com.magic.query;
 using evranex.com.utils;
 using evranex.com.magic.config;
 using Newtonsoft.Json;

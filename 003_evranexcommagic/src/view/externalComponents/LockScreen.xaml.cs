@@ -1,7 +1,6 @@
 namespace evranex.com.magic.view.externalComponents
 {
     using evranex.com.magic.config;
-    using evranex.com.magic.service;
     using evranex.com.magic.vm;
     using evranex.com.utils;
     using System.Windows;

@@ -77,7 +77,7 @@ namespace evranex.com.magic.view.externalComponents
 
         private void OnClose(object sender, EventArgs e)
         {
-            ComponentViewManager.ShowComponent(Component.Home);
+            ComponentViewManager.ShowComponent(Component.SHELF);
         }
 
         private void OnLaunchBookEvent(object sender, LaunchBookEventArgs e)

@@ -27,7 +27,7 @@ namespace evranex.com.magic.view.externalComponents
         /// </summary>
         private void OnShowComponentEvent(object sender, ShowComponentEventArgs e)
         {            
-            if(e.Type == Component.PDFViewer)
+            if(e.Type == Component.PDF)
             {
                 // The ActiveX host is built once, on the first show, and then reused. Later shows
                 // only swap the source.

@@ -139,7 +139,7 @@ namespace evranex.com.magic.vm.Analytics
                 _bSynchronizeInProgress = true;
                 // The callback fires once per uploaded transaction with that TinCanTransaction,
                 // and once at the end with a string that marks completion.
-                AnalyticsSynchronizer.Instance.StartTask(null, OnCallback);
+                AnalyticsSynchronizer.Instance.StartTask(null, new Action<object>(OnCallback));
             }
             else
                 _objTaskRepeater.Start();            

@@ -5,7 +5,6 @@ using System.Data;
 using System.IO;
 using System.Text;
 
-using com.magic.configurations;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
 using evranex.com.magic.vm.Analytics;

@@ -466,7 +466,7 @@ namespace evranex.com.magic.vm.assignments
                 int i = 1;
                 while (File.Exists(objCopiedFile.FullName) == true)
                 {
-                    objCopiedFile = new FileInfo(strDestinateFolderPath + "\\" + strDestinatedFileName + "(" + i + ")" + objOriginalFile.Extension);
+                    objCopiedFile = new FileInfo(strDestinateFolderPath + "\\" + Path.GetFileNameWithoutExtension(strDestinatedFileName) + "(" + i + ")" + objOriginalFile.Extension);
                     i++;
                 }
 

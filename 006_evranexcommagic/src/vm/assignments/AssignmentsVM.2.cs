@@ -8,20 +8,11 @@ using Ionic.Zip;
 using ww = System;
 using System.Linq;
 using evranex.com.magic.config;
-using evranex.com.magic.messages.notifications;
 using evranex.com.magic.vm;
-using evranex.com.magic.vm.product;
-using evranex.com.magic.vm.user;
 using evranex.com.magic.vo;
-using evranex.view;
-using evranex.com.magic.vo.sync;
 using evranex.com.magic.model;
-using evranex.com.magic.vm.subscription;
 using evranex.com.magic.interfaces;
 using Ionic.Zlib;
-using evranex.model.product;
-using evranex.thread;
-using evranex.com.magic.communication;
 
 using ai = evranex.com.magic.vm.assignments;
 
@@ -52,7 +43,7 @@ namespace evranex.com.magic.vm.assignments
             // test flags without null checks.
             objAssignmentDetail.Description = dynAssignmentInfo.description != null ? dynAssignmentInfo.description : "";
             objAssignmentDetail.Title = dynAssignmentInfo.title;
-            objAssignmentDetail.CreatedDate = dynAssignmentInfo.title;
+            objAssignmentDetail.CreatedDate = Convert.ToString(dynAssignmentInfo.createdDate);
             objAssignmentDetail.IsBookPrompt = dynAssignmentInfo.isBookPrompt != null ? dynAssignmentInfo.isBookPrompt : false;
             objAssignmentDetail.DueStatus = dynAssignmentInfo.dueStatus != null ? dynAssignmentInfo.dueStatus : false;
             // DueOn is only set when dueDateString is non-empty; otherwise it keeps its default.
@@ -95,7 +86,7 @@ namespace evranex.com.magic.vm.assignments
                     if (IsPlainFileName(strTeacherProfileImageFileName))
                     {
                         string strTeacherProfileImageDownloadPath = Config.TeacherProfileImagePath + strTeacherProfileImageFileName;
-                        ServiceManager.Instance.DownloadTeacherProfileImage(objAssignmentDetail.TeacherProfileImagePath.Trim(), strTeacherProfileImageDownloadPath, "ProfileImage");
+                        StartAsynchronousDownload(objAssignmentDetail.TeacherProfileImagePath.Trim(), strTeacherProfileImageDownloadPath, objAssignmentDetail.ID);
                     }
 
                 }

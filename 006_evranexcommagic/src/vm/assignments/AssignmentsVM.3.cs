@@ -7,13 +7,6 @@ using System.Windows.Forms;
 using evranex.com.magic.model;
 using evranex.com.magic.vo;
 using evranex.com.utils;
-using evranex.com.magic.vm.classes;
-using evranex.com.magic.ui.views;
-using evranex.com.magic.ui.features.photo;
-using evranex.com.magic.ui.controls;
-using evranex.com.cs.activitylogger;
-using csharpkioskcode.com.kiosk.ui;
-using csharpkioskcode.com.kiosk.vo;
 using evranex.com.magic.interfaces;
 using FocusVMLib;
 
@@ -22,7 +15,7 @@ namespace evranex.com.magic.vm.assignments
     public partial class AssignmentsVM : ObservableObject, IActionableObject
     {
         /// <summary>
-        /// Starts one teacher picture download; the product ID rides along in ExtraInfo so the
+        /// Starts one teacher picture download; the assignment ID rides along in ExtraInfo so the
         /// completion handler can find the matching assignment.
         /// </summary>
         private void StartAsynchronousDownload(string strURL, string strLocation, string strProductID)

@@ -5,29 +5,15 @@ using System.Data.Linq;
 using MvvmFoundation.Wpf;
 using System.Windows.Automation;
 
-using excel;
 using csecure;
-using evranex.com.magic.vm.evidence;
 using evranex.com.magic.vo;
-using evranex.com.magic.DAO;
-using evranex.com.magic.managers;
-using evranex.com.magic.status;
-using evranex.com.magic.components;
-using evranex.com.magic.vm.letters;
 using System.Windows.Threading;
 using System.Windows;
-using evranex.com.magic.vo.sco;
-using sharedlib.exceptions;
 using System.Security.Cryptography;
-using evranex.com.magic.vm.maintenance;
 
 using System.Data.SqlClient;
 using Microsoft.Win32;
-using evranex.com.magic.vms;
 using evranex.com.magic.interfaces;
-using evranex.com.magic.utils;
-using evranex.com.magic.util;
-using evranex.com.magic.vm.evaluationactivity;
 
 using System.IO.Packaging;
 using System.Security;
@@ -36,9 +22,6 @@ using TinCanAPILibrary;
 
 using Newtonsoft.Json;
 using NAudio.Wave;
-using evranex.com.magic.vo.responses;
-using evranex.com.magic.vo.configuration;
-using evranex.com.magic.vo.k12;
 
 namespace evranex.com.magic.vm.assignments
 {

@@ -3,12 +3,7 @@ using System;
 using MvvmFoundation.Wpf;
 
 using evranex.com.magic.interfaces;
-using evranex.com.magic.mvvm;
-using evranex.com.magic.vm.model;
 using evranex.com.magic.vo;
-using evranex.com.magic.filters;
-using evranex.com.magic.parse;
-using evranex.com.magic.chaperone;
 
 namespace evranex.com.magic.vm.assignments
 {

@@ -1,9 +1,4 @@
 using MvvmFoundation.Wpf;
-using model.business;
-using model.logic.DataObjects;
-using sharedlib;
-using sharedlib.logic.csspeech;
-using model.logic;
 using System.Runtime.Serialization.Json;
 using evranex.com.magic.vm;
 using evranex.com.magic.vo;

@@ -6,23 +6,14 @@ using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
 
-using com.evranex.utility;
 
 using evranex.com.magic.vo;
-using evranex.com.magic.vo.io;
-using evranex.com.magic.builders;
-using evranex.com.magic.vm.assignments.io;
-using evranex.com.magic.model.proxy;
 using evranex.com.magic.interfaces;
 using System.Diagnostics.Contracts;
-using FocusLib;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
-using com.ellavex.ObjectUtilities;
-using com.evranex.vo;
+using MvvmFoundation.Wpf;
 using System.Data.Linq;
-using com.evranex.sql;
-using com.evranex.vo_gen;
 namespace evranex.com.magic.vm.assignments
 {
     public partial class AssignmentsVM : ObservableObject, IActionableObject

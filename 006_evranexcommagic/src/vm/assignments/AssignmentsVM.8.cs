@@ -14,7 +14,6 @@ using MvvmFoundation.Wpf;
 using System.IO;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Linq;
-using evranex.com.magic.logger;
 using Newtonsoft.Json;
 
 namespace evranex.com.magic.vm.assignments
@@ -263,9 +262,9 @@ namespace evranex.com.magic.vm.assignments
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate()
                 {
-                    if (gp != null)
+                    if (AttachmentDownloadComplete != null)
                     {
-                        gp(this, new AssignmentAttachmentDownloadComplete() { DownloadPath = param.Path });
+                        AttachmentDownloadComplete(this, new AssignmentAttachmentDownloadComplete() { DownloadPath = param.Path });
                     }
                 });
             }
@@ -503,7 +502,7 @@ namespace evranex.com.magic.vm.assignments
                 CommonUtil.ShowMessage(Properties.Resources.ERROR_IN_FETCHING_ASSIGNMENT_MSG);
                 return;
             }
-            ComponentViewManager.ShowComponent(enums.Component.ASSIGNMENTS);
+            ComponentViewManager.ShowComponent(enums.Component.ASSIGNMENT_VIEW);
             _objAssignments.First().Select();
         }
 
@@ -521,7 +520,7 @@ namespace evranex.com.magic.vm.assignments
             {
                 // The viewer component is shown only when neither the assignment list nor the
                 // viewer is already on screen.
-                if (ComponentViewManager.ComponentType != enums.Component.ASSIGNMENTS && !AssignmentViewerVisible)
+                if (ComponentViewManager.ComponentType != enums.Component.ASSIGNMENT_VIEW && !AssignmentViewerVisible)
                 {
                     ComponentViewManager.ShowComponent(enums.Component.ASSIGNMENT_VIEW);
                 }

@@ -1,20 +1,13 @@
 using System;
 using System.Collections.Generic;
-using evranex.com.magic.vmlocator;
 using System.Windows.Input;
 using evranex.com.magic.config;
-using evranex.com.navigation;
 using System.Windows;
 using evranex.com.magic.vm;
 using System.Windows.Controls;
-using evranex.com.magic.component;
-using evranex.com.magic.services;
 using evranex.com.magic.vo;
 using evranex.Properties;
 using evranex.com.magic.interfaces;
-using evranex.com.magic.services.assignments;
-using evranex.com.magic.services.products;
-using evranex.com.magic.sqlite;
 
 namespace evranex.com.magic.vm.assignments
 {
@@ -26,7 +19,7 @@ namespace evranex.com.magic.vm.assignments
         /// CreateAssignment raises bAssignmentWithUnsynchronizedProduct and leaves that entry out
         /// of the list.
         /// </summary>
-        void ProcessAssignmentList()
+        void ProcessAssignmentList(dynamic dynObj, bool bAssignmentWithUnsynchronizedProduct, System.Threading.Thread thrdProcessDetails)
         {
             dynamic objAssignmentDetailVOList = dynObj.assignmentDetailVOList;
 

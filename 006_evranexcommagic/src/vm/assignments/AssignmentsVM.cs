@@ -6,10 +6,8 @@ using MvvmFoundation.Wpf;
 using evranex.com.magic.interfaces;
 using evranex.com.magic.events;
 using evranex.com.magic.vm.assignments;
-using evranex.com.magic.vm.viewer;
 using evranex.com.magic.vm.Analytics;
 using evranex.com.magic.enums;
-using evranex.com.magic.Handler;
 using evranex.com.magic.config;
 using evranex.com.magic.model;
 using evranex.com.utils;
@@ -19,8 +17,6 @@ using System.Windows;
 using evranex;
 using Newtonsoft.Json;
 using System.Data;
-using evranex.com.focus.vm.assignments;
-using evranex.com.focus.vm.product;
 
 namespace evranex.com.magic.vm.assignments
 {
@@ -244,6 +240,9 @@ namespace evranex.com.magic.vm.assignments
             // The parse runs on a separate thread so this handler returns at once; the caller does
             // not wait for the assignments to be built or stored.
             thrdProcessDetails = new Thread(delegate() {
+// Lines of another program (its Focus entities and question VMs) stay out of the build; this
+// program's own body is ProcessAssignmentList (AssignmentsVM.9.cs).
+#if OTHER_PROGRAM_CODE
                 int iIndex = 0;
                 foreach (var objAssignment in dynObj.data.assignments)
                 {
@@ -288,6 +287,9 @@ namespace evranex.com.magic.vm.assignments
                 //Hide add assignment button if assignment have atleast one unsynchronized product
                 if ((HeaderPanelVM.Instance.SyncFlag == false || HeaderPanelVM.Instance.NetworkFlag == 200) && !bAssignmentWithUnsynchronizedProduct)
                     HeaderPanelVM.Instance.SyncFlag = true;
+#else
+                ProcessAssignmentList(dynObj, bAssignmentWithUnsynchronizedProduct, thrdProcessDetails);
+#endif
             }
             );
             thrdProcessDetails.Start();
@@ -310,7 +312,7 @@ namespace evranex.com.magic.vm.assignments
                 // Because && binds tighter than ||, this reads as !SyncFlag || (SyncFlag && code
                 // == 200). When SyncFlag is false the response is saved whatever its code; when it
                 // is true, only a 200 response replaces the offline copy.
-                if (!HeaderPanelVM.Instance.SyncFlag || HeaderPanelVM.Instance.SyncFlag && e.Response.code.Value == 200)
+                if (!HeaderPanelVM.Instance.SyncFlag || HeaderPanelVM.Instance.SyncFlag && ((dynamic)e.Response).code.Value == 200)
                 {
                     // save assignment json response 
                     CommonUtil._strAssignmentsData = Convert.ToString(e.Response);
@@ -369,7 +371,7 @@ namespace evranex.com.magic.vm.assignments
             if (!AssignmentViewerVisible)
             {
                 AssignmentViewerVisible = true;
-                ComponentViewManager.ShowComponent(Component.AssignmentViewer);
+                ComponentViewManager.ShowComponent(enums.Component.ASSIGNMENT_VIEW);
             }
 
         }
@@ -389,9 +391,9 @@ namespace evranex.com.magic.vm.assignments
                 AssignmentViewerVisible = false;
                 DeselectAllAssignments();
 
-                // The product viewer is shown only when the assignment viewer was open. Otherwise
-                // nothing changes.
-                ComponentViewManager.ShowComponent(Component.ProductViewer);
+                // Only when the assignment viewer was open is the shelf shown (the product then
+                // shows its own viewer). Otherwise nothing changes.
+                ComponentViewManager.ShowComponent(enums.Component.SHELF);
             }
             #endregion
         }

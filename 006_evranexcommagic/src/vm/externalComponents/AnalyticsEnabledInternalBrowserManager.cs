@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
-using evranex.com.magic.vm.messenger;
 using RusticiSoftware.TinCanAPILibrary.Model;
 using evranex.com.magic.model;
 
@@ -31,7 +30,7 @@ namespace evranex.com.magic.vm.externalComponents
             }
         }
 
-        private AnalyticsEnabledInternalBrowserManager() : base(Component.AnalyticsEnabledInternalBrowser)
+        private AnalyticsEnabledInternalBrowserManager() : base(Component.WEB)
         {
             if (_objInstance != null)
             {

@@ -102,7 +102,7 @@ namespace evranex.com.magic.vm.externalComponents
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
                                                           new System.Action(delegate()
                                                           {
-                                                              AnalyticsEnabledInternalBrowserManager.Instance.Open(sbAudioPageURL.ToString(), strProductID, strProductName, ProductType.Audio, Verbs.Heard);
+                                                              AnalyticsEnabledInternalBrowserManager.Instance.Open(sbAudioPageURL.ToString(), strProductID, strProductName, ProductType.AUDIO, Verbs.Heard);
                                                               PopupViewModel.Instance.DisplayMessagePopup = false;
                                                           }));
                 _objPlayAudio.Abort();

@@ -6,8 +6,6 @@ using System;
 using evranex.com.magic.config;
 using evranex.com.magic.vm.Analytics;
 using RusticiSoftware.TinCanAPILibrary.Model;
-using evranex.com.magic.vm.messenger;
-using evranex.com.magic.safe;
 
 namespace evranex.com.magic.vm.externalComponents
 {
@@ -51,7 +49,7 @@ namespace evranex.com.magic.vm.externalComponents
 
         internal void SetAttempted(string strFunction)
         {
-            if(Config.AnalyticsEnabled && LoginVM.Instance.UserInfo.Type != UserType.Guest)
+            if(Config.AnalyticsEnabled && LoginVM.Instance.UserInfo.Type != UserType.ANONYMOUS)
             {            
                 // Only non-guest users with analytics enabled produce statements. The base URL is
                 // the activation URL cut before "?username=", so that text must be present;
@@ -69,7 +67,7 @@ namespace evranex.com.magic.vm.externalComponents
         /// </summary>
         internal void SetTimeSpent(String strTimeSpent, StatementVerb objVerb, String strFunction)
         {
-            if (Config.AnalyticsEnabled && LoginVM.Instance.UserInfo.Type != UserType.Guest)
+            if (Config.AnalyticsEnabled && LoginVM.Instance.UserInfo.Type != UserType.ANONYMOUS)
             {
                 StatementGenerator objStmtGenerator = new StatementGenerator(LoginVM.Instance.UserName, Config.TeacherProductActivationURL.Substring(0, Config.TeacherProductActivationURL.IndexOf("?username=")), Config.Tenant, PType);
                 String strTransactionData = objStmtGenerator.CreateTimeSpentJSON(ID, Title, strTimeSpent, objVerb);

@@ -24,7 +24,7 @@ namespace evranex.com.magic.vm.externalComponents
 
         #region Constructor
         private InternalBrowserManager()
-            : base(Component.COMPONENT_WEBBROWSER)
+            : base(Component.WEB)
         {            
             if (_objInstance != null)
                 throw new System.InvalidOperationException("InternalBrowserManager can be instantiated only once");

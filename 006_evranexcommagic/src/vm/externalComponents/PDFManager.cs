@@ -1,6 +1,5 @@
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
-using evranex.com.magic.vm.messenger;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
@@ -11,8 +10,6 @@ using System.Windows;
 using System.Windows.Threading;
 using evranex.com.utils;
 using evranex.com.magic.config;
-using evranex.com.magic.vm.messenger.popup_msgs;
-using evranex.com.magic.safe;
 using evranex.com.magic.vm.Analytics;
 
 namespace evranex.com.magic.vm.externalComponents
@@ -50,7 +47,7 @@ namespace evranex.com.magic.vm.externalComponents
                 throw new InvalidOperationException("PDFManager can be instantiated only once");
             }
 
-            this.PType = ProductType.Text;
+            this.PType = ProductType.PDF;
             _objInstance = this;
         }
 

@@ -30,14 +30,14 @@ namespace evranex.com.magic.vm.externalComponents
             /// Only one instance may exist. Instance creates it on first use.
             /// </summary>
             private VideoManager()
-                : base(Component.Video)
+                : base(Component.VIDEO)
             {
                 if (_objInstance != null)
                 {
                     throw new InvalidOperationException("VideoManager can be instantiated only once");
                 }
 
-                PType = ProductType.Video;
+                PType = ProductType.VIDEO;
                 _objInstance = this;
             }
         #endregion
