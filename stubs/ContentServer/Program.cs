@@ -160,8 +160,8 @@ namespace ContentServer
         #region Log in, tokens, account
 
         /// <summary>
-        /// Body: {"object": {"userName","password","tenant"[,"cleverSo"]}}; with cleverSo the user name is
-        /// the Clever access token, matched against the user's cleverAccessToken.
+        /// Body: {"object": {"userName","password","tenant"[,"cleverSo"]}}; with cleverSo its access_token
+        /// is matched against the user's cleverAccessToken.
         /// </summary>
         private static void GetToken(HttpListenerContext objContext)
         {
@@ -178,7 +178,7 @@ namespace ContentServer
             }
             else if (objBody["cleverSo"] != null)
             {
-                objUser = Users().FirstOrDefault(objU => !string.IsNullOrEmpty((string)objU["cleverAccessToken"]) && (string)objU["cleverAccessToken"] == strUserName);
+                objUser = Users().FirstOrDefault(objU => !string.IsNullOrEmpty((string)objU["cleverAccessToken"]) && (string)objU["cleverAccessToken"] == (string)objBody["cleverSo"]["access_token"]);
                 iCode = objUser == null ? Code("invalidUser") : UserStatusCode(objUser, strTenant);
             }
             else

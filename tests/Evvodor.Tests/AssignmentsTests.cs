@@ -147,6 +147,38 @@ namespace Evvodor.Tests
         }
 
         [Fact]
+        public void APollVoteIsCountedAndThePollThenShowsAsAttempted()
+        {
+            string strToken = (string)ModelTests.LogIn("learner1", "learner1pass").token;
+            ServiceManager objService = ServiceManager.Instance;
+            Func<dynamic> objFetch = () => ModelTests.WaitFor<RestServiceResponseEventArgs>(h => objService.PollGetDataResponseReceived += h,
+                h => objService.PollGetDataResponseReceived -= h, () => objService.GetPollData("learner1", strToken)).Response;
+            // What PollVM.SubmitPollData sends: the survey and question of the poll, and the chosen option.
+            Func<int, dynamic> objVote = iOption => ModelTests.WaitFor<RestServiceResponseEventArgs>(h => objService.SubmitPollDataResponseReceived += h,
+                h => objService.SubmitPollDataResponseReceived -= h, () => objService.SubmitPollData(1, 2, "learner1", strToken, iOption)).Response;
+
+            dynamic objPoll = objFetch();
+            Assert.Equal(200, (int)objPoll.code);
+            Assert.False((bool)objPoll.pollAttempted);
+            Assert.Equal(1, (int)objPoll.surveyId);
+            Assert.Equal(2, (int)objPoll.questionId);
+            Assert.Equal(11, (int)objPoll.questionOptions[0].optionChoice.id);
+            Assert.Equal(1, (int)objPoll.questionOptions[0].optionChoice.relevancyorder);
+
+            // "No" (relevancyorder 2): no vote for "Yes", whose share is what pollPercentCorrect gives.
+            Assert.Equal(200, (int)objVote(12).code);
+            objPoll = objFetch();
+            Assert.True((bool)objPoll.pollAttempted);
+            Assert.Equal(0, (int)objPoll.pollPercentCorrect);
+
+            // A new vote replaces the learner's earlier one.
+            Assert.Equal(200, (int)objVote(11).code);
+            objPoll = objFetch();
+            Assert.True((bool)objPoll.pollAttempted);
+            Assert.Equal(100, (int)objPoll.pollPercentCorrect);
+        }
+
+        [Fact]
         public void NotificationsCountWhatTheServerHoldsUnread()
         {
             string strToken = (string)ModelTests.LogIn("learner1", "learner1pass").token;

@@ -18,7 +18,8 @@ namespace Evvodor.Tests
 {
     /// <summary>
     /// The library's jobs as far as they run without WPF: page-audio recordings uploaded, listed and
-    /// deleted on the stand-in server, and reader annotations uploaded by the background sync.
+    /// deleted on the stand-in server, a filter button's rule, and reader annotations uploaded by
+    /// the background sync.
     /// </summary>
     [Collection("ContentServer")]
     public class LibraryTests
@@ -121,6 +122,28 @@ namespace Evvodor.Tests
             {
                 Directory.Delete(strFolder, true);
             }
+        }
+
+        /// <summary>
+        /// A button of a server filter group: its range is the comma list, setting Selected (as the
+        /// group's select-all does) asks for nothing, and a click toggles it and asks the group to
+        /// filter again.
+        /// </summary>
+        [Fact]
+        public void FilterButtonTogglesOnClickAndAsksTheGroupToFilter()
+        {
+            FilterButtonViewModel objButton = new FilterButtonViewModel(JObject.Parse("{\"id\":\"G1\",\"name\":\"Grade 1\",\"range\":\"1, 2,3\"}"));
+            int iRaised = 0;
+            objButton.FilterSelectionChanged += (sender, e) => iRaised++;
+            Assert.Equal("Grade 1", objButton.Name);
+            Assert.Equal(new[] { "1", "2", "3" }, objButton.ListFilterRange);
+
+            objButton.Selected = true;
+            Assert.Equal(0, iRaised);
+
+            objButton.FilterClick.Execute(null);
+            Assert.False(objButton.Selected);
+            Assert.Equal(1, iRaised);
         }
 
         /// <summary>

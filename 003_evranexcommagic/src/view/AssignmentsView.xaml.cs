@@ -640,6 +640,7 @@ namespace evranex.com.magic.view
         /// <param name="strPath">Path of the audio</param>
         private void PlayAudio(string strPath)
         {
+            RecorderContainer1.Visibility = Visibility.Visible;
             _objControlContainer = new WindowsFormsHost();
             _objRecorderControl = new RecorderControl();
             _objRecorderControl.Dock = DockStyle.Fill;
@@ -965,9 +966,9 @@ namespace evranex.com.magic.view
             {
                 dVerticalOffSet = 0;
             }
-            else if (dVerticalOffSet > AssignmentsScroller.ViewportHeight)
+            else if (dVerticalOffSet > AssignmentsScroller.ExtentHeight - AssignmentsScroller.ViewportHeight)
             {
-                dVerticalOffSet = AssignmentsScroller.ViewportHeight;
+                dVerticalOffSet = AssignmentsScroller.ExtentHeight - AssignmentsScroller.ViewportHeight;
             }
         }
         #endregion

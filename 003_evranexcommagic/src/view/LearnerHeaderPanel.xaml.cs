@@ -6,7 +6,7 @@ using evranex.com.magic.vm;
 namespace evranex.com.magic.view
 {
     /// <summary>
-    /// The learner's header: assignments, notifications, sync, profile picture and user menu.
+    /// The learner's header: assignments, assessments, notifications, sync, profile picture and user menu.
     /// ShelfView places it for the learner role.
     /// </summary>
     public partial class LearnerHeaderPanel : UserControl
@@ -18,7 +18,12 @@ namespace evranex.com.magic.view
 
         private void ShowAssignmentView(object sender, MouseButtonEventArgs e)
         {
-            vm.assignments.AssignmentsVM.Instance.ShowAssignmentView();
+            vm.assignments.AssignmentsVM.Instance.AssignmentHeaderIconClicked();
+        }
+
+        private void ShowAssessments(object sender, MouseButtonEventArgs e)
+        {
+            AssessmentManager.Instance.OpenAssessment();
         }
 
         private void BtnSync_Click(object sender, RoutedEventArgs e)

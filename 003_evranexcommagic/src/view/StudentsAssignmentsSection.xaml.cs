@@ -50,7 +50,8 @@ namespace evranex.com.magic.view {
             if(dVerticalOffSet < 0) {
                 dVerticalOffSet = 0;
             }
-            else if(dVerticalOffSet > StudentAssignmentsScroller.ExtentHeight) {
+            else if(dVerticalOffSet > StudentAssignmentsScroller.ExtentHeight -
+                                      StudentAssignmentsScroller.ViewportHeight) {
                 dVerticalOffSet = StudentAssignmentsScroller.ExtentHeight -
                                   StudentAssignmentsScroller.ViewportHeight;
             }

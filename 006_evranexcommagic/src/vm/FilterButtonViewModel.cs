@@ -8,7 +8,7 @@ using MvvmFoundation.Wpf;
 namespace evranex.com.magic.vm
 {
     /// <summary>
-    /// One button of a filter group, built from a filterList item with id, name and range. Setting
+    /// One button of a filter group, built from a filterList item with name and range. Setting
     /// Selected only changes the state; a click through FilterClick also raises
     /// FilterSelectionChanged, so the group can set many buttons and filter once.
     /// </summary>
@@ -22,7 +22,6 @@ namespace evranex.com.magic.vm
 
         public FilterButtonViewModel(dynamic objFilterItem)
         {
-            ID = objFilterItem.id.ToString();
             Name = objFilterItem.name.ToString();
 
             // The range is a comma list such as "1,2,3"; each value is matched against the
@@ -31,7 +30,6 @@ namespace evranex.com.magic.vm
             _lstFilterRange = strRange.Split(',').Select(strValue => strValue.Trim()).ToList();
         }
 
-        public string ID { get; private set; }
         public string Name { get; private set; }
 
         public bool Selected

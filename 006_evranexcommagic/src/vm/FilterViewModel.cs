@@ -38,6 +38,7 @@ namespace evranex.com.magic.vm
                 DeselectAllFilterType = "Deselect All " + Title;
                 DeselectAllFilterVisibility = false;
                 FilterGroupSeparatorVisibility = bFilterGroupSeparatorVisibility;
+                UpdateView = true;
 
                 objDynamic = objDynamic.filterList;
                 int iCnt = 0;
@@ -325,6 +326,13 @@ namespace evranex.com.magic.vm
             }
 
             FilterList();
+
+            // Cleared by CollectionsViewModel.CollectionSelected, which redraws once itself.
+            if (!UpdateView)
+            {
+                UpdateView = true;
+                return;
+            }
 
             ProductsViewModel.Instance.UpdateView(ViewUpdateBeginPoint.VIEW_FILTER);
             if (ProductsViewModel.Instance.SearchFilterApplied)

@@ -126,7 +126,7 @@ namespace evranex.com.magic.vm
                         }
                         else
                         {
-                            string strMessage = jResponseData.CleverResponse.Value;
+                            string strMessage = jResponseData.CleverResponse.ToString();
                             if (string.IsNullOrEmpty(strMessage))
                             {
                                 ServiceManager.Instance.GetToken(LoginVM.Instance.UserName, LoginVM.Instance.Password, "");

@@ -1249,14 +1249,15 @@ namespace evranex.com.magic.vm
                         _objServiceManager.GetToken(UserName, Password, "");
                         return;
                     }
-                    string strResponse = objDynamic.CleverResponse.Value;
+                    // The stored Clever data is an object; its text is sent as at the Clever login.
+                    string strResponse = objDynamic.CleverResponse.ToString();
                     if (string.IsNullOrEmpty(strResponse))
                     {
                         ServiceManager.Instance.GetToken(Instance.UserName, Instance.Password, "");
                         return;
                     }
                     Instance.ProcessingCleverLogIn = true;
-                    _objServiceManager.GetToken(UserName, Password, CommonUtil._strCleverResponseData);
+                    _objServiceManager.GetToken(UserName, Password, strResponse);
                 }
             }
         }

@@ -44,7 +44,6 @@ namespace evranex.com.magic.vm
         private string _strEntitySectionAuthor;
         private string _strNotificationThumbnailPath;
         private string _strAction;
-        private DateTime _objNotificationSectionDate;
         private bool _bNotificationSectionTitleVisibility;
         private bool _bNotificationSectionDescriptionVisibility;
         private bool _bMessageVisibility;
@@ -201,15 +200,7 @@ namespace evranex.com.magic.vm
             }
         }
 
-        public DateTime NotificationSectionDate
-        {
-            get { return _objNotificationSectionDate; }
-            set
-            {
-                _objNotificationSectionDate = value;
-                RaisePropertyChanged("NotificationSectionDate");
-            }
-        }
+        public DateTime NotificationSectionDate { get; set; }
 
         public string Message
         {

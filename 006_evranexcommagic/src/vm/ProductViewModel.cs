@@ -746,10 +746,13 @@ namespace evranex.com.magic.vm {
                 PopupViewModel.Instance.PopupMessage = Resources.INVALID_ZIP_LEARNER;
             else
                 PopupViewModel.Instance.PopupMessage = Resources.INVALID_ZIP_OTHERS.Replace("{{supportmail}}", Config.SupportEmail);
+            PopupViewModel.Instance.DisplayMessagePopup = true;
 
             ArchiveVM.Instance.ArchiveProduct(this, false);
 
-            DispatcherTimer objDispatcherTimer = new DispatcherTimer();
+            // A finished download reaches here on the download's thread; the timer runs on the UI
+            // dispatcher so the message is hidden after 10 s.
+            DispatcherTimer objDispatcherTimer = new DispatcherTimer(DispatcherPriority.Normal, System.Windows.Application.Current.Dispatcher);
             objDispatcherTimer.Interval = new TimeSpan(0, 0, 10);
             objDispatcherTimer.Tick += new EventHandler(HideInvalidZipMessage);
             objDispatcherTimer.Start();

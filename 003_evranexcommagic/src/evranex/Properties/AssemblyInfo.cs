@@ -2,12 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-// General Information about an assembly is controlled through the following
-// set of attributes.
 [assembly: AssemblyTitle("Evvodor")]
-[assembly: AssemblyDescription("")]
-[assembly: AssemblyProduct("Evvodor")]
-[assembly: ComVisible(false)]
 
 // The Guid names the single-instance mutex and window message (instancemanager.SingleInstance).
 [assembly: Guid("6f1c2a4e-3b8d-4e7a-9c55-0d2f8b71a3e9")]
@@ -17,7 +12,6 @@ using System.Runtime.InteropServices;
 
 // AppUpgrade sends Major.Minor.Build to the server; AboutBox shows the version.
 [assembly: AssemblyVersion("1.0.0.0")]
-[assembly: AssemblyFileVersion("1.0.0.0")]
 
 // The tests reach the internal background tasks (Unzip) and Reader.
 [assembly: InternalsVisibleTo("Evvodor.Tests")]

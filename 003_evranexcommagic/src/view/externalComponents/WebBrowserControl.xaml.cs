@@ -242,6 +242,7 @@ namespace evranex.com.magic.view.externalComponents
                     {
                         PDFDialog objPDFDocument = new PDFDialog();
                         Icon objIcon = new Icon(CommonUtil.GetImageStreamFromAppResources(Config.FavIcon));
+                        objPDFDocument.Icon = objIcon;
                         objPDFDocument.Open(e.Uri);
                         objPDFDocument.StartPosition = FormStartPosition.CenterScreen;
                         objPDFDocument.Text = Config.ApplicationName;

@@ -29,6 +29,8 @@ namespace evranex.com.magic.vm.assignments
             objNewProductDownload.Path = strLocation;
             objNewProductDownload.ExtraInfo = strProductID;
 
+            // The teacher pictures' folder is not there on a new data folder (nor after the content is deleted).
+            CommonUtil.createDirectory(Config.TeacherProfileImagePath);
             _objDownloadClient.DowloadFileAsync(strURL, strLocation, objNewProductDownload, false, true);
         }
 

@@ -7,8 +7,7 @@ namespace evranex.com.magic.vm.externalComponents
     /// <summary>
     /// Singleton that opens e-books in the MRead reader. The reader control listens to its events:
     /// LaunchBookEvent opens a book, the lock events cover the reader while page audio syncs, and the
-    /// forced-save and problematic-process requests go out as events whose answers come back through
-    /// the Send methods.
+    /// forced-save and problematic-process requests go out as events.
     /// </summary>
     public class MReadManager : ExternalComponent
     {
@@ -19,8 +18,6 @@ namespace evranex.com.magic.vm.externalComponents
         public event EventHandler CheckForProblematicProcessesEvent;
         public event EventHandler DisplayBorderToLockSapphireScreen;
         public event EventHandler HideBorderToLockSapphireScreen;
-        public event EventHandler<DataSavedForceFullyEventArgs> DataSavedForcefully;
-        public event EventHandler<ProblematicProcessesEventArgs> ProblematicProcessesListReceived;
 
         public static MReadManager Instance
         {
@@ -94,20 +91,16 @@ namespace evranex.com.magic.vm.externalComponents
             }
         }
 
+        /// <summary>
+        /// The reader control's answers to SaveDataForcefully and GetProblematicProcesses; no part
+        /// of the program waits for them, so they end here.
+        /// </summary>
         public void SendDataForcefullySavedEvent(DataSavedForceFullyEventArgs e)
         {
-            if (DataSavedForcefully != null)
-            {
-                DataSavedForcefully(this, e);
-            }
         }
 
         public void SendGetProblematicProcessesList(ProblematicProcessesEventArgs e)
         {
-            if (ProblematicProcessesListReceived != null)
-            {
-                ProblematicProcessesListReceived(this, e);
-            }
         }
 
         /// <summary>
