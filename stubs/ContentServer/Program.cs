@@ -255,17 +255,26 @@ namespace ContentServer
 
         private static void GetExternalLinks(HttpListenerContext objContext)
         {
+            WriteListForSession(objContext, "userTypeUrlLinkSrvRes", "menuNameAndUrl", "externalLinks");
+        }
+
+        /// <summary>
+        /// Answers a valid session with data.json's list strDataKey (empty when absent) under
+        /// strListKey, any other with tokenRejected; the reply is {"object": {strReplyKey: {...}}}.
+        /// </summary>
+        private static void WriteListForSession(HttpListenerContext objContext, string strReplyKey, string strListKey, string strDataKey)
+        {
             JObject objInner = new JObject();
             if (GetSessionUser(objContext) != null)
             {
                 objInner["code"] = Code("success");
-                objInner["menuNameAndUrl"] = _objData["externalLinks"] ?? new JArray();
+                objInner[strListKey] = _objData[strDataKey] ?? new JArray();
             }
             else
             {
                 objInner["code"] = Code("tokenRejected");
             }
-            WriteJson(objContext, Wrap(new JObject { { "userTypeUrlLinkSrvRes", objInner } }));
+            WriteJson(objContext, Wrap(new JObject { { strReplyKey, objInner } }));
         }
 
         /// <summary>
@@ -389,17 +398,7 @@ namespace ContentServer
 
         private static void GetFilters(HttpListenerContext objContext)
         {
-            JObject objInner = new JObject();
-            if (GetSessionUser(objContext) != null)
-            {
-                objInner["code"] = Code("success");
-                objInner["contentFilter"] = _objData["filters"] ?? new JArray();
-            }
-            else
-            {
-                objInner["code"] = Code("tokenRejected");
-            }
-            WriteJson(objContext, Wrap(new JObject { { "userAccSrvRes", objInner } }));
+            WriteListForSession(objContext, "userAccSrvRes", "contentFilter", "filters");
         }
 
         private static void GetMasterKey(HttpListenerContext objContext)

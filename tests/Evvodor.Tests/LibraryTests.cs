@@ -50,21 +50,9 @@ namespace Evvodor.Tests
 
         private static JArray ListPageAudio(string strProductID, string strToken)
         {
-            JArray objList = null;
-            using (ManualResetEvent objDone = new ManualResetEvent(false))
-            {
-                EventHandler<RestServiceResponseEventArgs> objHandler = (sender, e) =>
-                {
-                    dynamic objResponse = e.Response;
-                    objList = (JArray)objResponse.audio.pageLevelResponseSOList;
-                    objDone.Set();
-                };
-                ServiceManager.Instance.OnProductResourcesInfoReceived += objHandler;
-                ServiceManager.Instance.GetProductResourcesInfo(strProductID, strToken);
-                Assert.True(objDone.WaitOne(20000), "no list of recordings");
-                ServiceManager.Instance.OnProductResourcesInfoReceived -= objHandler;
-            }
-            return objList;
+            dynamic objResponse = ModelTests.WaitFor<RestServiceResponseEventArgs>(h => ServiceManager.Instance.OnProductResourcesInfoReceived += h,
+                h => ServiceManager.Instance.OnProductResourcesInfoReceived -= h, () => ServiceManager.Instance.GetProductResourcesInfo(strProductID, strToken)).Response;
+            return (JArray)objResponse.audio.pageLevelResponseSOList;
         }
 
         private static bool Delete(FileDeleter objDeleter)

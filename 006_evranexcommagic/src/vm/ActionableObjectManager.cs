@@ -6,12 +6,13 @@ namespace evranex.com.magic.vm
 {
     /// <summary>
     /// Registry of the objects that actions (e.g. a notification's) are dispatched to, by entity name
-    /// ("Product", "Assignment", "Assessment" ...).
+    /// ("Product", "Assignment", "Assessment" ...); names match whatever their case, so a
+    /// notification's category ("assignment", "ASSIGNMENT") finds its object.
     /// </summary>
     public class ActionableObjectManager
     {
         private static ActionableObjectManager _objInstance;
-        private Dictionary<string, IActionableObject> _dictActionableObjects = new Dictionary<string, IActionableObject>();
+        private Dictionary<string, IActionableObject> _dictActionableObjects = new Dictionary<string, IActionableObject>(StringComparer.OrdinalIgnoreCase);
 
         private ActionableObjectManager()
         {

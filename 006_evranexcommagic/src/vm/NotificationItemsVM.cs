@@ -464,31 +464,7 @@ namespace evranex.com.magic.vm
         /// </summary>
         private void OnActionButtonClicked()
         {
-            string strKey = null;
-            switch (NotificationCategory.ToLower())
-            {
-                case "assessment":
-                    strKey = "Assessment";
-                    break;
-                case "assignment":
-                    strKey = "Assignment";
-                    break;
-                case "question":
-                    strKey = "Question";
-                    break;
-                case "assignmentquestion":
-                    strKey = "AssignmentQuestion";
-                    break;
-                case "product":
-                    strKey = "Product";
-                    break;
-                case "collaboration":
-                    strKey = "Collaboration";
-                    break;
-                default:
-                    break;
-            }
-            IActionableObject objActionableObject = strKey != null ? ActionableObjectManager.Instance.GetActionableObject(strKey) : null;
+            IActionableObject objActionableObject = ActionableObjectManager.Instance.GetActionableObject(NotificationCategory);
             if (objActionableObject != null)
             {
                 objActionableObject.Open(EntitySectionID, EntitySectionTitle, ObjectID);
