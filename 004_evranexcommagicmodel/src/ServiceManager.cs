@@ -43,7 +43,6 @@ namespace evranex.com.magic.model
 
         public event EventHandler<ProductAddedEventArgs> ProductAdded;
 
-#if FOREIGN_LIBRARY_CODE
         /// <summary>
         /// Invokes the handler that will update the images into the PouchContainer's product locator control.
         /// </summary>
@@ -61,7 +60,6 @@ namespace evranex.com.magic.model
                 ProductAdded(this, argObjProductAddedEventArgs);
             }
         }
-#endif
 
         public event EventHandler<ProductInfoReceivedEventArgs> ProductsInfoReceived;
 

@@ -4,13 +4,16 @@
 // AnalyticsSynchronizer and the view-models parse. Users, products, assignments, the poll,
 // notifications, filters and the reader and app versions come from data.json in the data folder
 // (the product zips, thumbnails and other files lie beside it); tokens live in memory; votes, read
-// flags, annotations, statements, recordings and uploaded files are kept in the state folder.
+// flags, annotations, statements, recordings, assignment responses and uploaded files are kept in
+// the state folder. The pages that the program opens in a browser (the admin log-in, an external
+// resource's launch, the registration) are answered with plain HTML pages or a redirect.
 //
 // Start: mono ContentServer.exe [data-dir] [port] [state-dir]   (an empty argument takes the default)
 // Defaults: ../../../data from the exe (stubs/ContentServer/data), "port" of data.json or 8090,
 // "state" beside the data folder.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -24,6 +27,11 @@ namespace ContentServer
 {
     public class Program
     {
+        /// <summary>
+        /// The namespace of the program's own statement terms (StatementGenerator, the assignment page).
+        /// </summary>
+        private const string ANALYTICS_NAMESPACE = "http://www.calvivik.com/mAnalytics";
+
         private static readonly JsonSerializerSettings _objJsonSettings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
         /// <summary>
@@ -59,7 +67,10 @@ namespace ContentServer
             { "services/download/reader.json", GetReaderUpdate },
             { "services/app/desktop/checkupdate.json", GetAppUpgrade },
             { "services/tincanreceiver/insertstatement.json", InsertStatement },
-            { "product/downloadReaderThemejsonAndAssets.htm", DownloadReaderTheme }
+            { "product/downloadReaderThemejsonAndAssets.htm", DownloadReaderTheme },
+            { "j_spring_security_check", SecurityCheck },
+            { "product/launchProduct.htm", LaunchProduct },
+            { "register.htm", Register }
         };
 
         private class Session
@@ -99,7 +110,7 @@ namespace ContentServer
                     _objState[strKey] = new JObject();
                 }
             }
-            foreach (string strKey in new[] { "annotations", "statements", "pageAudio", "attachments" })
+            foreach (string strKey in new[] { "annotations", "statements", "pageAudio", "attachments", "responses" })
             {
                 if (_objState[strKey] == null)
                 {
@@ -306,6 +317,68 @@ namespace ContentServer
 
         #endregion
 
+        #region Pages opened in a browser
+
+        /// <summary>
+        /// Config.AdminURL: the admin, account, assessment and ink-pad panels post the form j_username,
+        /// j_password, hideHeaderFooter [, landingPage, landingPageParam]. A user and password of the data
+        /// file get a plain page naming the landing page and its parameters ("|"-separated, then the "#"
+        /// section), any other a log-in error page. The URL's tenant is fixed in the client, so it is not
+        /// checked.
+        /// </summary>
+        private static void SecurityCheck(HttpListenerContext objContext)
+        {
+            NameValueCollection objForm = ReadForm(objContext);
+            JObject objUser = FindUser(objForm["j_username"]);
+            if (objUser == null || (string)objUser["password"] != objForm["j_password"])
+            {
+                WriteHtml(objContext, 401, "Log-in error", "<p>The user name or the password is wrong.</p>");
+                return;
+            }
+            string[] arrParams = (objForm["landingPageParam"] ?? string.Empty).Split(new[] { '#' }, 2);
+            StringBuilder sbBody = new StringBuilder();
+            sbBody.Append("<p>Signed in: " + WebUtility.HtmlEncode((string)objUser["userName"]) + " (" + WebUtility.HtmlEncode((string)objUser["type"]) + ")</p>");
+            sbBody.Append("<p>Landing page: " + WebUtility.HtmlEncode(objForm["landingPage"] ?? "(none)") + "</p><ul>");
+            foreach (string strParam in arrParams[0].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                sbBody.Append("<li>" + WebUtility.HtmlEncode(strParam) + "</li>");
+            }
+            sbBody.Append("</ul>");
+            if (arrParams.Length > 1)
+            {
+                sbBody.Append("<p>Section: " + WebUtility.HtmlEncode(arrParams[1]) + "</p>");
+            }
+            WriteHtml(objContext, 200, "Signed in", sbBody.ToString());
+        }
+
+        /// <summary>
+        /// Config.ExternalURL (token, productid): the token's user is redirected to the address ("url" in
+        /// the data file) of an external-resource product of theirs.
+        /// </summary>
+        private static void LaunchProduct(HttpListenerContext objContext)
+        {
+            JObject objUser = GetSessionUser(objContext);
+            string strId = objContext.Request.QueryString["productid"];
+            JObject objProduct = FindProduct(strId);
+            if (objUser == null || objProduct == null || string.IsNullOrEmpty((string)objProduct["url"]) || objUser["products"] == null || !objUser["products"].Any(objId => (string)objId == strId))
+            {
+                WriteHtml(objContext, 403, "Not available", "<p>The session has ended, or the product is not an external resource of this user.</p>");
+                return;
+            }
+            objContext.Response.Redirect((string)objProduct["url"]);
+            objContext.Response.Close();
+        }
+
+        /// <summary>
+        /// LoginVM.OnRegisterUserClick opens this page in the system browser.
+        /// </summary>
+        private static void Register(HttpListenerContext objContext)
+        {
+            WriteHtml(objContext, 200, "Register", "<p>This server registers no one: its users are those of its data file.</p>");
+        }
+
+        #endregion
+
         #region Products, filters, content key
 
         /// <summary>
@@ -383,6 +456,7 @@ namespace ContentServer
                     JObject objDetail = (JObject)objProduct.DeepClone();
                     objDetail.Remove("zip");
                     objDetail.Remove("thumbnail");
+                    objDetail.Remove("url");
                     objDetail["cartImage"] = strBase + "files/" + (string)objProduct["thumbnail"];
                     objDetail["thumnailImage"] = strBase + "files/" + (string)objProduct["thumbnail"];
                     if (objProduct["zip"] != null)
@@ -555,7 +629,11 @@ namespace ContentServer
                 objReply["code"] = Code("success");
                 objReply["notificationcount"] = UnreadNotificationCount(objUser);
                 objReply["pendingAssessmentCount"] = objUser["pendingAssessmentCount"] != null ? (int)objUser["pendingAssessmentCount"] : 0;
-                objReply["pendingAssignmentCount"] = UserAssignments(objUser).Count(objA => !string.Equals((string)objA.SelectToken("assignmentResponseSO.status"), "submitted", StringComparison.OrdinalIgnoreCase));
+                lock (_objLock)
+                {
+                    objReply["pendingAssignmentCount"] = UserAssignments(objUser).Select(objA => RecordedResponse(objUser, (string)objA["assignmentId"]) ?? objA["assignmentResponseSO"])
+                        .Count(objR => objR == null || !string.Equals((string)objR["status"], "submitted", StringComparison.OrdinalIgnoreCase));
+                }
             }
             WriteJson(objContext, Wrap(objReply));
         }
@@ -647,7 +725,10 @@ namespace ContentServer
 
         /// <summary>
         /// The list is given as assignmentDetailVOList (read by AssignmentsVM.9/.2) and as data.assignments
-        /// (read by AssignmentsVM.cs); uploaded attachments are added to assignmentResponseSO.attachemtSOList.
+        /// (read by AssignmentsVM.cs). A response recorded from a statement replaces the data file's status,
+        /// responseText and timeStampData; uploaded attachments are added to
+        /// assignmentResponseSO.attachemtSOList (a draft response, dated by the last upload, is made when
+        /// there is none).
         /// </summary>
         private static void GetAssignments(HttpListenerContext objContext)
         {
@@ -668,17 +749,39 @@ namespace ContentServer
                 {
                     JObject objItem = (JObject)objAssignment.DeepClone();
                     string strId = (string)objItem["assignmentId"];
+                    JToken objRecorded = RecordedResponse(objUser, strId);
+                    if (objRecorded != null)
+                    {
+                        JObject objResponse = (JObject)objItem["assignmentResponseSO"];
+                        if (objResponse == null)
+                        {
+                            objItem["assignmentResponseSO"] = objResponse = new JObject { { "assignmentId", strId } };
+                        }
+                        foreach (string strField in new[] { "status", "responseText", "timeStampData" })
+                        {
+                            objResponse[strField] = objRecorded[strField];
+                        }
+                        objItem["last_attempt_status"] = objRecorded["status"];
+                    }
                     JArray objFiles = new JArray();
+                    string strLastUpload = null;
                     foreach (JToken objAttachment in _objState["attachments"].Where(objA => (string)objA["userName"] == (string)objUser["userName"] && (string)objA["assignmentId"] == strId))
                     {
                         objFiles.Add(new JObject { { "fileUrl", BaseUrl(objContext) + "uploads/" + (string)objAttachment["file"] } });
+                        strLastUpload = (string)objAttachment["uploaded"] ?? strLastUpload;
                     }
                     if (objFiles.Count > 0)
                     {
                         JObject objResponse = (JObject)objItem["assignmentResponseSO"];
                         if (objResponse == null)
                         {
-                            objItem["assignmentResponseSO"] = objResponse = new JObject { { "status", "draft" }, { "assignmentId", strId } };
+                            objItem["assignmentResponseSO"] = objResponse = new JObject
+                            {
+                                { "status", "draft" },
+                                { "assignmentId", strId },
+                                { "responseText", string.Empty },
+                                { "timeStampData", strLastUpload ?? DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") }
+                            };
                         }
                         JArray objExisting = objResponse["attachemtSOList"] as JArray;
                         if (objExisting != null)
@@ -732,7 +835,7 @@ namespace ContentServer
             {
                 StoreFile(strRelative, arrFile);
                 _objState["attachments"].Where(objA => (string)objA["file"] == strRelative).ToList().ForEach(objA => objA.Remove());
-                ((JArray)_objState["attachments"]).Add(new JObject { { "userName", objUser["userName"] }, { "assignmentId", strAssignmentId }, { "file", strRelative } });
+                ((JArray)_objState["attachments"]).Add(new JObject { { "userName", objUser["userName"] }, { "assignmentId", strAssignmentId }, { "file", strRelative }, { "uploaded", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") } });
                 SaveState();
             }
             WriteUploadSaved(objContext, strRelative);
@@ -1023,7 +1126,9 @@ namespace ContentServer
             {
                 objInner["code"] = Code("success");
                 objInner["isDownloadable"] = (string)objArg["readerVersion"] != (string)objReader["version"] ? "true" : "false";
-                objInner["readerPath"] = BaseUrl(objContext) + "files/" + (string)objReader["zip"];
+                // version.xml's checksum hashes the paths under web with the separator of the client's system
+                // (CommonUtil.CalculateMd5ForFolder); the client is on this server's machine.
+                objInner["readerPath"] = BaseUrl(objContext) + "files/" + (string)objReader[Environment.OSVersion.Platform == PlatformID.Win32NT ? "windowsZip" : "zip"];
                 objInner["readerVersion"] = objReader["version"];
             }
             WriteJson(objContext, new JObject { { "downloadServiceResponse", objInner } });
@@ -1057,7 +1162,8 @@ namespace ContentServer
 
         /// <summary>
         /// Body: one xAPI statement. Reply {"object": {"code","diagMessage"}}: 200 "...saved" or, for an id
-        /// already stored, 1305 "duplicate ..."; the client deletes its row on either.
+        /// already stored, 1305 "duplicate ..."; the client deletes its row on either. A saved statement
+        /// about an assignment is recorded as the learner's response (RecordAssignmentResponse).
         /// </summary>
         private static void InsertStatement(HttpListenerContext objContext)
         {
@@ -1081,6 +1187,7 @@ namespace ContentServer
                     else
                     {
                         ((JArray)_objState["statements"]).Add(objStatement);
+                        RecordAssignmentResponse(objStatement);
                         SaveState();
                         objReply["code"] = Code("success");
                         objReply["diagMessage"] = "statement saved";
@@ -1088,6 +1195,47 @@ namespace ContentServer
                 }
             }
             WriteJson(objContext, Wrap(objReply));
+        }
+
+        /// <summary>
+        /// The statement that the assignment page sends through setAnalyticsData (the one that
+        /// AssignmentsVM.OnTransactionSynchronized reads back, and whose id is the transaction ID): "object"
+        /// {"id":".../assignment/&lt;assignmentId&gt;","definition":{"extensions":{".../status":"draft" or
+        /// "submitted"}}}, the learner as "actor" account name, the response text as "result" response, and
+        /// "timestamp". It replaces the learner's earlier response to that assignment. Called under _objLock.
+        /// </summary>
+        private static void RecordAssignmentResponse(JObject objStatement)
+        {
+            string strObjectId = (string)objStatement.SelectToken("object.id");
+            JObject objUser = FindUser((string)objStatement.SelectToken("actor.account.name"));
+            if (strObjectId == null || !strObjectId.Contains("/assignment/") || objUser == null)
+            {
+                return;
+            }
+            string strAssignmentId = LastPathPart(strObjectId);
+            string strStatus = (string)objStatement.SelectToken("object.definition.extensions['" + ANALYTICS_NAMESPACE + "/status']");
+            if ((strStatus != "draft" && strStatus != "submitted") || !UserAssignments(objUser).Any(objA => (string)objA["assignmentId"] == strAssignmentId))
+            {
+                return;
+            }
+            JToken objEarlier = RecordedResponse(objUser, strAssignmentId);
+            if (objEarlier != null)
+            {
+                objEarlier.Remove();
+            }
+            ((JArray)_objState["responses"]).Add(new JObject
+            {
+                { "userName", objUser["userName"] },
+                { "assignmentId", strAssignmentId },
+                { "status", strStatus },
+                { "responseText", (string)objStatement.SelectToken("result.response") ?? string.Empty },
+                { "timeStampData", (string)objStatement["timestamp"] ?? DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") }
+            });
+        }
+
+        private static string LastPathPart(string strId)
+        {
+            return string.IsNullOrEmpty(strId) ? null : strId.Substring(strId.LastIndexOf('/') + 1);
         }
 
         #endregion
@@ -1132,6 +1280,14 @@ namespace ContentServer
             JToken objAll = _objData["assignments"];
             JToken objList = objAll != null ? objAll[(string)objUser["userName"]] : null;
             return objList != null ? objList.OfType<JObject>() : Enumerable.Empty<JObject>();
+        }
+
+        /// <summary>
+        /// The user's response to the assignment recorded from a statement, or null. Called under _objLock.
+        /// </summary>
+        private static JToken RecordedResponse(JObject objUser, string strAssignmentId)
+        {
+            return _objState["responses"].FirstOrDefault(objR => (string)objR["userName"] == (string)objUser["userName"] && (string)objR["assignmentId"] == strAssignmentId);
         }
 
         private static JArray UserNotifications(JObject objUser)
@@ -1263,6 +1419,28 @@ namespace ContentServer
             }
         }
 
+        /// <summary>
+        /// The query values, and over them the fields of an application/x-www-form-urlencoded body.
+        /// </summary>
+        private static NameValueCollection ReadForm(HttpListenerContext objContext)
+        {
+            NameValueCollection objForm = new NameValueCollection(objContext.Request.QueryString);
+            string strBody;
+            using (StreamReader objReader = new StreamReader(objContext.Request.InputStream, Encoding.UTF8))
+            {
+                strBody = objReader.ReadToEnd();
+            }
+            foreach (string strField in strBody.Split('&'))
+            {
+                int iEquals = strField.IndexOf('=');
+                if (iEquals > 0)
+                {
+                    objForm.Set(WebUtility.UrlDecode(strField.Substring(0, iEquals)), WebUtility.UrlDecode(strField.Substring(iEquals + 1)));
+                }
+            }
+            return objForm;
+        }
+
         private static JToken Unwrap(JToken objBody)
         {
             if (objBody is JObject && objBody["object"] is JObject)
@@ -1373,14 +1551,23 @@ namespace ContentServer
             objContext.Response.OutputStream.Close();
         }
 
-        private static void WriteText(HttpListenerContext objContext, int iStatus, string strText)
+        private static void WriteText(HttpListenerContext objContext, int iStatus, string strText, string strContentType = "text/plain; charset=utf-8")
         {
             byte[] arrBody = Encoding.UTF8.GetBytes(strText);
             objContext.Response.StatusCode = iStatus;
-            objContext.Response.ContentType = "text/plain; charset=utf-8";
+            objContext.Response.ContentType = strContentType;
             objContext.Response.ContentLength64 = arrBody.Length;
             objContext.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
             objContext.Response.OutputStream.Close();
+        }
+
+        /// <summary>
+        /// strBody is HTML already; strTitle is plain text.
+        /// </summary>
+        private static void WriteHtml(HttpListenerContext objContext, int iStatus, string strTitle, string strBody)
+        {
+            string strTitleHtml = WebUtility.HtmlEncode(strTitle);
+            WriteText(objContext, iStatus, "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + strTitleHtml + "</title></head><body><h1>" + strTitleHtml + "</h1>" + strBody + "</body></html>", "text/html; charset=utf-8");
         }
 
         private static void ServeStoredFile(HttpListenerContext objContext, string strRelative)

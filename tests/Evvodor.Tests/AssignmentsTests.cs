@@ -20,8 +20,9 @@ namespace Evvodor.Tests
     /// The assignments' jobs as far as they run without WPF. Under Mono LoginVM does not load (its
     /// fields are WPF types), nor does any method that reads it, and the database's writes go through
     /// Application.Current: so rows are set up here directly, and what is checked is what reaches the
-    /// stand-in server (an attachment uploaded, statements accepted) and how replies are shown (the
-    /// notifications and their unread count).
+    /// stand-in server (an attachment uploaded, statements accepted, a submission recorded) and how
+    /// replies are shown (the notifications and their unread count). PollVM's handling of a poll reply
+    /// reads LoginVM, so the poll is not tested here.
     /// </summary>
     [Collection("ContentServer")]
     public class AssignmentsTests
@@ -146,36 +147,39 @@ namespace Evvodor.Tests
             }
         }
 
+        /// <summary>
+        /// A submission as the assignment page's setAnalyticsData queues it (TinCanObject is its "data" statement,
+        /// additionalInfo "assignment"): once the sync has posted it, the list that ServiceManager fetches shows it.
+        /// </summary>
         [Fact]
-        public void APollVoteIsCountedAndThePollThenShowsAsAttempted()
+        public void ASubmissionPostedByTheSyncShowsInTheNextAssignmentList()
         {
-            string strToken = (string)ModelTests.LogIn("learner1", "learner1pass").token;
-            ServiceManager objService = ServiceManager.Instance;
-            Func<dynamic> objFetch = () => ModelTests.WaitFor<RestServiceResponseEventArgs>(h => objService.PollGetDataResponseReceived += h,
-                h => objService.PollGetDataResponseReceived -= h, () => objService.GetPollData("learner1", strToken)).Response;
-            // What PollVM.SubmitPollData sends: the survey and question of the poll, and the chosen option.
-            Func<int, dynamic> objVote = iOption => ModelTests.WaitFor<RestServiceResponseEventArgs>(h => objService.SubmitPollDataResponseReceived += h,
-                h => objService.SubmitPollDataResponseReceived -= h, () => objService.SubmitPollData(1, 2, "learner1", strToken, iOption)).Response;
+            DatabaseManager.Instance.OpenConnection();
+            string strID = Guid.NewGuid().ToString();
+            string strStatement = "{\"id\":\"" + strID + "\",\"actor\":{\"objectType\":\"Agent\",\"name\":\"learner1\",\"account\":{\"homePage\":\"" + Config.ServerURL + "tenant=evvodor\",\"name\":\"learner1\"}},"
+                + "\"verb\":{\"id\":\"http://www.calvivik.com/mAnalytics/verbs/submitted\",\"display\":{\"en-US\":\"submitted\"}},"
+                + "\"object\":{\"objectType\":\"Activity\",\"id\":\"http://www.calvivik.com/mAnalytics/assignment/501\","
+                + "\"definition\":{\"extensions\":{\"http://www.calvivik.com/mAnalytics/assignmentId\":\"501\",\"http://www.calvivik.com/mAnalytics/status\":\"submitted\"}}},"
+                + "\"result\":{\"response\":\"Oak, fern and moss.\"},\"timestamp\":\"2026-03-02T10:00:00.000Z\",\"version\":\"1.0.0\"}";
+            try
+            {
+                Execute("INSERT INTO ProductTinCanInformation (Transaction_ID, TinCanObject, additionalInfo) VALUES (@p0, @p1, 'assignment')", strID, strStatement);
+                Assert.Contains(strID, Synchronize());
 
-            dynamic objPoll = objFetch();
-            Assert.Equal(200, (int)objPoll.code);
-            Assert.False((bool)objPoll.pollAttempted);
-            Assert.Equal(1, (int)objPoll.surveyId);
-            Assert.Equal(2, (int)objPoll.questionId);
-            Assert.Equal(11, (int)objPoll.questionOptions[0].optionChoice.id);
-            Assert.Equal(1, (int)objPoll.questionOptions[0].optionChoice.relevancyorder);
+                string strToken = (string)ModelTests.LogIn("learner1", "learner1pass").token;
+                ServiceManager objService = ServiceManager.Instance;
+                dynamic objList = ModelTests.WaitFor<RestServiceResponseEventArgs>(h => objService.AssignmentsDataReveived += h,
+                    h => objService.AssignmentsDataReveived -= h, () => objService.GetLearnerAssignments("learner1", strToken)).Response;
+                JToken objResponse = ((JArray)objList.assignmentDetailVOList).Single(objA => (string)objA["assignmentId"] == "501")["assignmentResponseSO"];
 
-            // "No" (relevancyorder 2): no vote for "Yes", whose share is what pollPercentCorrect gives.
-            Assert.Equal(200, (int)objVote(12).code);
-            objPoll = objFetch();
-            Assert.True((bool)objPoll.pollAttempted);
-            Assert.Equal(0, (int)objPoll.pollPercentCorrect);
-
-            // A new vote replaces the learner's earlier one.
-            Assert.Equal(200, (int)objVote(11).code);
-            objPoll = objFetch();
-            Assert.True((bool)objPoll.pollAttempted);
-            Assert.Equal(100, (int)objPoll.pollPercentCorrect);
+                Assert.Equal("submitted", (string)objResponse["status"]);
+                Assert.Equal("Oak, fern and moss.", (string)objResponse["responseText"]);
+                Assert.Equal(new DateTime(2026, 3, 2), ((DateTime)objResponse["timeStampData"]).Date);
+            }
+            finally
+            {
+                Execute("DELETE FROM ProductTinCanInformation WHERE Transaction_ID = @p0", strID);
+            }
         }
 
         [Fact]

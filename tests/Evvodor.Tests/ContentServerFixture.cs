@@ -13,12 +13,13 @@ namespace Evvodor.Tests
 {
     /// <summary>
     /// Starts the stand-in content server (stubs/ContentServer) on a free port of 127.0.0.1 with its own state
-    /// folder, and points the program's Config.xml (under the program's data folder, /LearningApp under Mono) at it.
+    /// folder, and makes the program's data folder (/LearningApp under Mono) as the README's steps do, with the
+    /// shipped Config.xml pointed at that port. A data folder that is already there is moved aside and put back.
     /// </summary>
     public sealed class ContentServerFixture : IDisposable
     {
         private readonly Process _objServer;
-        private readonly bool _bDataFolderMade;
+        private readonly string _strKeptDataRoot;
 
         public string strServerUrl { get; private set; }
         public string strStateFolder { get; private set; }
@@ -66,17 +67,22 @@ namespace Evvodor.Tests
 
             // The program's data folder is fixed: <CommonDocuments>\LearningApp.
             strDataRoot = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + Path.DirectorySeparatorChar + "LearningApp";
-            _bDataFolderMade = !Directory.Exists(strDataRoot);
-            string strXmls = Path.Combine(strDataRoot, "resources", "xmls");
-            Directory.CreateDirectory(strXmls);
-            File.WriteAllText(Path.Combine(strXmls, "Config.xml"),
-                "<?xml version=\"1.0\"?>\n<config>\n  <serverurl>" + strServerUrl + "</serverurl>\n  <tenant>evvodor</tenant>\n</config>\n");
+            if (Directory.Exists(strDataRoot))
+            {
+                _strKeptDataRoot = strDataRoot + ".kept-by-tests-" + Guid.NewGuid().ToString("N");
+                Directory.Move(strDataRoot, _strKeptDataRoot);
+            }
+            string strResources = Path.Combine(strDataRoot, "resources");
+            foreach (string strFolder in new[] { "db", "xmls", "downloadedData" })
+            {
+                Directory.CreateDirectory(Path.Combine(strResources, strFolder));
+            }
+            File.WriteAllText(Path.Combine(strResources, "xmls", "Config.xml"),
+                File.ReadAllText(Path.Combine(strRepository, "005_evranexcommagic", "src", "config", "Config.xml")).Replace("http://127.0.0.1:8090/", strServerUrl));
             Config.Load();
 
             // The local database as the README's start makes it: the base schema, then DbUpgrader.
-            string strDbFolder = Path.Combine(strDataRoot, "resources", "db");
-            Directory.CreateDirectory(strDbFolder);
-            File.Delete(Path.Combine(strDbFolder, "db.sqlite"));
+            string strDbFolder = Path.Combine(strResources, "db");
             using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + Path.Combine(strDbFolder, "db.sqlite")))
             {
                 objConnection.Open();
@@ -102,9 +108,10 @@ namespace Evvodor.Tests
             {
                 Directory.Delete(strStateFolder, true);
             }
-            if (_bDataFolderMade && Directory.Exists(strDataRoot))
+            Directory.Delete(strDataRoot, true);
+            if (_strKeptDataRoot != null)
             {
-                Directory.Delete(strDataRoot, true);
+                Directory.Move(_strKeptDataRoot, strDataRoot);
             }
         }
     }

@@ -12,13 +12,14 @@ namespace Evvodor.Tests
             return objRunner.PathOf("resources/db/db.sqlite");
         }
 
-        private static void Execute(string strDbPath, string strSql)
+        private static void Execute(string strDbPath, string strSql, string strValue = null)
         {
             using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + strDbPath))
             {
                 objConnection.Open();
                 using (SQLiteCommand objCommand = new SQLiteCommand(strSql, objConnection))
                 {
+                    objCommand.Parameters.AddWithValue("@value", strValue);
                     objCommand.ExecuteNonQuery();
                 }
             }
@@ -51,7 +52,7 @@ namespace Evvodor.Tests
             if (strVersion != null)
             {
                 Execute(strDbPath, "CREATE TABLE Version (VersionNumber TEXT)");
-                Execute(strDbPath, "INSERT INTO Version (VersionNumber) VALUES ('" + strVersion + "')");
+                Execute(strDbPath, "INSERT INTO Version (VersionNumber) VALUES (@value)", strVersion);
             }
             return strDbPath;
         }
@@ -66,14 +67,24 @@ namespace Evvodor.Tests
             return Read(strDbPath, "SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name");
         }
 
+        /// <summary>
+        /// The steps run from the stored version (none: all of them) up to the last one; a second run, or an
+        /// unknown version, changes nothing.
+        /// </summary>
         [Fact]
-        public void UpgradesFromNoVersionToTheLastOneAndASecondRunChangesNothing()
+        public void UpgradesFromTheStoredVersionToTheLastOneOnly()
         {
             using (ToolRunner objRunner = new ToolRunner())
+            using (ToolRunner objMiddleRunner = new ToolRunner())
+            using (ToolRunner objUnknownRunner = new ToolRunner())
             {
                 string strDbPath = NewDatabase(objRunner, null);
+                string strMiddleDbPath = NewDatabase(objMiddleRunner, "1.9.2");
+                string strUnknownDbPath = NewDatabase(objUnknownRunner, "2.0.0");
 
                 Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objRunner.strFolderName));
+                Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objMiddleRunner.strFolderName));
+                Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objUnknownRunner.strFolderName));
 
                 Assert.Equal(new[] { "1.11.4" }, Read(strDbPath, "SELECT VersionNumber FROM Version"));
                 Assert.Equal(new[] { "AnnotationFilesData", "AnnotationFilesDataTeacherSubmission", "ProductFilters", "Products", "ReaderThemeInfo", "Version" },
@@ -85,35 +96,13 @@ namespace Evvodor.Tests
                 Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objRunner.strFolderName));
                 Assert.Equal(new[] { "1.11.4" }, Read(strDbPath, "SELECT VersionNumber FROM Version"));
                 Assert.Equal(7, Columns(strDbPath).Count);
-            }
-        }
 
-        [Fact]
-        public void UpgradesFromAStoredMiddleVersionOnlyTheLaterSteps()
-        {
-            using (ToolRunner objRunner = new ToolRunner())
-            {
-                string strDbPath = NewDatabase(objRunner, "1.9.2");
+                Assert.Equal(new[] { "1.11.4" }, Read(strMiddleDbPath, "SELECT VersionNumber FROM Version"));
+                Assert.Equal(new[] { "ProductFilters", "Products", "ReaderThemeInfo", "Version" }, Tables(strMiddleDbPath));
+                Assert.Equal(new[] { "ProductID", "Title", "ReaderThemeId" }, Columns(strMiddleDbPath));
 
-                Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objRunner.strFolderName));
-
-                Assert.Equal(new[] { "1.11.4" }, Read(strDbPath, "SELECT VersionNumber FROM Version"));
-                Assert.Equal(new[] { "ProductFilters", "Products", "ReaderThemeInfo", "Version" }, Tables(strDbPath));
-                Assert.Equal(new[] { "ProductID", "Title", "ReaderThemeId" }, Columns(strDbPath));
-            }
-        }
-
-        [Fact]
-        public void LeavesAnUnknownVersionAsItIs()
-        {
-            using (ToolRunner objRunner = new ToolRunner())
-            {
-                string strDbPath = NewDatabase(objRunner, "2.0.0");
-
-                Assert.Equal(0, ToolRunner.Run("DbUpgrader.exe", objRunner.strFolderName));
-
-                Assert.Equal(new[] { "2.0.0" }, Read(strDbPath, "SELECT VersionNumber FROM Version"));
-                Assert.Equal(new[] { "Products", "Version" }, Tables(strDbPath));
+                Assert.Equal(new[] { "2.0.0" }, Read(strUnknownDbPath, "SELECT VersionNumber FROM Version"));
+                Assert.Equal(new[] { "Products", "Version" }, Tables(strUnknownDbPath));
             }
         }
     }

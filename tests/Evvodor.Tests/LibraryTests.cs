@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -11,6 +12,7 @@ using evranex.com.magic.events;
 using evranex.com.magic.model;
 using evranex.com.magic.vm;
 using evranex.com.magic.vo;
+using evranex.com.utils;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -18,8 +20,8 @@ namespace Evvodor.Tests
 {
     /// <summary>
     /// The library's jobs as far as they run without WPF: page-audio recordings uploaded, listed and
-    /// deleted on the stand-in server, a filter button's rule, and reader annotations uploaded by
-    /// the background sync.
+    /// deleted on the stand-in server, a download's progress, a filter button's rule, and reader
+    /// annotations uploaded by the background sync.
     /// </summary>
     [Collection("ContentServer")]
     public class LibraryTests
@@ -110,6 +112,31 @@ namespace Evvodor.Tests
             {
                 Directory.Delete(strFolder, true);
             }
+        }
+
+        /// <summary>
+        /// A product download (UpdateFrequency.Never, as ProductViewModel.StartDownload sets it) reports
+        /// each whole percentage as it is reached, not only the end. A 1 MB file is put on the server
+        /// through the profile-image upload, the product zips of the data file being a few bytes.
+        /// </summary>
+        [Fact]
+        public void AProductDownloadReportsEachWholePercentageOnTheWay()
+        {
+            string strFile = Path.Combine(_objServer.strStateFolder, "large.png");
+            File.WriteAllBytes(strFile, new byte[1024 * 1024]);
+            FileUploader objUploader = new FileUploader(Config.UploadProfileImageURL.Replace("[USERNAME]", "teacher2").Replace("[TENANT]", Config.Tenant),
+                strFile, "image/png", new Hashtable());
+            Assert.True(ModelTests.WaitFor(h => objUploader.UploadComplete += h, h => objUploader.UploadComplete -= h, objUploader.Upload));
+
+            DownloadFileAsyncExtended objDownload = new DownloadFileAsyncExtended();
+            objDownload.ProgressUpdateFrequency = DownloadFileAsyncExtended.UpdateFrequency.Never;
+            List<long> lstPercentages = new List<long>();
+            objDownload.DownloadProgressChanged += (sender, e) => lstPercentages.Add(e.BytesReceived * 100 / e.TotalBytesToReceive);
+            ModelTests.WaitFor<FileDownloadCompletedEventArgs>(h => objDownload.DownloadCompleted += h, h => objDownload.DownloadCompleted -= h,
+                () => objDownload.DowloadFileAsync(objUploader.ServerFilePath, strFile + ".zip", null, false));
+
+            // Every percentage once, then the last report that always comes before the completion.
+            Assert.Equal(Enumerable.Range(1, 100).Select(i => (long)i).Concat(new long[] { 100 }), lstPercentages);
         }
 
         /// <summary>

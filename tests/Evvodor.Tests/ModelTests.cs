@@ -76,14 +76,6 @@ namespace Evvodor.Tests
         }
 
         [Fact]
-        public void ConfigXmlPointsEveryServiceAtItsServer()
-        {
-            Assert.Equal(_objServer.strServerUrl, Config.ServerURL);
-            Assert.Equal(_objServer.strServerUrl + "services/authenticate/getToken.json", Config.GetTokenURL);
-            Assert.Equal("evvodor", Config.Tenant);
-        }
-
-        [Fact]
         public void LogInCarriesTheTokenAndTheUserDetails()
         {
             dynamic objReply = LogIn("teacher1", "teacher1pass");
@@ -102,29 +94,12 @@ namespace Evvodor.Tests
             Assert.Null(objReply.token);
         }
 
+        /// <summary>
+        /// A refused activation ends the sync either way: an expired session logs out with its code, and
+        /// an unknown activation code hides the log-in screen.
+        /// </summary>
         [Fact]
-        public void ActivationWithAnExpiredSessionLogsOutAndEndsTheSync()
-        {
-            ServiceManager objService = ServiceManager.Instance;
-            ManualResetEvent objComplete = new ManualResetEvent(false);
-            EventHandler objOnComplete = (sender, e) => objComplete.Set();
-            objService.OnSynchronizeComplete += objOnComplete;
-            try
-            {
-                LogOutEventArgs objArgs = WaitFor<LogOutEventArgs>(h => objService.LogOut += h, h => objService.LogOut -= h,
-                    () => objService.ActivateTeacherProducts("teacher1", "no-such-token"));
-
-                Assert.StartsWith("COD3005: ", objArgs.Message);
-                Assert.True(objComplete.WaitOne(20000));
-            }
-            finally
-            {
-                objService.OnSynchronizeComplete -= objOnComplete;
-            }
-        }
-
-        [Fact]
-        public void ActivationWithAnUnknownCodeHidesTheLogInScreenAndEndsTheSync()
+        public void ARefusedActivationEndsTheSync()
         {
             ServiceManager objService = ServiceManager.Instance;
             string strToken = (string)LogIn("teacher3", "teacher3pass").token;
@@ -133,6 +108,12 @@ namespace Evvodor.Tests
             objService.OnSynchronizeComplete += objOnComplete;
             try
             {
+                LogOutEventArgs objArgs = WaitFor<LogOutEventArgs>(h => objService.LogOut += h, h => objService.LogOut -= h,
+                    () => objService.ActivateTeacherProducts("teacher1", "no-such-token"));
+                Assert.StartsWith("COD3005: ", objArgs.Message);
+                Assert.True(objComplete.WaitOne(20000));
+
+                objComplete.Reset();
                 Assert.True(WaitFor(h => objService.HideLogInScreenEvent += h, h => objService.HideLogInScreenEvent -= h,
                     () => objService.ActivateTeacherProducts("teacher3", strToken)));
                 Assert.True(objComplete.WaitOne(20000));

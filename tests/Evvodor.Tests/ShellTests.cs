@@ -68,13 +68,12 @@ namespace Evvodor.Tests
             Network.IsAvailable = true;
             Config.Load();
             string strReader = Local(Config.MreadReaderPath);
+            // The data folder as the README's steps make it: no reader was bundled into downloadedData.
             string strContainer = Path.GetDirectoryName(strReader);
             if (Directory.Exists(strReader))
             {
                 Directory.Delete(strReader, true);
             }
-            // The folder is there (an install makes it), but no reader.zip was bundled into it.
-            Directory.CreateDirectory(strContainer);
             File.Delete(Path.Combine(strContainer, "reader.zip"));
 
             ManualResetEvent objUpdated = new ManualResetEvent(false);
@@ -89,7 +88,7 @@ namespace Evvodor.Tests
             objDomain.SetData("ZipDownloaded", File.Exists(Path.Combine(strContainer, "reader.zip")));
             string strVersionXml = Path.Combine(strReader, "version.xml");
             objDomain.SetData("VersionXml", File.Exists(strVersionXml) ? File.ReadAllText(strVersionXml) : "");
-            objDomain.SetData("WebUnzipped", File.Exists(Path.Combine(strReader, "web", "index.html")));
+            objDomain.SetData("WebUnzipped", File.Exists(Path.Combine(strReader, "web", "build", "index.html")));
             DatabaseManager.Instance.CloseAllConnections();
         }
 

@@ -8,5 +8,10 @@ namespace evranex.com.magic.events
     public class ProductAddedEventArgs :System.EventArgs
     {
         public Product Data { get; set; }
+
+        /// <summary>
+        /// Set by ServiceManager.DispatchProductAdded when the product comes from a new directory.
+        /// </summary>
+        public bool UpdatingFromNewDirectory { get; set; }
     }
 }

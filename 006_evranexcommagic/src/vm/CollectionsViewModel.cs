@@ -547,6 +547,8 @@ namespace evranex.com.magic.vm
 
         public void FilterList(IEnumerable<ProductViewModel> objListToFilter)
         {
+            // A changed collection comes with every filter cleared, so its members are all shown.
+            bool bCollectionChanged = _bCollectionChanged;
             if (_bCollectionChanged)
             {
                 _bCollectionChanged = false;
@@ -562,6 +564,10 @@ namespace evranex.com.magic.vm
                 if (_objProductsInCurrentCollection.Contains(objProduct.ID))
                 {
                     objProduct.AllowVisibilityChange = true;
+                    if (bCollectionChanged)
+                    {
+                        objProduct.Visible = System.Windows.Visibility.Visible;
+                    }
                 }
                 else 
                 {
@@ -573,12 +579,11 @@ namespace evranex.com.magic.vm
             // This is required so that the two way Binding works.
             // just setting in the ProductViewModel fails to update the Products View
             // As it uses the RelayCommand for Load and that equality test fails since the Object belongs to the same class
-            // hence set a flag here for first product in the list.
+            // hence the first product of the collection gets its own visibility set again, which raises the change.
             ProductViewModel objFirstProduct = objListToFilter.FirstOrDefault<ProductViewModel>();
-            if (objFirstProduct != null)
+            if (objFirstProduct != null && objFirstProduct.AllowVisibilityChange)
             {
-                objFirstProduct.AllowVisibilityChange = true;
-                objFirstProduct.Visible = System.Windows.Visibility.Visible;
+                objFirstProduct.Visible = objFirstProduct.Visible;
             }
         }
 

@@ -1199,7 +1199,11 @@ namespace evranex.com.magic.vm
             HeaderPanelVM.Instance.SyncFlag = false;
             _strErrorCode = string.Empty;
             DeletePersistentLogInFile();
-            LogLoginLogoutEvent(Verbs.Logout, "logout");
+            // The anonymous user logged in with no statement (SkipLoginProcess) and logs out with none.
+            if (UserInfo.Type != UserType.ANONYMOUS)
+            {
+                LogLoginLogoutEvent(Verbs.Logout, "logout");
+            }
 
             AllowLogin = true;
             ProductsViewModel.Instance.Reset();

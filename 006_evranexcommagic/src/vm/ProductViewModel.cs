@@ -493,7 +493,7 @@ namespace evranex.com.magic.vm {
             if (!ConfirmProductValidity()) {
                 return;
             }
-            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT) {
+            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT || CollectionsViewModel.Instance.InEditCollectionsMode) {
                 toggleSelection();
             } else if (!IsDownloaded) {
                 if (!IsDownloading)
@@ -518,7 +518,7 @@ namespace evranex.com.magic.vm {
             if (!ConfirmProductValidity()) {
                 return;
             }
-            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT) {
+            if (ProductsViewModel.Instance.Mode == ProductMode.SELECT || CollectionsViewModel.Instance.InEditCollectionsMode) {
                 toggleSelection();
             } else if (IsDownloaded) {
                 IsDownloading = true;
@@ -767,6 +767,8 @@ namespace evranex.com.magic.vm {
 
         private void toggleSelection() {
             Selected = !Selected;
+            // Counted by the library while the collections' move mode is on.
+            RaiseProductSelectionForCollectionMovementChangedEvent();
         }
 
         private void OpenProduct() {

@@ -15,7 +15,8 @@ namespace evranex.com.utils
     public class DownloadFileAsyncExtended
     {
         /// <summary>
-        /// How often DownloadProgressChanged is raised while bytes arrive. Whatever the setting,
+        /// How often DownloadProgressChanged is raised while bytes arrive: Never throttles by neither
+        /// time nor size and raises it each time the whole percentage changes. Whatever the setting,
         /// one last report is raised before DownloadCompleted, so the final byte counts are always
         /// known to the completion handlers that compare them.
         /// </summary>
@@ -109,13 +110,22 @@ namespace evranex.com.utils
                     {
                         byte[] arrBuffer = new byte[BUFFER_SIZE];
                         long lNextReport = lBytesReceived + GetUpdateInterval();
+                        long lLastPercentage = GetPercentage(lBytesReceived, lTotalBytes);
                         int iRead;
                         while (!cancelDownload && (iRead = objResponseStream.Read(arrBuffer, 0, arrBuffer.Length)) > 0)
                         {
                             objFileStream.Write(arrBuffer, 0, iRead);
                             lBytesReceived += iRead;
 
-                            if (ProgressUpdateFrequency != UpdateFrequency.Never && lBytesReceived >= lNextReport)
+                            if (ProgressUpdateFrequency == UpdateFrequency.Never)
+                            {
+                                if (GetPercentage(lBytesReceived, lTotalBytes) != lLastPercentage)
+                                {
+                                    lLastPercentage = GetPercentage(lBytesReceived, lTotalBytes);
+                                    RaiseProgressChanged(objUserToken, lBytesReceived, lTotalBytes);
+                                }
+                            }
+                            else if (lBytesReceived >= lNextReport)
                             {
                                 RaiseProgressChanged(objUserToken, lBytesReceived, lTotalBytes);
                                 lNextReport = lBytesReceived + GetUpdateInterval();
@@ -175,6 +185,14 @@ namespace evranex.com.utils
                 default:
                     return 1024 * 1024;
             }
+        }
+
+        /// <summary>
+        /// The whole percentage received, or -1 while the total is unknown.
+        /// </summary>
+        private static long GetPercentage(long lBytesReceived, long lTotalBytes)
+        {
+            return lTotalBytes > 0 ? lBytesReceived * 100 / lTotalBytes : -1;
         }
 
         private void RaiseProgressChanged(object objUserToken, long lBytesReceived, long lTotalBytes)
