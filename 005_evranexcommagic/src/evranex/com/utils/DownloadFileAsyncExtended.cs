@@ -119,9 +119,10 @@ namespace evranex.com.utils
 
                             if (ProgressUpdateFrequency == UpdateFrequency.Never)
                             {
-                                if (GetPercentage(lBytesReceived, lTotalBytes) != lLastPercentage)
+                                long lPercentage = GetPercentage(lBytesReceived, lTotalBytes);
+                                if (lPercentage != lLastPercentage)
                                 {
-                                    lLastPercentage = GetPercentage(lBytesReceived, lTotalBytes);
+                                    lLastPercentage = lPercentage;
                                     RaiseProgressChanged(objUserToken, lBytesReceived, lTotalBytes);
                                 }
                             }
