@@ -144,9 +144,9 @@ namespace evranex.com.magic.model {
             string productKey = data.contentAesKey;
             if (ds.Tables["Products"].Rows.Count == 0 || String.IsNullOrEmpty(ds.Tables["Products"].Rows[0]["Version"].ToString())) {
                 strTmp = "";
-                // With no usable local version there is nothing to fall back to, so during a sync
-                // the key stays empty even if the service sent one.
-                reqProductData.Key = (String.IsNullOrEmpty(productKey) || Syncing) ? string.Empty : productKey;
+                // With no usable local version there is nothing to fall back to, so the key is the
+                // one the service sent, syncing or not.
+                reqProductData.Key = String.IsNullOrEmpty(productKey) ? string.Empty : productKey;
             } else {
                 strTmp = ds.Tables["Products"].Rows[0]["Version"].ToString().Trim();
                 // When the service sends no key, or a sync is running, the key stored with the

@@ -176,12 +176,16 @@ namespace Evvodor.Tests
         public void AProfileImageIsUploadedAndItsServerPathKept()
         {
             string strFile = Path.Combine(_objServer.strStateFolder, "me.png");
-            File.WriteAllBytes(strFile, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            byte[] arrImage = { 137, 80, 78, 71, 13, 10, 26, 10 };
+            File.WriteAllBytes(strFile, arrImage);
             FileUploader objUploader = new FileUploader(Config.UploadProfileImageURL.Replace("[USERNAME]", "learner1").Replace("[TENANT]", Config.Tenant),
                 strFile, "image/png", new Hashtable());
 
             Assert.True(WaitFor(h => objUploader.UploadComplete += h, h => objUploader.UploadComplete -= h, objUploader.Upload));
-            Assert.StartsWith(_objServer.strServerUrl, objUploader.ServerFilePath);
+            using (WebClient objClient = new WebClient())
+            {
+                Assert.Equal(arrImage, objClient.DownloadData(objUploader.ServerFilePath));
+            }
         }
     }
 }

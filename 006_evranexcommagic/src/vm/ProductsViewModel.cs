@@ -382,6 +382,7 @@ namespace evranex.com.magic.vm
                     objProduct.Selected = true;
                 }
             }
+            _iNumProductsForCollectionMovementSelected = Products.Count(objProduct => objProduct.Selected);
         }
 
         /// <summary>
@@ -1006,10 +1007,10 @@ namespace evranex.com.magic.vm
                     _iNumProductsForCollectionMovementSelected--;
                 }
 
-                // Select-none is offered once the counter reaches one less than the product count
-                // of the current collection. Example: a collection of 10 with 9 selected shows
-                // Select-none, and 8 selected shows Select-all.
-                if (_iNumProductsForCollectionMovementSelected + 1 == CollectionsViewModel.Instance.ProductsInCurrentCollection.Count)
+                // Select-none is offered once every product of the current collection is selected.
+                // Example: a collection of 10 with 10 selected shows Select-none, and 9 selected
+                // shows Select-all.
+                if (_iNumProductsForCollectionMovementSelected == CollectionsViewModel.Instance.ProductsInCurrentCollection.Count)
                 {
                     CollectionsViewModel.Instance.ShowSelectAll = false;
                     CollectionsViewModel.Instance.ShowSelectNone = true;
