@@ -268,7 +268,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
                 // The data is appended with '&', so strFilePath must already hold a query string.
                 // For example, "C:\c\index.html?id=5" with data "abc" becomes
                 // "C:/c/index.html?id=5&productData=abc" below.
-                strFilePath += "&productData=" + _objData;
+                strFilePath += "&productData=" + Uri.EscapeDataString(Convert.ToString(_objData)).Replace("'", "%27");
             }
 
             StringBuilder strTemp = new StringBuilder();
@@ -374,9 +374,9 @@ namespace evranex.com.magic.WindowFormAndBrowser
                     if (!string.IsNullOrEmpty(_strID) && _strID != "help")
                     {
 
-                        if (!Directory.Exists(_strBaseSessionDataPath))
+                        if (!Directory.Exists(_strBaseSessionDataPath + "\\" + _strID))
                         {
-                            Directory.CreateDirectory(_strBaseSessionDataPath);
+                            Directory.CreateDirectory(_strBaseSessionDataPath + "\\" + _strID);
                         }
 
                         string strSPath = _strBaseSessionDataPath + "\\" + _strID + "\\" + SESSION_FILE_NAME;
