@@ -195,7 +195,18 @@ namespace evranex.com.magic.WindowFormAndBrowser
                     HttpWebRequest myReq = WebRequest.Create(e.Uri) as HttpWebRequest;
                     if (myReq != null)
                     {
-                        HttpWebResponse myRes = myReq.GetResponse() as HttpWebResponse;
+                        HttpWebResponse myRes = null;
+                        try
+                        {
+                            myRes = myReq.GetResponse() as HttpWebResponse;
+                        }
+                        catch (WebException ex)
+                        {
+                            if (ex.Response != null)
+                            {
+                                ex.Response.Close();
+                            }
+                        }
                         if (myRes != null)
                         {
                             if (myRes.ContentType.IndexOf("text/html") > -1)
