@@ -13,6 +13,18 @@ namespace evranex.com.magic.view {
             PreviewMouseWheel += ExtendedScrollViewer_PreviewMouseWheel;
             Unloaded += ExtendedScrollViewer_Unloaded;
             PreviewKeyDown+=ExtendedScrollViewer_PreviewKeyDown;
+            Loaded += ExtendedScrollViewer_Loaded;
+        }
+
+        void ExtendedScrollViewer_Loaded(object sender, EventArgs e)
+        {
+            EnableScrolling = true;
+            Unloaded -= ExtendedScrollViewer_Unloaded;
+            Unloaded += ExtendedScrollViewer_Unloaded;
+            PreviewKeyDown -= ExtendedScrollViewer_PreviewKeyDown;
+            PreviewKeyDown += ExtendedScrollViewer_PreviewKeyDown;
+            PreviewMouseWheel -= ExtendedScrollViewer_PreviewMouseWheel;
+            PreviewMouseWheel += ExtendedScrollViewer_PreviewMouseWheel;
         }
 
         void ExtendedScrollViewer_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -30,8 +42,8 @@ namespace evranex.com.magic.view {
         void ExtendedScrollViewer_Unloaded(object sender, EventArgs e)
         {
             EnableScrolling = false;
-            // The handlers are attached only in the constructor, so once they are removed here
-            // they are not attached again if the control is loaded again.
+            // The handlers removed here are attached again, with scrolling enabled, in the
+            // Loaded handler if the control is loaded again.
             Unloaded -= ExtendedScrollViewer_Unloaded;
             PreviewKeyDown -= ExtendedScrollViewer_PreviewKeyDown;
             PreviewMouseWheel -= ExtendedScrollViewer_PreviewMouseWheel;
