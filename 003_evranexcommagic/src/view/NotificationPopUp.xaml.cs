@@ -50,6 +50,7 @@ namespace evranex.com.magic.view
             // Translations are measured against this control rather than the scrolling content,
             // which moves under the finger.
             e.ManipulationContainer = this;
+            dVerticalOffSet = ScrollViewerNotifications.VerticalOffset;
             e.Handled = true;
         }
 
