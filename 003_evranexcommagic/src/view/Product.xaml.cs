@@ -126,9 +126,13 @@ namespace evranex.com.magic.view
                         ProductMenuToggleButton.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ProductMenuVisibility", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY)); break;
                 }
 
+                Clickable.StylusDown -= Clickable_StylusDown;
+                Clickable.StylusUp -= Clickable_StylusUp;
                 Clickable.StylusDown += Clickable_StylusDown;
                 Clickable.StylusUp += Clickable_StylusUp;
 
+                BtnInkPad.StylusDown -= BtnInkPad_StylusDown;
+                BtnInkPad.StylusUp -= BtnInkPad_StylusUp;
                 BtnInkPad.StylusDown += BtnInkPad_StylusDown;
                 BtnInkPad.StylusUp += BtnInkPad_StylusUp;
 
@@ -223,6 +227,8 @@ namespace evranex.com.magic.view
 
                 viewAnimation.SetBinding(VisibilityProperty, CommonUtil.GetBinding("ShowAnimation", objBoolToVisibilityConverter, objProductViewModel, PropertyType.VISIBILITY));
 
+                ProductMenuControl.ProductMenuPopup.Closed -= ProductMenuPopup_Closed;
+                ProductMenuToggleButton.StylusUp -= ProductMenuToggleButton_StylusUp;
                 ProductMenuControl.ProductMenuPopup.Closed += ProductMenuPopup_Closed;
                 ProductMenuToggleButton.StylusUp += ProductMenuToggleButton_StylusUp;
             }
@@ -279,6 +285,8 @@ namespace evranex.com.magic.view
         /// </summary>
         private void OnForceUpdateValueChanged(object sender, EventArgs e)
         {
+            if (_objForceUpdateVisibilityConverter == null)
+                return;
             _objForceUpdateVisibilityConverter.ForceUpdate = false;
         }
         #endregion
@@ -407,6 +415,7 @@ namespace evranex.com.magic.view
         public void Dispose()
         {
             LibrarySection.CloseProductMenuPopUp -= ProductMenuPopup_Closed;
+            ProductViewModel.ForceUpdateValueChanged -= OnForceUpdateValueChanged;
             ListThumbnailTitle.SizeChanged -= ListThumbnailTitle_SizeChanged;
 
             BindingOperations.ClearAllBindings(BtnInkPad);
