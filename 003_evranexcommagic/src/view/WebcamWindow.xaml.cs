@@ -199,9 +199,7 @@ namespace evranex.com.magic.view
 
                 System.Drawing.Imaging.ImageFormat imageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 string path = Config.UserProfileImage + @"\UserProfileImage" + CommonUtil.ConcatenateString(".", "png");
-                var parent = VisualTreeHelper.GetParent(this.WebcamCtrl) as UIElement;
-                Point currentTransform = WebcamCtrl.TranslatePoint(new Point(0, 0), parent);
-                Point coordenates = WebcamCtrl.PointToScreen(new Point(currentTransform.X+5, currentTransform.Y));
+                Point coordenates = WebcamCtrl.PointToScreen(new Point(5, 0));
                 var bitmapPosition = new System.Drawing.Point(Convert.ToInt32(coordenates.X), Convert.ToInt32(coordenates.Y));
 
                 // CopyFromScreen takes whatever is drawn at those screen pixels, including any
