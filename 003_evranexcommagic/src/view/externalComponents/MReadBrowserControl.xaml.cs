@@ -115,6 +115,9 @@ namespace evranex.com.magic.view.externalComponents
             // event from any thread.
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => 
             {
+                // When a lock is already shown, keep that overlay rather than adding another.
+                if (_objWindowsFormsHost != null)
+                    return;
                 _objWindowsFormsHost = new WindowsFormsHost();
                 _objLockScreenControler = new LockScreenControler();
                 _objLockScreenControler.Dock = System.Windows.Forms.DockStyle.Fill;
