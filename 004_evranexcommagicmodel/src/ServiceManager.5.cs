@@ -169,9 +169,8 @@ namespace evranex.com.magic.model
                             {
                                 // No update flag is kept when the stored version matches the
                                 // server version, or when the title is recorded as not downloaded.
-                                // The second test compares against lower-case "no", so a stored
-                                // "NO" does not match it.
-                                if (objDataSet.Tables["Products"].Rows[0]["Version"].ToString().Trim().Equals(item.Value.Version) || objDataSet.Tables["Products"].Rows[0]["isProductDownloaded"].ToString().Trim().Equals("NO".ToLower()))
+                                // The second test ignores case, so a stored "NO" matches it.
+                                if (objDataSet.Tables["Products"].Rows[0]["Version"].ToString().Trim().Equals(item.Value.Version) || objDataSet.Tables["Products"].Rows[0]["isProductDownloaded"].ToString().Trim().ToLower().Equals("NO".ToLower()))
                                 {
                                     item.Value.OptionalUpdate = false;
                                     item.Value.ForceUpdate = false;
