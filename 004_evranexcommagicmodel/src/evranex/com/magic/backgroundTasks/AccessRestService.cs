@@ -111,13 +111,13 @@ namespace evranex.com.magic.backgroundTasks
             request.KeepAlive = false;
             request.ServicePoint.Expect100Continue = false;
 
-            WebResponse response = request.GetResponse();
-            Stream objResponseStream = response.GetResponseStream();
-            StreamReader objReader = new StreamReader(objResponseStream);
-
-            String strContent = objReader.ReadToEnd();
-            // Closing the response hands its connection back to the pool for the next call.
-            response.Close();
+            String strContent;
+            using (WebResponse response = request.GetResponse())
+            using (Stream objResponseStream = response.GetResponseStream())
+            using (StreamReader objReader = new StreamReader(objResponseStream))
+            {
+                strContent = objReader.ReadToEnd();
+            }
             // Only an exact "application/json" match parses the reply; any other value, including
             // a charset suffix, yields the raw string.
             if (strContentType == "application/json")
@@ -145,10 +145,12 @@ namespace evranex.com.magic.backgroundTasks
             objOutputStream.Write(objBytes, 0, objBytes.Length);
             objOutputStream.Close();
 
-            WebResponse response = objRequest.GetResponse();
-            var streamReader= new StreamReader(response.GetResponseStream());
-            String strContent = streamReader.ReadToEnd();
-            response.Close();
+            String strContent;
+            using (WebResponse response = objRequest.GetResponse())
+            using (var streamReader= new StreamReader(response.GetResponseStream()))
+            {
+                strContent = streamReader.ReadToEnd();
+            }
 
             // POST replies are always parsed as JSON, whatever the request content type.
             this._dynObj = JsonConvert.DeserializeObject(strContent);
