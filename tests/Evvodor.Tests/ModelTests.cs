@@ -142,6 +142,26 @@ namespace Evvodor.Tests
         }
 
         [Fact]
+        public void SettingsAfterAnEmptyCreatelogAndACommentAreStillRead()
+        {
+            string strConfig = Path.Combine(_objServer.strDataRoot, "resources", "xmls", "Config.xml");
+            string strShipped = File.ReadAllText(strConfig);
+            try
+            {
+                File.WriteAllText(strConfig, strShipped.Replace("<serverurl>", "<createlog></createlog><!-- the content server --><serverurl>")
+                    .Replace(_objServer.strServerUrl, "http://localhost:1/"));
+                Config.Load();
+
+                Assert.Equal("http://localhost:1/", Config.ServerURL);
+            }
+            finally
+            {
+                File.WriteAllText(strConfig, strShipped);
+                Config.Load();
+            }
+        }
+
+        [Fact]
         public void TheDatabaseMadeFromTheSchemaAndDbUpgraderIsRead()
         {
             DatabaseManager.Instance.OpenConnection();

@@ -342,7 +342,7 @@ namespace evranex.com.magic.config
 					// Walks the sibling elements under the root. ReadElementString moves the
 					// reader past each element, so the loop ends at the root's end tag. An element
 					// that holds child elements makes ReadElementString throw.
-					while (reader.NodeType==XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
+					while (reader.MoveToContent()==XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
 					{
 						var strTag = reader.Name;
 						var strValue=reader.ReadElementString(strTag);
@@ -364,11 +364,11 @@ namespace evranex.com.magic.config
 								_strAppID = strValue;
 								break;
 							case "createlog":
-								// Convert.ToInt32 throws on text that is not a number. That
-								// exception leaves Load, so the reader is not closed and
-								// SetApplicationConfiguration does not run. An empty element gives
-								// the empty string, which also throws.
-								_iWriteLog = Convert.ToInt32(strValue);
+								// Text that is not a number, including an empty element, keeps
+								// the current value.
+								int iWriteLog;
+								if (int.TryParse(strValue, out iWriteLog))
+									_iWriteLog = iWriteLog;
 								break;
 							case "appname":
 								_strAppName = strValue;
