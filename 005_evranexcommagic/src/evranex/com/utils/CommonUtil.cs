@@ -373,7 +373,7 @@ namespace evranex.com.utils
             string strFileName = string.Empty;
 
             DateTime currentDateTime = DateTime.Now;
-            string strCurrentDateTimeValue = currentDateTime.ToString("MM-dd-yy HH:mm:ss");
+            string strCurrentDateTimeValue = currentDateTime.ToString("MM-dd-yy HH':'mm':'ss");
             String[] objDate_Time = strCurrentDateTimeValue.Split(' ');
             String[] objDate_DateValues = objDate_Time[0].Split('-');
             String[] objDate_TimeValues = objDate_Time[1].Split(':');
@@ -495,6 +495,8 @@ namespace evranex.com.utils
                 else
                     md5.TransformBlock(contentBytes, 0, contentBytes.Length, contentBytes, 0);
             }
+            if (files.Count == 0)
+                md5.TransformFinalBlock(new byte[0], 0, 0);
 
             return BitConverter.ToString(md5.Hash).Replace("-", "").ToLower();
         }
