@@ -81,8 +81,14 @@ namespace evranex.com.magic.backgroundTasks
         {
             try
             {
-                // The hook runs first. If it throws, the worker is neither detached nor disposed,
-                // but the fields are still cleared.
+                // An error of the worker is logged. The hook runs either way, so a caller that
+                // checks the result itself (the reader's MD5) goes on. If the hook throws, the
+                // worker is neither detached nor disposed, but the fields are still cleared.
+                if (e.Error != null)
+                {
+                    HandleException.ExceptionLogging(Config.LogFile, "BackgroundTask ==> DoWork()" + e.Error.Message,
+                                                        e.Error.StackTrace, Config.WriteLog);
+                }
                 OnExecutionComplete();
 
                 BackgroundWorker objBackgroundWorker = (BackgroundWorker)sender;
