@@ -37,17 +37,17 @@ namespace evranex.com.magic.vm
 
         /// <summary>
         /// Sends j_username and j_password as form data plus hideHeaderFooter=true so the page is
-        /// embedded without its own header and footer; the values are appended without URL
-        /// encoding.
+        /// embedded without its own header and footer; the values are URL encoded before they
+        /// are appended.
         /// </summary>
         public void OpenAdminPanel()
         {
             IsAdminPanelOpen = true;
             StringBuilder sbPostData = new StringBuilder();
             sbPostData.Append("j_username=");
-            sbPostData.Append(LoginVM.Instance.UserName);
+            sbPostData.Append(Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
             sbPostData.Append("&j_password=");
-            sbPostData.Append(LoginVM.Instance.Password);
+            sbPostData.Append(Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
             sbPostData.Append("&hideHeaderFooter=true");
             InternalBrowserManager.Instance.NavigateToURL(evranex.com.magic.config.Config.AdminURL, sbPostData.ToString());
         }
