@@ -94,9 +94,9 @@ namespace evranex.com.magic.vm
         {
             StringBuilder _sb = new StringBuilder();
             _sb.Append("j_username=");
-            _sb.Append(LoginVM.Instance.UserName);
+            _sb.Append(Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
             _sb.Append("&j_password=");
-            _sb.Append(LoginVM.Instance.Password);
+            _sb.Append(Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
             _sb.Append("&hideHeaderFooter=true&landingPage=launchpad/index.html&landingPageParam=");
             _sb.Append("|isNative=true");
             _sb.Append("|tenant=");
