@@ -149,8 +149,9 @@ namespace evranex.com.magic.vm
 
             catch (Exception ex)
             {
-                // Every failure is only logged, and SyncFlag is not reset here.
+                // Every failure is logged, and SyncFlag is reset so a later Sync call can run.
                 HandleException.ExceptionLogging(Config.LogFile, "HeaderPanelVM ==> Sync() ::: " + ex.Message, string.Empty, Config.WriteLog);
+                SyncFlag = false;
             }
         }
 
