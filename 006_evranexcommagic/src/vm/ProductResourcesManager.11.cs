@@ -68,7 +68,7 @@ namespace evranex.com.magic.vm
                         e.Data = "{\"object\":{\"code\":404,\"diagMessage\":\"Failure\"}}";
                     }
 
-                    e.ResponseFunction = dynData.responseFunction;
+                    e.ResponseFunction = dynData != null ? dynData.responseFunction : null;
                     handler(this, e); 
 
                     strPath = "";
