@@ -57,7 +57,7 @@ namespace evranex.com.magic.vm
                 {
                     if (msg.resourceType.Value.Equals(1))
                     {
-                        if (Path.GetFileNameWithoutExtension(fInfo.FullName).Contains("_TempFile_") && Path.GetFileNameWithoutExtension(fInfo.FullName).Contains(msg.pageTitle.ToString()))
+                        if (Path.GetFileNameWithoutExtension(fInfo.FullName).StartsWith(msg.pageTitle.ToString() + "_TempFile_", StringComparison.Ordinal))
                         {
                             file_extension = Path.GetExtension(fInfo.FullName);
                             // Stripping the title and "_TempFile_" must leave only digits, e.g.
@@ -71,7 +71,7 @@ namespace evranex.com.magic.vm
                     {
                         // Hotspot takes are keyed by "title-hotspotId", keeping them apart from
                         // page takes.
-                        if (Path.GetFileNameWithoutExtension(fInfo.FullName).Contains("_TempFile_") && Path.GetFileNameWithoutExtension(fInfo.FullName).Contains(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString()))
+                        if (Path.GetFileNameWithoutExtension(fInfo.FullName).StartsWith(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString() + "_TempFile_", StringComparison.Ordinal))
                         {
                             file_extension = Path.GetExtension(fInfo.FullName);
                             iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(fInfo.FullName).Replace(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(fInfo.FullName), ""));
