@@ -34,17 +34,26 @@ namespace evranex.com.magic.vm
 
                     // Get the files in the directory
                     FileInfo[] files = dir.GetFiles();
+                    string strPrefix = parsedData.pageTitle.ToString() + "-" + parsedData.hotspotId.ToString() + "_TempFile_";
+                    int? iLatest = null;
 
                     foreach (FileInfo file in files)
                     {
                         // Names follow "<pageTitle>-<hotspotId>_TempFile_<n>". Stripping the
                         // prefix and marker leaves n, so "Intro-3_TempFile_2.wav" gives 2. The
-                        // last match in enumeration order wins. If nothing matches, _iCount keeps
+                        // highest n among matches wins. If nothing matches, _iCount keeps
                         // its earlier value. A non-numeric remainder throws, which leads to the
                         // 202 reply.
-                        if (parsedData.resourceType.Value.Equals(2) && Path.GetFileNameWithoutExtension(file.FullName).Contains("_TempFile_") && Path.GetFileNameWithoutExtension(file.FullName).Contains(parsedData.pageTitle.ToString() + "-" + parsedData.hotspotId.ToString()))
-                            _iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(file.FullName).Replace(parsedData.pageTitle.ToString() + "-" + parsedData.hotspotId.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(file.FullName), ""));
+                        string strName = Path.GetFileNameWithoutExtension(file.FullName);
+                        if (strName.StartsWith(strPrefix, StringComparison.Ordinal))
+                        {
+                            int iTake = Convert.ToInt32(strName.Substring(strPrefix.Length));
+                            if (!iLatest.HasValue || iTake > iLatest.Value)
+                                iLatest = iTake;
+                        }
                     }
+                    if (iLatest.HasValue)
+                        _iCount = iLatest.Value;
 
                     strAudioFileName = parsedData.pageTitle.ToString() + "-" + parsedData.hotspotId.ToString() + "_TempFile_" + _iCount + "." + "wav";
                 } 
@@ -85,7 +94,8 @@ namespace evranex.com.magic.vm
                         eventArgs.Data = "{\"object\":{\"code\":404,\"diagMessage\":\"Failure\"}}";
                     }
                // The caller's response function is echoed back so the screen can route the reply.
-               eventArgs.ResponseFunction = parsedData.responseFunction;
+               if (parsedData != null)
+                   eventArgs.ResponseFunction = parsedData.responseFunction;
                    InvokeReaderMethodWithProductResourceData(this, eventArgs);
                     parsedData = null;
                     strAudioRecordingPath = string.Empty;
