@@ -116,11 +116,11 @@ namespace evranex.com.magic.vm.assignments
 
    foreach (DirectoryInfo objDir in objAttachmentsDirectory.GetDirectories())
    {
-    // Only direct subfolders are checked, and only for files. A folder that holds only subfolders
-    // is not empty to Directory.Delete and fails.
-    if (objDir.GetFiles().Length == 0)
+    // Only direct subfolders are checked, for files at any depth. A folder with no files is
+    // deleted together with its empty subfolders.
+    if (objDir.GetFiles("*", SearchOption.AllDirectories).Length == 0)
     {
-     objDir.Delete();
+     objDir.Delete(true);
     }
    }
 
