@@ -442,6 +442,7 @@ namespace evranex.com.magic.vm.assignments
         {
             string strDestinatedFileName = string.Empty;
             FileInfo objCopiedFile = null;
+            Thread thrdCopyFile = Thread.CurrentThread;
 
             //Copy Files in another location
             if (File.Exists(strFilePath))
@@ -471,13 +472,21 @@ namespace evranex.com.magic.vm.assignments
                 }
 
                 //Copy file
-                File.Copy(strFilePath, objCopiedFile.FullName);
+                try
+                {
+                    File.Copy(strFilePath, objCopiedFile.FullName);
+                }
+                catch (Exception objException)
+                {
+                    HandleException.ExceptionLogging(Config.LogFile, "AttachmentVM CopyAttachment() :: " + objException.Message, objException.StackTrace, Config.WriteLog);
+                    objCopiedFile = null;
+                }
             }
 
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
                 delegate
                 {
-                    _thrdCopyFile.Abort();
+                    thrdCopyFile.Abort();
                     if (objCopiedFile != null)
                     {
                         OnAttachmentCopied(objCopiedFile.FullName);
