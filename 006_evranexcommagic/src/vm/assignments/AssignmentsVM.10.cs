@@ -180,13 +180,13 @@ namespace evranex.com.magic.vm.assignments {
     public void ValidateAssignmentTeacherResponse() {
       
       if(CollectionsViewModel.Instance.AssignmentTeacherResponse != null){
-        if(AssignmentTeacherResponse.StudentAssignmentResponse == null){
-          AssignmentTeacherResponse.StudentAssignmentResponse = new StudentAssignmentResponse();
+        if(CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse == null){
+          CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse = new StudentAssignmentResponse();
         }
-          if(AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments == null || AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments.Count == 0){
+          if(CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments == null || CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments.Count == 0){
            
-            AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments = new List<AssignmentAttachment>();
-            AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments.Add(new StudentAssignmentAttachment());
+            CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments = new List<AssignmentAttachment>();
+            CollectionsViewModel.Instance.AssignmentTeacherResponse.StudentAssignmentResponse.StudentAssignmentAttachments.Add(new StudentAssignmentAttachment());
           }
       }
       // prepare blank student attachment
