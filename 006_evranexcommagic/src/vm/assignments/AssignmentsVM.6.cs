@@ -27,7 +27,12 @@ namespace evranex.com.magic.vm.assignments {
                     retResponses = new AssignmentTeacherResponse[1];
                     retResponses[0] = CreateTeacherResponse(responses);
                 }
-                // The list must hold at least one reply here, since only the last entry receives
+                // An empty list of replies still gives the caller one empty entry to carry the score.
+                if (retResponses.Length == 0) {
+                    retResponses = new AssignmentTeacherResponse[1];
+                    retResponses[0] = new AssignmentTeacherResponse();
+                }
+                // The list holds at least one entry here, and only the last entry receives
                 // the teacher's score.
                 AssignmentTeacherResponse lastResponse = retResponses[retResponses.Length - 1];
                 lastResponse = SetScore(lastResponse, grading);
