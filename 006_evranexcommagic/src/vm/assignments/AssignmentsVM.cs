@@ -248,7 +248,7 @@ namespace evranex.com.magic.vm.assignments
                 {
                     AssignmentVM objAssignmentVM = new AssignmentVM();
                     objAssignmentVM.LoadData(objAssignment, objAssignment.last_attempt_status);
-                    _objAssignments.Add(objAssignmentVM);
+                    Application.Current.Dispatcher.Invoke(new Action(() => _objAssignments.Add(objAssignmentVM)));
 
                     if (objAssignmentVM.IsRead == false)
                         //Hide add assignment button if assignment have atleast one unsynchronized product
@@ -281,7 +281,7 @@ namespace evranex.com.magic.vm.assignments
                     CommonUtil.LogClientActivity("OnAssignmentsResponseDataSuccess: " + " member_assignments at " + iIndex + "=" + objAssignment.ToString(), ClientActivity.MA_ASSIGNMENTS_UPDATE);
                 }
                 //Update all the assignments to the user
-                _objAssignments = new ObservableCollection<AssignmentVM>(_objAssignments.OrderBy(i => iIndex));
+                Application.Current.Dispatcher.Invoke(new Action(() => _objAssignments = new ObservableCollection<AssignmentVM>(_objAssignments.OrderBy(i => iIndex))));
                 iIndex = 0;
 
                 //Hide add assignment button if assignment have atleast one unsynchronized product
