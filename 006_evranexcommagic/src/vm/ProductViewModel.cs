@@ -791,9 +791,9 @@ namespace evranex.com.magic.vm {
         private void OnInkPadClick() {
             StringBuilder sbQueryPrams = new StringBuilder();
             sbQueryPrams.Append("j_username=");
-            sbQueryPrams.Append(LoginVM.Instance.UserName);
+            sbQueryPrams.Append(Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
             sbQueryPrams.Append("&j_password=");
-            sbQueryPrams.Append(LoginVM.Instance.Password);
+            sbQueryPrams.Append(Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
             sbQueryPrams.Append("&hideHeaderFooter=true&landingPage=launchpad/index.html&landingPageParam=");
             sbQueryPrams.Append("productId=");
             sbQueryPrams.Append(ID);
