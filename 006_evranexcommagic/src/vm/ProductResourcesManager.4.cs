@@ -485,16 +485,15 @@ namespace evranex.com.magic.vm
                         //Get TempFile - status for Audio
                         foreach (FileInfo objFilesInfo in objFileInfo)
                         {
-                            // A status is taken from any file whose name contains "_TempFile_" and
-                            // the page title. If several match, the last one scanned wins. For
-                            // example, "Page1_TempFile_3" gives status 3.
-                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Contains("_TempFile_") && Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Contains(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString()))
+                            // A status is taken from any file whose name is the page title,
+                            // "_TempFile_" and a number. If several match, the highest, newest
+                            // take wins. For example, "Page1_TempFile_3" gives status 3.
+                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).StartsWith(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString() + "_TempFile_", StringComparison.Ordinal))
                             {
                                 // The status is whatever remains after removing the page title and
-                                // marker. If the title is a substring of another file's name, the
-                                // leftover may not be numeric, and Convert.ToInt32 throws into the
-                                // catch.
-                                iStatus = Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString(), "").Replace("_TempFile_", ""));
+                                // marker. A leftover that is not numeric makes Convert.ToInt32
+                                // throw into the catch.
+                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString(), "").Replace("_TempFile_", "")));
                             }
                         }
 
@@ -550,9 +549,9 @@ namespace evranex.com.magic.vm
                         string Key = objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["pageTitle"].ToString() + "-" + objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["HotSpotID"].ToString() + "_TempFile_";
                         foreach (FileInfo objFilesInfo in objFileInfo)
                         {
-                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Contains("_TempFile_") && Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Contains(Key))
+                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).StartsWith(Key, StringComparison.Ordinal))
                             {
-                                iStatus = Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(Key, ""));
+                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(Key, "")));
                             }
                         }
 
