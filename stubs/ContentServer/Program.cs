@@ -724,7 +724,7 @@ namespace ContentServer
         }
 
         /// <summary>
-        /// The list is given as assignmentDetailVOList (read by AssignmentsVM.9/.2) and as data.assignments
+        /// The list is given as assignmentDetailVOList (read by AssignmentsVM.AssignmentList.cs and AssignmentsVM.CreateAssignment.cs) and as data.assignments
         /// (read by AssignmentsVM.cs). A response recorded from a statement replaces the data file's status,
         /// responseText and timeStampData; uploaded attachments are added to
         /// assignmentResponseSO.attachemtSOList (a draft response, dated by the last upload, is made when

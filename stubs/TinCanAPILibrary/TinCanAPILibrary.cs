@@ -1,5 +1,5 @@
 // Stand-in for the TinCan library's root namespace "TinCanAPILibrary", which the program imports
-// (LearnerVM.cs, AssignmentsVM.4.cs, AssignmentAttachmentManager.cs) but uses nothing from.
+// (LearnerVM.cs, AssignmentsVM.Response.cs, AssignmentAttachmentManager.cs) but uses nothing from.
 // A namespace exists only through a type, so this one holds an empty internal marker.
 namespace TinCanAPILibrary
 {

@@ -241,7 +241,7 @@ namespace evranex.com.magic.vm.assignments
             // not wait for the assignments to be built or stored.
             thrdProcessDetails = new Thread(delegate() {
 // Lines of another program (its Focus entities and question VMs) stay out of the build; this
-// program's own body is ProcessAssignmentList (AssignmentsVM.9.cs).
+// program's own body is ProcessAssignmentList (AssignmentsVM.AssignmentList.cs).
 #if OTHER_PROGRAM_CODE
                 int iIndex = 0;
                 foreach (var objAssignment in dynObj.data.assignments)
