@@ -78,7 +78,7 @@ namespace Evvodor.Tests
                 Directory.CreateDirectory(Path.Combine(strResources, strFolder));
             }
             File.WriteAllText(Path.Combine(strResources, "xmls", "Config.xml"),
-                File.ReadAllText(Path.Combine(strRepository, "005_evranexcommagic", "src", "config", "Config.xml")).Replace("http://127.0.0.1:8090/", strServerUrl));
+                File.ReadAllText(Path.Combine(strRepository, "Evvodor", "com", "magic", "config", "Config.xml")).Replace("http://127.0.0.1:8090/", strServerUrl));
             Config.Load();
 
             // The local database as the README's start makes it: the base schema, then DbUpgrader.
@@ -86,7 +86,7 @@ namespace Evvodor.Tests
             using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + Path.Combine(strDbFolder, "db.sqlite")))
             {
                 objConnection.Open();
-                using (SQLiteCommand objCommand = new SQLiteCommand(File.ReadAllText(Path.Combine(strRepository, "004_evranexcommagicmodel", "src", "resources", "db", "schema.sql")), objConnection))
+                using (SQLiteCommand objCommand = new SQLiteCommand(File.ReadAllText(Path.Combine(strRepository, "Evvodor", "resources", "db", "schema.sql")), objConnection))
                 {
                     objCommand.ExecuteNonQuery();
                 }

@@ -1,5 +1,5 @@
 -- Base schema of resources/db/db.sqlite: the tables and columns that DatabaseManager reads and
--- writes and that 002_DbUpgrader does not create. DbUpgrader, run on the database afterwards,
+-- writes and that DbUpgrader does not create. DbUpgrader, run on the database afterwards,
 -- adds Version, AnnotationFilesData, AnnotationFilesDataTeacherSubmission, ProductFilters,
 -- ReaderThemeInfo and the Products columns OptionalUpdate, ForceUpdate, Version, KeyWords and
 -- ReaderThemeId.
