@@ -36,7 +36,6 @@ namespace evranex.com.magic.constants
         public const int ARCHIVED_BOOKS = 21;
         public const int ASSIGNMENTS_WITH_UNSYNCHED_CONTENT = 22;
         public const int MAX_SIMULTANEOUS_DOWNLOADS = 23;
-		//CH #7051
         public const int NO_ACCESS_CODE_ASSIGNED = 23;
         public const int COPPA_ACTIVATION_APPROVAL = 24;
         public const int INACTIVE_LICENSE_ERROR = 25;
@@ -87,7 +86,6 @@ namespace evranex.com.magic.constants
                     
                         break;
                     }
-					//CH #7051
                  case Errors.NO_ACCESS_CODE_ASSIGNED:
                     {
                         if (objType == UserType.LEARNER)
@@ -160,14 +158,14 @@ namespace evranex.com.magic.constants
                         }
                         break;
                     }
-                    // Changes for #3583 : Objective - COPPA- Need Error pop-up when a COPPA learner tries to activate or use perpetual Books in Shelf
+                    // An error pop-up when a COPPA learner tries to activate or use perpetual books in the shelf
                 case Errors.COPPA_ACTIVATION_APPROVAL:
                     {
                         strMessage = strErrorCode + Properties.Resources.COPPA_ERROR;
 
                         break;
                     }
-                //CH #7255 - LMS error handling - changes done for 418 error
+                // LMS error handling: the 418 error
                 case Errors.LICENSE_DEACTIVATED_ON_DEVICE:
                     {
                         strMessage = strErrorCode + Properties.Resources.LICENSE_DEACTIVATED_ON_DEVICE_MSG;
@@ -192,7 +190,7 @@ namespace evranex.com.magic.constants
 
                         break;
                     }
-                //#6147: New login error if PSVC learner not in Active state
+                // The login error of a PSVC learner who is not in the active state
                 case Errors.LEARNER_PRODUCT_EMPTY:
                     {
                             strMessage = strErrorCode + Properties.Resources.LEARNER_PRODUCT_EMPTY_ERROR_TEXT;

@@ -19,13 +19,7 @@ namespace evranex.com.magic.vo
         public bool IsBookPrompt { get; set; }
         public AssignmentResponse Response { get; set; }
 
-        // Issue 16525 changes - [DL] TS teacher unable to see responses from learners. 
         public AssignmentTeacherResponse[] TeacherResponse { get; set; }
-        /**
-         * Id: #1654 
-         * Desc: Assignment Popup - Remove accessing tinCanTransctionInfo object
-         *          After Task Completion
-         **/
         public TinCanTransaction TinCanTransactionInfo { get; set; }
         /// <summary>
         /// A flag about the due date, kept alongside DueOn.
