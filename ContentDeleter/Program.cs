@@ -26,11 +26,11 @@ namespace ContentDeleter
                 // Delete Thumbnails
                 try
                 {
-                    string helpimagespath = filepath + "/resources/productThumbnails";
-                    DirectoryInfo helpdirInfo = new DirectoryInfo(helpimagespath);
+                    string thumbnailsPath = filepath + "/resources/productThumbnails";
+                    DirectoryInfo thumbnailsDirInfo = new DirectoryInfo(thumbnailsPath);
                     // GetFiles lists only the top level; subfolders are left in place. If the
                     // folder is missing, the throw skips this whole block.
-                    foreach (FileInfo file in helpdirInfo.GetFiles())
+                    foreach (FileInfo file in thumbnailsDirInfo.GetFiles())
                     {
                         // IndexOf is case-sensitive and culture-aware here, so "Help.png" or
                         // "HELP.png" would be deleted; only names containing lowercase "help"
@@ -52,10 +52,10 @@ namespace ContentDeleter
 
                     // launcher.html is removed before the folder scan, so a missing downloadedData
                     // folder still lets this file check run first.
-                    FileInfo element = new FileInfo(downloadedPath + "\\launcher.html");
-                    if (element.Exists)
+                    FileInfo launcherFile = new FileInfo(downloadedPath + "\\launcher.html");
+                    if (launcherFile.Exists)
                     {
-                        element.Delete();
+                        launcherFile.Delete();
                     }
 
                     // Only subfolders are deleted; loose files other than launcher.html stay. One

@@ -43,12 +43,12 @@ namespace DbUpgrader
                     // Running case "0" again therefore adds no second "1.8.1" row.
                     InsertVersion("1.8.1", dbPath);
 
-                    string[] productUsers02Columns = { "userID", "productID", "objectID", "transactionID", "pageTitle", 
+                    string[] AnnotationFilesDataColumns = { "userID", "productID", "objectID", "transactionID", "pageTitle", 
                                                          "fileDownloadPath", "fileLocalPath", "fileChecksum", "actionType", 
                                                          "resourceType", "isDirty"};
-                    string[] productUsers02Types = { "TEXT NOT NULL", "TEXT NOT NULL", "TEXT NOT NULL", "TEXT", "TEXT NOT NULL",
+                    string[] AnnotationFilesDataTypes = { "TEXT NOT NULL", "TEXT NOT NULL", "TEXT NOT NULL", "TEXT", "TEXT NOT NULL",
                                                          "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT NOT NULL DEFAULT false"};
-                    AddTable("AnnotationFilesData", productUsers02Columns, productUsers02Types, "PRIMARY KEY(userID,productID,objectID)", dbPath);
+                    AddTable("AnnotationFilesData", AnnotationFilesDataColumns, AnnotationFilesDataTypes, "PRIMARY KEY(userID,productID,objectID)", dbPath);
                     // Each case runs its own step and then falls through with goto to the next
                     // one, so a database at any stored version gets every later step in order. A
                     // new step must be added as a new case at the end, and the previous last case
@@ -111,8 +111,8 @@ namespace DbUpgrader
         {
             try
             {
-                string name = "Data Source=" + strDbPath;
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                string strConnection = "Data Source=" + strDbPath;
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
                 sqlconn.Open();
                 SQLiteCommand cmd = sqlconn.CreateCommand();
 
@@ -148,8 +148,8 @@ namespace DbUpgrader
         {
             try
             {
-                string name = "Data Source=" + strDbPath;
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                string strConnection = "Data Source=" + strDbPath;
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
                 sqlconn.Open();
                 SQLiteCommand cmd = sqlconn.CreateCommand();
 
@@ -198,8 +198,8 @@ namespace DbUpgrader
             try
             {
                 bool bExistVersion = false;
-                string name = "Data Source=" + strDbPath;
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                string strConnection = "Data Source=" + strDbPath;
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
                 sqlconn.Open();
 
                 SQLiteCommand cmd = sqlconn.CreateCommand();
@@ -240,8 +240,8 @@ namespace DbUpgrader
         {
             try
             {
-                string name = "Data Source=" + strDbPath;
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                string strConnection = "Data Source=" + strDbPath;
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
                 sqlconn.Open();
 
                 SQLiteCommand cmd = sqlconn.CreateCommand();
@@ -265,9 +265,9 @@ namespace DbUpgrader
         {
             try
             {
-                string name = "Data Source=" + strDbPath;
+                string strConnection = "Data Source=" + strDbPath;
 
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
 
                 sqlconn.Open();
                 SQLiteCommand cmd = sqlconn.CreateCommand();
@@ -311,8 +311,8 @@ namespace DbUpgrader
             DataSet result = new DataSet();
             try
             {
-                string name = "Data Source=" + strDbPath;
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                string strConnection = "Data Source=" + strDbPath;
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
                 sqlconn.Open();
 
                 SQLiteCommand cmd = sqlconn.CreateCommand();
@@ -336,9 +336,9 @@ namespace DbUpgrader
             bool bExist = false;
             try
             {
-                string name = "Data Source=" + strDbPath;
+                string strConnection = "Data Source=" + strDbPath;
 
-                SQLiteConnection sqlconn = new SQLiteConnection(name);
+                SQLiteConnection sqlconn = new SQLiteConnection(strConnection);
 
                 sqlconn.Open();
                 SQLiteCommand cmd = sqlconn.CreateCommand();

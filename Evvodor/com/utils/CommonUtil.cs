@@ -163,8 +163,7 @@ namespace evranex.com.utils
             String G = strColor.Substring(2, 2);
             String B = strColor.Substring(4, 2);
 
-            SolidColorBrush objBrush = new SolidColorBrush(Color.FromRgb(Convert.ToByte(R, 16), Convert.ToByte(G, 16), Convert.ToByte(B, 16)));
-            return objBrush;
+            return new SolidColorBrush(Color.FromRgb(Convert.ToByte(R, 16), Convert.ToByte(G, 16), Convert.ToByte(B, 16)));
         }
 
         public static string GetMimeType(string strFilePath)
@@ -311,17 +310,17 @@ namespace evranex.com.utils
         public static string GetWindowsName()
         {
             OperatingSystem OS = Environment.OSVersion;
-            Version VS = OS.Version;
+            Version objVersion = OS.Version;
             string operatingSystem = "";
             if (OS.Platform == PlatformID.Win32Windows)
             {
-                switch (VS.Minor)
+                switch (objVersion.Minor)
                 {
                     case 0:
                         operatingSystem = "95";
                         break;
                     case 10:
-                        if (VS.Revision.ToString() == "2222A")
+                        if (objVersion.Revision.ToString() == "2222A")
                             operatingSystem = "98SE";
                         else
                             operatingSystem = "98";
@@ -336,7 +335,7 @@ namespace evranex.com.utils
             else
                 if (OS.Platform == PlatformID.Win32NT)
                 {
-                    switch (VS.Major)
+                    switch (objVersion.Major)
                     {
                         case 3:
                             operatingSystem = "NT 3.51";
@@ -345,13 +344,13 @@ namespace evranex.com.utils
                             operatingSystem = "NT 4.0";
                             break;
                         case 5:
-                            if (VS.Minor == 0)
+                            if (objVersion.Minor == 0)
                                 operatingSystem = "2000";
                             else
                                 operatingSystem = "XP";
                             break;
                         case 6:
-                            if (VS.Minor == 0)
+                            if (objVersion.Minor == 0)
                                 operatingSystem = "Vista";
                             else
                                 operatingSystem = "7";
@@ -379,7 +378,7 @@ namespace evranex.com.utils
             String[] objDate_TimeValues = objDate_Time[1].Split(':');
 
 
-            strFileName = strID + "_" + strUserName + "_" + objDate_DateValues[0].ToString() + objDate_DateValues[1].ToString() + objDate_DateValues[2].ToString() + "_" + objDate_TimeValues[0].ToString() + objDate_TimeValues[1].ToString() + objDate_TimeValues[2].ToString() + strExtention;
+            strFileName = strID + "_" + strUserName + "_" + objDate_DateValues[0] + objDate_DateValues[1] + objDate_DateValues[2] + "_" + objDate_TimeValues[0] + objDate_TimeValues[1] + objDate_TimeValues[2] + strExtention;
 
 
             return strFileName;
@@ -507,12 +506,11 @@ namespace evranex.com.utils
         public static string CalculateMd5OfFile(string path)
         {
             MD5 md5 = MD5.Create();
-            string pathOfFile = path;
-            string relativePath = pathOfFile.Substring(path.Length);
+            string relativePath = path.Substring(path.Length);
             byte[] pathBytes = Encoding.UTF8.GetBytes(relativePath.ToLower());
             md5.TransformBlock(pathBytes, 0, pathBytes.Length, pathBytes, 0);
 
-            byte[] contentBytes = File.ReadAllBytes(pathOfFile);
+            byte[] contentBytes = File.ReadAllBytes(path);
             md5.TransformFinalBlock(contentBytes, 0, contentBytes.Length);
             return BitConverter.ToString(md5.Hash).Replace("-", "").ToLower();
         }

@@ -784,19 +784,18 @@ namespace evranex.com.magic.config
 
 		public static int ImageDownloadPacketSize
 		{
-			get { return _strImgDownloadPacket;}
+			get { return _iImgDownloadPacket;}
 			// Values below 1 fall back to 20. For example, 0 or -5 gives 20, and 35 stays 35.
 			private set
 			{
-				var width = value < 1 ? 20 : value;
-				_strImgDownloadPacket = width;
+				_iImgDownloadPacket = value < 1 ? 20 : value;
 			}
 		}
 
 		/// <summary>
 		/// This is zero until SetApplicationConfiguration copies in the packet size field.
 		/// </summary>
-		private static int _strImgDownloadPacket;
+		private static int _iImgDownloadPacket;
 
 		public static int ProductMetadataChunkSize
 		{

@@ -134,21 +134,18 @@ namespace evranex.com.magic.model
                      "', GradeFrom = '" + objProduct.GradeFrom + "', GradeTo = '" + objProduct.GradeTo + "', SysDate = '" + EncodeString(objProduct.SysDate) + "', SubStartDate = '" + EncodeString(objProduct.SubStartDate) + "', SubExpiryDate = '" + EncodeString(objProduct.SubExpiryDate) +
                      "', ProductAuth ='" + EncodeString(objProduct.Key) + "', ProductOrder = " + objProduct.ProductOrder + ", OptionalUpdate = '" + EncodeString(bOptionalUpdate.ToString()) + "', ForceUpdate = '" + EncodeString(bForceUpdate.ToString()) + "', Version = '" + objProduct.Version.ToString() + "', KeyWords = '" + EncodeString(objProduct.KeyWords.ToString()) + "', ReaderThemeID = '" + objProduct.ReaderThemeID.ToString() + "' where ProductId = '" + objProduct.ID + "'";
             ExecuteCommand(strSQL, true);
-            strSQL = string.Empty;
         }
 
         public void InsertProductFilterInfo(string strValues)
         {
             string strSQL = "insert into ProductFilters values" + strValues + ";";
             ExecuteCommand(strSQL, true);
-            strSQL = string.Empty;
         }
 
         public void UpdateProductFilterInfo(string strID, ProductFilters objProductFilters)
         {
             string strSQL = "update ProductFilters set FilterRange = '" + EscapeSql(Convert.ToString(objProductFilters.Range)) + "' where ProductID = '" + EscapeSql(strID) + "' and FilterName = '" + EscapeSql(Convert.ToString(objProductFilters.Name)) + "';";
             ExecuteCommand(strSQL, true);
-            strSQL = string.Empty;
         }
 
         public DataSet FetchProductFilterInfo(string strID, string strFilterName = "")
@@ -171,9 +168,8 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PRODUCT_FILTERS);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             return dsData;
         }
@@ -224,9 +220,8 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PRODUCTS_TABLE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             return dsData;
         }
@@ -243,9 +238,8 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PRODUCTS_TABLE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             return dsData;
         }
@@ -262,9 +256,8 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PRODUCTS_TABLE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             return dsData;
         }
@@ -363,13 +356,11 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PURCHASED_PRODUCTS_TABLE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             DataRow row = dsData.Tables[PURCHASED_PRODUCTS_TABLE].Rows[0];
-            Int32 iCount = Convert.ToInt16(row.ItemArray[0]);
-            return iCount;
+            return Convert.ToInt16(row.ItemArray[0]);
         }
 
         public int AddProductCollection(string collectionName)
@@ -408,9 +399,8 @@ namespace evranex.com.magic.model
                 dsData = new DataSet();
                 ad.Fill(dsData, PRODUCT_COLLECTION_TABLE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             return dsData;
         }
@@ -428,9 +418,8 @@ namespace evranex.com.magic.model
                 ad.Fill(dsData, PRODUCT_COLLECTION_TABLE);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrorMessage = ex.Message;
             }
             if (Convert.ToInt16(dsData.Tables[PRODUCT_COLLECTION_TABLE].Rows[0][0]) == 0)
             {
@@ -1348,11 +1337,9 @@ namespace evranex.com.magic.model
 
         public Boolean UpdateResourceSubmitStatus(string strUserID, string strProductID, string strObjectID, string strHotSpotID, string strStatus)
         {
-            Boolean bIsUpdate = false;
             string strQuery = "update " + ANNOTATION_FILES_DATA_TEACHER_SUBMISSION + " set resourceStatus = '" + EscapeSql(strStatus) + "' where userID = '" + EscapeSql(strUserID) + "' and productID = '" + EscapeSql(strProductID) + "' and objectID = '" + EscapeSql(strObjectID) + "' and hotSpotID = '" + EscapeSql(strHotSpotID) + "'";
             ExecuteCommand(strQuery, true);
-            bIsUpdate = true;
-            return bIsUpdate;
+            return true;
         }
 
         public DataSet FetchAppliedLanguage()

@@ -9,50 +9,49 @@ namespace evranex.com.magic.model
 		  {
 		    dynObj = dynObj.licensingSrvRes;
 		    // Empty when licensingSrvRes or the ids are missing.
-		    string str1 = "";
+		    string strResult = "";
 		    if (dynObj != null)
 		    {
-		      int i = 0;
-		      int.TryParse(dynObj.code.ToString(), out i);
-		      if (200 != i)
+		      int iCode = 0;
+		      int.TryParse(dynObj.code.ToString(), out iCode);
+		      if (200 != iCode)
 		      {
 		        // Failures become negative so callers can tell them from ids: 404 gives "-404". An
 		        // unparsable code stays 0.
-		        if (0 < i) {
-		          i *= -1;
+		        if (0 < iCode) {
+		          iCode *= -1;
 		        }
-		        str1 = i.ToString();
+		        strResult = iCode.ToString();
 		      }
-		      else if (200 == i)
+		      else if (200 == iCode)
 		      {
 		        if (true == (dynObj.productsIds != null && dynObj.productsIds.listProductId != null))
 		        {
-		          dynamic obj2 = dynObj.productsIds.listProductId;
+		          dynamic dynProductIds = dynObj.productsIds.listProductId;
 		          // One id arrives as an Integer token; otherwise the ids are joined, e.g. [3,7]
 		          // gives "3,7".
-		          if (true == (obj2.Type.ToString() == "Integer"))
+		          if (true == (dynProductIds.Type.ToString() == "Integer"))
 		          {
-		            str1 = ((string)dynObj.productsIds.listProductId);
+		            strResult = ((string)dynObj.productsIds.listProductId);
 		          }
 		          else
 		          {
-		            StringBuilder str2 = new StringBuilder();
-		            foreach (dynamic localObject1 in dynObj.productsIds.listProductId)
+		            StringBuilder strbProductIDs = new StringBuilder();
+		            foreach (dynamic dynProductID in dynObj.productsIds.listProductId)
 		            {
-		              dynamic localObject2 = localObject1;
-		              if (str2.ToString() == string.Empty) {
-		                str2.Append(localObject2);
+		              if (strbProductIDs.ToString() == string.Empty) {
+		                strbProductIDs.Append(dynProductID);
 		              } else {
-		                str2.Append(",");
-		                str2.Append(localObject2);
+		                strbProductIDs.Append(",");
+		                strbProductIDs.Append(dynProductID);
 		              }
 		            }
-		            str1 = str2.ToString();
+		            strResult = strbProductIDs.ToString();
 		          }
 		        }
 		      }
 		    }
-		    return str1;
+		    return strResult;
 		  }
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using evranex.com.magic.config;
+using evranex.com.magic.constants;
 using evranex.com.magic.events;
 using evranex.com.utils;
 using evranex.com.magic.vo;
@@ -28,7 +29,7 @@ namespace evranex.com.magic.model
                     String strURL = Config.ForgetPasswordURL.Replace("[USERNAME]", strUserNameEmailId).Replace("[TENANT]", strTenant);
                     // Nothing runs when the network is down: no callback fires and no error is
                     // reported, so the caller gets no response at all in that case.
-                    GetResponseFromRESTServices(strURL, OnResponseReceived(au));
+                    GetResponseFromRESTServices(strURL, OnResponseReceived(_evtForgetPasswordResponseReceived));
                 }
             }
             catch (Exception e)
@@ -77,7 +78,7 @@ namespace evranex.com.magic.model
                 HandleException.ExceptionLogging(Config.LogFile, "UpdateNotificationItemReadStatus() " + e.Message, e.StackTrace, Config.WriteLog);
                 // Only a failure while building or sending the request lands here; a bad server
                 // reply is left to the response handler.
-                SendServiceError(7, "COD0: ", true);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", true);
             }
         }
 
@@ -198,13 +199,13 @@ namespace evranex.com.magic.model
                 {
                     // This builds the poll URL in the order userName, then token, with neither
                     // value encoded.
-                    StringBuilder strBLPurchasedSrvURL = new StringBuilder();
-                    strBLPurchasedSrvURL.Append(Config.PollURL);
-                    strBLPurchasedSrvURL.Append("?userName=");
-                    strBLPurchasedSrvURL.Append(strUserName);
-                    strBLPurchasedSrvURL.Append("&token=");
-                    strBLPurchasedSrvURL.Append(strToken);
-                    GetResponseFromRESTServices(strBLPurchasedSrvURL.ToString(), OnResponseReceived(PollGetDataResponseReceived));
+                    StringBuilder strbPollURL = new StringBuilder();
+                    strbPollURL.Append(Config.PollURL);
+                    strbPollURL.Append("?userName=");
+                    strbPollURL.Append(strUserName);
+                    strbPollURL.Append("&token=");
+                    strbPollURL.Append(strToken);
+                    GetResponseFromRESTServices(strbPollURL.ToString(), OnResponseReceived(PollGetDataResponseReceived));
                 }
             }
             catch (Exception e)
@@ -238,9 +239,9 @@ namespace evranex.com.magic.model
                 GetResponseFromRESTServices(strProfileURL.ToString(), OnResponseReceived(FetchProfileImageResponseReceived), "application/json");
                 StartAsynchronousDownload(strProfileURL.ToString(), Config.ProfileImagePath, "ProfileImage");
             }
-            catch (Exception iException)
+            catch (Exception ex)
             {
-                HandleException.ExceptionLogging(Config.LogFile, "FetchProfileImage() " + iException.Message, iException.StackTrace, Config.WriteLog);
+                HandleException.ExceptionLogging(Config.LogFile, "FetchProfileImage() " + ex.Message, ex.StackTrace, Config.WriteLog);
             }
         }
         /* Assignment starts*/
@@ -297,7 +298,7 @@ namespace evranex.com.magic.model
             catch (Exception e)
             {
                 HandleException.ExceptionLogging(Config.LogFile, "DownloadLatestReader() " + e.Message, e.StackTrace, Config.WriteLog);
-                SendServiceError(7, "COD0: ", false);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", false);
             }
 
         }
@@ -348,10 +349,10 @@ namespace evranex.com.magic.model
                     dynamic productDetail = dynObj.productdetail[0];
                     try
                     {
-                        Product iProduct = ConvertJsonToProduct(productDetail);
+                        Product objProduct = ConvertJsonToProduct(productDetail);
                         // If the caller's callback throws here, the inner catch calls it a second
                         // time with null.
-                        OnResponseReceived(iProduct);
+                        OnResponseReceived(objProduct);
                     }
                     catch (Exception e)
                     {
@@ -392,7 +393,7 @@ namespace evranex.com.magic.model
             {
                 // This is sent with no network check. The id and token are inserted unencoded.
                 String strURL = Config.ProductResourcesURL.Replace("[PRODUCTID]", strID).Replace("[TOKEN]", strToken);
-                GetResponseFromRESTServices(strURL, OnResponseReceived(av));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(_evtProductResourcesInfoReceived));
             }
             catch (Exception e)
             {
@@ -413,7 +414,7 @@ namespace evranex.com.magic.model
                 // This is like GetProductResourcesInfo but also fills [USERNAME], and its response
                 // goes to a different handler.
                 String strURL = Config.ProductResourcesSubmitToTeacherURL.Replace("[PRODUCTID]", strID).Replace("[TOKEN]", strToken).Replace("[USERNAME]", strUserName);
-                GetResponseFromRESTServices(strURL, OnResponseReceived(aw));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(_evtProductResourcesSubmitToTeacherInfoReceived));
             }
             catch (Exception e)
             {
@@ -431,7 +432,7 @@ namespace evranex.com.magic.model
             {
                 // The full URL comes from the caller, and an empty body is posted, so the delete
                 // target is fully set by strURL.
-                GetResponseFromRESTServicesWithPostData(strURL, "", OnResponseReceived(ax));
+                GetResponseFromRESTServicesWithPostData(strURL, "", OnResponseReceived(_evtProductResourceDelete));
             }
             catch (Exception e)
             {
@@ -449,7 +450,7 @@ namespace evranex.com.magic.model
             {
                 // The token is the only value put into the filter URL template.
                 String strURL = Config.FilterURL.Replace("[TOKEN]", strToken);
-                GetResponseFromRESTServices(strURL, OnResponseReceived(ay));
+                GetResponseFromRESTServices(strURL, OnResponseReceived(_evtFilterInfoFetched));
 
             }
             catch (Exception e)
@@ -480,7 +481,7 @@ namespace evranex.com.magic.model
             catch (Exception e)
             {
                 HandleException.ExceptionLogging(Config.LogFile, "ValidateLatestAppVersionFromServer() " + e.Message, e.StackTrace, Config.WriteLog);
-                SendServiceError(7, "COD0: ", false);
+                SendServiceError(Errors.SOME_ERROR_OCCURRED, "COD0: ", false);
             }
 
         }

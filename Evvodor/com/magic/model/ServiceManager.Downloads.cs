@@ -26,42 +26,48 @@ namespace evranex.com.magic.model
         #region Events
 
         // Backing fields of the events declared below with add/remove accessors.
-        private EventHandler<RestServiceResponseEventArgs> au, av, aw, ax, ay, az, ba;
+        private EventHandler<RestServiceResponseEventArgs> _evtForgetPasswordResponseReceived;
+        private EventHandler<RestServiceResponseEventArgs> _evtProductResourcesInfoReceived;
+        private EventHandler<RestServiceResponseEventArgs> _evtProductResourcesSubmitToTeacherInfoReceived;
+        private EventHandler<RestServiceResponseEventArgs> _evtProductResourceDelete;
+        private EventHandler<RestServiceResponseEventArgs> _evtFilterInfoFetched;
+        private EventHandler<RestServiceResponseEventArgs> _evtValidateTokenResponseReceived;
+        private EventHandler<RestServiceResponseEventArgs> _evtExternalLinkResponseReceived;
 
         public event EventHandler<RestServiceResponseEventArgs> ForgetPasswordResponseReceived
         {
-            add { au += value; }
-            remove { au -= value; }
+            add { _evtForgetPasswordResponseReceived += value; }
+            remove { _evtForgetPasswordResponseReceived -= value; }
         }
 
         public event EventHandler<RestServiceResponseEventArgs> OnProductResourcesInfoReceived
         {
-            add { av += value; }
-            remove { av -= value; }
+            add { _evtProductResourcesInfoReceived += value; }
+            remove { _evtProductResourcesInfoReceived -= value; }
         }
 
         public event EventHandler<RestServiceResponseEventArgs> OnProductResourcesSubmitToTeacherInfoReceived
         {
-            add { aw += value; }
-            remove { aw -= value; }
+            add { _evtProductResourcesSubmitToTeacherInfoReceived += value; }
+            remove { _evtProductResourcesSubmitToTeacherInfoReceived -= value; }
         }
 
         public event EventHandler<RestServiceResponseEventArgs> OnProducteResoureceDelete
         {
-            add { ax += value; }
-            remove { ax -= value; }
+            add { _evtProductResourceDelete += value; }
+            remove { _evtProductResourceDelete -= value; }
         }
 
         public event EventHandler<RestServiceResponseEventArgs> OnFilterInfoFetched
         {
-            add { ay += value; }
-            remove { ay -= value; }
+            add { _evtFilterInfoFetched += value; }
+            remove { _evtFilterInfoFetched -= value; }
         }
 
         public event EventHandler<RestServiceResponseEventArgs> OnValidateTokenResponseReceived
         {
-            add { az += value; }
-            remove { az -= value; }
+            add { _evtValidateTokenResponseReceived += value; }
+            remove { _evtValidateTokenResponseReceived -= value; }
         }
 
         #endregion
@@ -106,8 +112,8 @@ namespace evranex.com.magic.model
 
         public event EventHandler<RestServiceResponseEventArgs> OnExternalLinkResponseReceived
         {
-            add { ba += value; }
-            remove { ba -= value; }
+            add { _evtExternalLinkResponseReceived += value; }
+            remove { _evtExternalLinkResponseReceived -= value; }
         }
 
         public bool Syncing
@@ -372,9 +378,6 @@ namespace evranex.com.magic.model
             // again.
             _objWebClients.Add(objDownloadFile);
             objDownloadFile.DowloadFileAsync(strURL, strLocation, objParams, false, true);
-
-            objParams = null;
-            objDownloadFile = null;
         }
 
         private void DownloadProgressChanged(object sender, FileDownloadProgressChangedEventArgs e)
@@ -548,7 +551,7 @@ namespace evranex.com.magic.model
                     OnThumbnailsDownloadComplete();
                     if (!Syncing)
                     {
-                        SendServiceError(12, "COD500: ", false);
+                        SendServiceError(Errors.ERROR_500, "COD500: ", false);
                     }
                 }
             }
@@ -564,13 +567,13 @@ namespace evranex.com.magic.model
 
         #region Event Dispatch
 
-        private void OnProductDataRetrieved(Product objProject)
+        private void OnProductDataRetrieved(Product objProduct)
         {
             EventHandler<ProductAddedEventArgs> productDataRetrieved = ProductAdded;
             if (productDataRetrieved != null)
             {
                 ProductAddedEventArgs eventArgs = new ProductAddedEventArgs();
-                eventArgs.Data = objProject;
+                eventArgs.Data = objProduct;
                 productDataRetrieved(this, eventArgs);
             }
         }

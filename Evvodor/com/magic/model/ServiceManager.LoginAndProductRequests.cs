@@ -43,7 +43,7 @@ namespace evranex.com.magic.model
                     // The handler is copied to a local first, so an unsubscribe between the null
                     // check and the call cannot cause a null call.
                     if ((objHandler = LogOut) != null)
-                        objHandler(this, (LogOutEventArgs) objArgs);
+                        objHandler(this, objArgs);
                     break;
                 case -1104:
                     //No Products assigned
@@ -58,7 +58,7 @@ namespace evranex.com.magic.model
                     {
                         objArgs.Message = "";
                         if ((objHandler = LogOut) != null)
-                            objHandler(this, (LogOutEventArgs) objArgs);
+                            objHandler(this, objArgs);
                     }
                     break;
                 case -780:
@@ -74,7 +74,7 @@ namespace evranex.com.magic.model
                     }
 
                     if ((objHandler = LogOut) != null)
-                        objHandler(this, (LogOutEventArgs) objArgs);
+                        objHandler(this, objArgs);
                     break;
                 case -781:
                     //Username Password OK but Products not available
@@ -99,7 +99,7 @@ namespace evranex.com.magic.model
                     }
 
                     if ((objHandler = LogOut) != null)
-                        objHandler(this, (LogOutEventArgs) objArgs);
+                        objHandler(this, objArgs);
                     break;
                 // During a sync, connection errors are ignored here and nothing is reported.
                 case -500:
@@ -151,9 +151,9 @@ namespace evranex.com.magic.model
                         !string.IsNullOrEmpty(CommonUtil._strAssignmentsData) ||
                         !string.IsNullOrEmpty(CommonUtil._strNotificationsResponse))
                     {
-                        var objEventArgs = SavePersistentLogInData;
-                        if (objEventArgs != null)
-                            objEventArgs(null, null);
+                        EventHandler evtSavePersistentLogInData = SavePersistentLogInData;
+                        if (evtSavePersistentLogInData != null)
+                            evtSavePersistentLogInData(null, null);
                     }
                 }
                 else
@@ -326,7 +326,7 @@ namespace evranex.com.magic.model
             try
             {
                 // The token is put into the URL as is, with no escaping.
-                GetResponseFromRESTServices(Config.ValidateTokenURL.Replace("[TOKEN]", strToken), OnResponseReceived(az));
+                GetResponseFromRESTServices(Config.ValidateTokenURL.Replace("[TOKEN]", strToken), OnResponseReceived(_evtValidateTokenResponseReceived));
             }
             catch (Exception ex)
             {
@@ -341,7 +341,7 @@ namespace evranex.com.magic.model
             try
             {
                 GetResponseFromRESTServices(Config.ExternalLinkURL.Replace("[TOKEN]", strToken),
-                    OnResponseReceived(ba));
+                    OnResponseReceived(_evtExternalLinkResponseReceived));
             }
             catch (Exception ex)
             {
@@ -375,7 +375,6 @@ namespace evranex.com.magic.model
                     .Replace("[APP_VERSION]", objAssembly.GetName().Version.ToString());
 
                 GetResponseFromRESTServices(strURL, OnTeacherProductActivationResponse(strUserName));
-                objAssembly = null;
             }
             catch (Exception ex)
             {
@@ -414,7 +413,6 @@ namespace evranex.com.magic.model
                    .Replace("[APP_VERSION]", objAssembly.GetName().Version.ToString());
 
                 GetResponseFromRESTServices(strURL, OnResponseReceived(LearnerProductsResponseReceived));
-                objAssembly = null;
             }
             catch (Exception ex)
             {

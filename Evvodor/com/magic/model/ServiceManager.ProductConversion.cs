@@ -19,7 +19,7 @@ namespace evranex.com.magic.model {
         /// </summary>
         private Product ConvertJsonToProduct(dynamic data) {
             string strTmp = string.Empty;
-            string strTempKey = string.Empty;
+            string strTempValue = string.Empty;
             Product reqProductData = new Product();
 
             //Mandatory fields check, before processing the rest
@@ -129,15 +129,14 @@ namespace evranex.com.magic.model {
             // anywhere in it counts. Each filter needs both name and range, or the entry throws.
             if (data.ToString().Contains("filterList")) {
                 reqProductData.ListProductFilters = new List<ProductFilters>();
-                foreach (dynamic o in data.filterList) {
-                    ProductFilters productFilters = new ProductFilters(o.name.Value.ToString(), o.range.Value.ToString());
+                foreach (dynamic dynFilter in data.filterList) {
+                    ProductFilters productFilters = new ProductFilters(dynFilter.name.Value.ToString(), dynFilter.range.Value.ToString());
                     reqProductData.ListProductFilters.Add(productFilters);
                 }
             }
 
-            strTmp = string.Empty;
-            strTempKey = data.contentVersion;
-            strTempKey = string.IsNullOrEmpty(strTempKey) ? "" : strTempKey;
+            strTempValue = data.contentVersion;
+            strTempValue = string.IsNullOrEmpty(strTempValue) ? "" : strTempValue;
             StringBuilder sb;
 
             DataSet ds = DatabaseManager.Instance.FetchProductInfo(reqProductData.ID);
@@ -172,23 +171,22 @@ namespace evranex.com.magic.model {
                 } else {
                     // No update is offered when the service sends no contentVersion or it equals
                     // the stored one, compared exactly after trimming only the stored value.
-                    if (String.IsNullOrEmpty(strTempKey) || strTmp.Equals(strTempKey)) {
+                    if (String.IsNullOrEmpty(strTempValue) || strTmp.Equals(strTempValue)) {
                         reqProductData.OptionalUpdate = false;
                         reqProductData.ForceUpdate = false;
                         reqProductData.Version = strTmp;
                     } else {
-                        reqProductData.Version = strTempKey;
-                        strTempKey = string.Empty;
+                        reqProductData.Version = strTempValue;
 
-                        strTempKey = data.forceUpdate;
-                        strTempKey = string.IsNullOrEmpty(strTempKey) ? "" : strTempKey;
+                        strTempValue = data.forceUpdate;
+                        strTempValue = string.IsNullOrEmpty(strTempValue) ? "" : strTempValue;
 
                         // A missing or "false" forceUpdate offers an optional update; only "true"
                         // forces it and also hides the product menu.
-                        if (String.IsNullOrEmpty(strTempKey) || strTempKey.ToLower().Trim().Equals("false")) { //Default
+                        if (String.IsNullOrEmpty(strTempValue) || strTempValue.ToLower().Trim().Equals("false")) { //Default
                             reqProductData.OptionalUpdate = true;
                             reqProductData.ForceUpdate = false;
-                        } else if (strTempKey.ToLower().Trim().Equals("true")) {
+                        } else if (strTempValue.ToLower().Trim().Equals("true")) {
                             reqProductData.OptionalUpdate = false;
                             reqProductData.ForceUpdate = true;
                             reqProductData.ProductMenuVisibility = false;
@@ -204,30 +202,28 @@ namespace evranex.com.magic.model {
 
             // Overwrites the Version chosen above: the stored Version always ends up as the
             // service's contentVersion (empty if absent), whatever the update branch set.
-            strTempKey = data.contentVersion;
-            strTempKey = string.IsNullOrEmpty(strTempKey) ? string.Empty : strTempKey;
-            reqProductData.Version = strTempKey;
-            strTempKey = string.Empty;
+            strTempValue = data.contentVersion;
+            strTempValue = string.IsNullOrEmpty(strTempValue) ? string.Empty : strTempValue;
+            reqProductData.Version = strTempValue;
 
             sb = new StringBuilder();
             // Tags are joined with a trailing "|" after each, e.g. tags "a" and "b" give "a|b|".
             // Embedded CRLF pairs are removed so the list stays on one line.
             if (data.ToString().Contains("listTagName")) {
-                var listTagName = data.listTagName;
-                foreach (var tag in listTagName) {
+                foreach (var tag in data.listTagName) {
                     String strTag = tag.Value.ToString();
                     sb.Append(strTag.Replace("\r\n", "") + "|");
                 }
             }
-            strTempKey = sb.ToString();
-            reqProductData.KeyWords = string.IsNullOrEmpty(strTempKey) ? string.Empty : strTempKey;
+            strTempValue = sb.ToString();
+            reqProductData.KeyWords = string.IsNullOrEmpty(strTempValue) ? string.Empty : strTempValue;
 
             // Missing reader theme ID and version default to "0".
-            strTempKey = data.readerThemeId;
-            reqProductData.ReaderThemeID = string.IsNullOrEmpty(strTempKey) ? "0" : strTempKey;
+            strTempValue = data.readerThemeId;
+            reqProductData.ReaderThemeID = string.IsNullOrEmpty(strTempValue) ? "0" : strTempValue;
             
-            strTempKey = data.readerThemeVersion;
-            reqProductData.ReaderThemeVersion = string.IsNullOrEmpty(strTempKey) ? "0" : strTempKey;
+            strTempValue = data.readerThemeVersion;
+            reqProductData.ReaderThemeVersion = string.IsNullOrEmpty(strTempValue) ? "0" : strTempValue;
 
             return reqProductData;
         }

@@ -13,6 +13,7 @@ using csecure.com.security;
 using evranex.com.magic;
 using evranex.com.magic.backgroundTasks;
 using evranex.com.magic.config;
+using evranex.com.magic.constants;
 using evranex.com.magic.enums;
 using evranex.com.magic.events;
 using evranex.com.magic.vo;
@@ -259,7 +260,7 @@ namespace evranex.com.magic.model
             else if (!Syncing)
             {
                 SendSynchronizeCompleteEvent();
-                SendServiceError(12, "COD500: ", false);
+                SendServiceError(Errors.ERROR_500, "COD500: ", false);
             }
             else
             {
@@ -382,14 +383,13 @@ namespace evranex.com.magic.model
         {
             // Each placeholder is replaced wherever it appears. A placeholder missing from
             // DOWNLOADURL is left alone, and a null replacement value throws.
-            string DownloadProduct_URL = DOWNLOADURL
+            return DOWNLOADURL
                              .Replace("[DOWNLOADSERVERPATH]", DownloadServerUrl)
                              .Replace("[PRODUCTID]", productId.ToString())
                              .Replace("[DEVICETYPE]", deviceType)
                              .Replace("[UUID]", MacId)
                              .Replace("[TENANT]", tenantId)
                              .Replace("[APPID]", APP_ID);
-            return DownloadProduct_URL;
         }
 
         /// <summary>

@@ -31,7 +31,6 @@ namespace evranex.com.magic.vo
         {
             Name = strName;
             Range = strRange;
-            ListRange = new List<string>();
             ListRange = Range.Split(',').ToList();
         }
     }
