@@ -41,8 +41,7 @@ namespace evranex.com.magic.backgroundTasks
         
         protected override void Execute(BackgroundWorker worker, DoWorkEventArgs e)
         {            
-            DataSet dt = DatabaseManager.Instance.FetchAllAnalyticsData();
-            this.AddTinCanDataToTransactionsList(dt);
+            this.AddTinCanDataToTransactionsList(DatabaseManager.Instance.FetchAllAnalyticsData());
             this.SendTransactionData();
         }
 
@@ -55,18 +54,18 @@ namespace evranex.com.magic.backgroundTasks
             DataRowCollection rows = ds.Tables["ProductTinCanInformation"].Rows;
             this._objTransactions = new List<TinCanTransaction>();
 
-            TinCanTransaction tct;
+            TinCanTransaction objTransaction;
 
             foreach (DataRow dr in rows)
             {
                 // Skips only C# null; a DBNull value still passes and becomes an empty ID.
                 if (dr["Transaction_id"] != null)
                 {
-                    tct = new TinCanTransaction();
-                    tct.ID = dr["Transaction_id"].ToString();
-                    tct.Data = dr["TinCanObject"].ToString();
-                    tct.AdditionalInfo = dr["additionalInfo"].ToString();
-                    this._objTransactions.Add(tct);
+                    objTransaction = new TinCanTransaction();
+                    objTransaction.ID = dr["Transaction_id"].ToString();
+                    objTransaction.Data = dr["TinCanObject"].ToString();
+                    objTransaction.AdditionalInfo = dr["additionalInfo"].ToString();
+                    this._objTransactions.Add(objTransaction);
                 }
             }
         }
@@ -87,22 +86,22 @@ namespace evranex.com.magic.backgroundTasks
 
                 if (this._objTransactions.Count > 0)
                 {
-                    TinCanTransaction tct = this._objTransactions[0];
+                    TinCanTransaction objTransaction = this._objTransactions[0];
                        
-                    object tc;
+                    object objStatement;
 
-                    if (tct.Data == "null")
+                    if (objTransaction.Data == "null")
                     {
-                        tc = "null";
+                        objStatement = "null";
                     }
                     else
                     {
                         // The stored value is JSON-encoded twice, so it is decoded once to a
                         // string and again to an object.
-                        tc = JsonConvert.DeserializeObject(JsonConvert.DeserializeObject(tct.Data).ToString());
+                        objStatement = JsonConvert.DeserializeObject(JsonConvert.DeserializeObject(objTransaction.Data).ToString());
                     }
                      
-                    byte[] dataBytes = UTF8Encoding.UTF8.GetBytes(tc.ToString());
+                    byte[] dataBytes = UTF8Encoding.UTF8.GetBytes(objStatement.ToString());
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Config.AnalyticsURL);
                     // Timeout in milliseconds: 15000 is 15 seconds per request.
                     request.Timeout = 15000;
@@ -114,12 +113,12 @@ namespace evranex.com.magic.backgroundTasks
                     requestBody.Close();
 
                     WebResponse response = request.GetResponse();
-                    StreamReader reqReader = new StreamReader(response.GetResponseStream());
-                    string tcDataJSON = reqReader.ReadToEnd();
+                    StreamReader objResponseReader = new StreamReader(response.GetResponseStream());
+                    string strResponseJSON = objResponseReader.ReadToEnd();
                     // Closing the response hands its connection back for the next statement.
                     response.Close();
             
-                    this.OnResponseReceived(JsonConvert.DeserializeObject(tcDataJSON));
+                    this.OnResponseReceived(JsonConvert.DeserializeObject(strResponseJSON));
                 }
                 else
                 {
@@ -140,8 +139,8 @@ namespace evranex.com.magic.backgroundTasks
         {
             try
             {
-                TinCanTransaction tct = this._objTransactions[0];
-                this._objTransactions.Remove(tct);
+                TinCanTransaction objTransaction = this._objTransactions[0];
+                this._objTransactions.Remove(objTransaction);
 
                 dynObj = dynObj["object"];
                 int responseCode = dynObj.code;
@@ -154,10 +153,10 @@ namespace evranex.com.magic.backgroundTasks
 
                     if (respMessage.IndexOf("save") > -1 || respMessage.IndexOf("duplicate") > -1)
                     {
-                        DatabaseManager.Instance.DeleteTinCanTransaction(tct.ID);       
+                        DatabaseManager.Instance.DeleteTinCanTransaction(objTransaction.ID);       
                         // Assumes a completion handler is set; if it is null the exception is
                         // logged and the loop still continues.
-                        this._onCompleteHandler.DynamicInvoke(tct);
+                        this._onCompleteHandler.DynamicInvoke(objTransaction);
                     }
                 }
             }

@@ -63,15 +63,15 @@ namespace evranex.com.magic.vm
         public void OpenAccountPanel()
         {
             IsAccountPanelOpen = true;
-            StringBuilder _objUnamePassQueryParamas = new StringBuilder();
-            _objUnamePassQueryParamas.Append("j_username=");
+            StringBuilder sbPostData = new StringBuilder();
+            sbPostData.Append("j_username=");
             // The credentials are escaped so that "&", "=" and spaces cannot break the query
             // string; a missing name or password is sent as empty.
-            _objUnamePassQueryParamas.Append(System.Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
-            _objUnamePassQueryParamas.Append("&j_password=");
-            _objUnamePassQueryParamas.Append(System.Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
-            _objUnamePassQueryParamas.Append("&hideHeaderFooter=true&landingPage=accountdetail.htm");
-            InternalBrowserManager.Instance.NavigateToURL(Config.AdminURL, _objUnamePassQueryParamas.ToString());
+            sbPostData.Append(System.Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
+            sbPostData.Append("&j_password=");
+            sbPostData.Append(System.Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
+            sbPostData.Append("&hideHeaderFooter=true&landingPage=accountdetail.htm");
+            InternalBrowserManager.Instance.NavigateToURL(Config.AdminURL, sbPostData.ToString());
         }
 
         /// <summary>

@@ -216,13 +216,13 @@ namespace evranex.com.magic.vm
                 _objDownloadClient.ProgressUpdateFrequency = DownloadFileAsyncExtended.UpdateFrequency.EVERY_1MB;
 
 
-                string strLocalApplicationHome = LocalRootPath + "\\Setup.msi";
+                string strSetupFilePath = LocalRootPath + "\\Setup.msi";
                 DownloadParams objDownloadParams = new DownloadParams();
                 objDownloadParams.Uri = new Uri(ServerPath);
-                objDownloadParams.Path = strLocalApplicationHome;
+                objDownloadParams.Path = strSetupFilePath;
                 objDownloadParams.ExtraInfo = "Setup";
 
-                _objDownloadClient.DowloadFileAsync(ServerPath, strLocalApplicationHome, objDownloadParams, bResume);
+                _objDownloadClient.DowloadFileAsync(ServerPath, strSetupFilePath, objDownloadParams, bResume);
             }
             catch (Exception ex)
             {
@@ -237,8 +237,8 @@ namespace evranex.com.magic.vm
                 DownloadParams objDownloadParams = (DownloadParams)e.userToken;
                 objDownloadParams.TotalByte = e.TotalBytesToReceive;
                 objDownloadParams.ReceivedByte = e.BytesReceived;
-                double dbvalue = (((double)objDownloadParams.ReceivedByte / (double)objDownloadParams.TotalByte) * 100);
-                SetupDownloadPercentage = Convert.ToInt32(Math.Floor(dbvalue));
+                double dPercentage = (((double)objDownloadParams.ReceivedByte / (double)objDownloadParams.TotalByte) * 100);
+                SetupDownloadPercentage = Convert.ToInt32(Math.Floor(dPercentage));
             }
             catch (Exception ex)
             {
@@ -251,7 +251,6 @@ namespace evranex.com.magic.vm
             DownloadParams objDownloadParams = (DownloadParams)e.userToken;
             try
             {
-                DownloadFileAsyncExtended objDownload = (DownloadFileAsyncExtended)sender;
                 System.Threading.Thread.Sleep(100);
 
                 _objDownloadClient.DownloadProgressChanged -= DownloadProgressChanged;

@@ -92,24 +92,24 @@ namespace evranex.com.magic.vm
         }
         public void OpenAssessment(string strAssessmentID)
         {
-            StringBuilder _sb = new StringBuilder();
-            _sb.Append("j_username=");
-            _sb.Append(Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
-            _sb.Append("&j_password=");
-            _sb.Append(Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
-            _sb.Append("&hideHeaderFooter=true&landingPage=launchpad/index.html&landingPageParam=");
-            _sb.Append("|isNative=true");
-            _sb.Append("|tenant=");
-            _sb.Append(Config.Tenant);
-            _sb.Append("#assessment"); //bring up assessments module on launch
+            StringBuilder sbPostData = new StringBuilder();
+            sbPostData.Append("j_username=");
+            sbPostData.Append(Uri.EscapeDataString(LoginVM.Instance.UserName ?? string.Empty));
+            sbPostData.Append("&j_password=");
+            sbPostData.Append(Uri.EscapeDataString(LoginVM.Instance.Password ?? string.Empty));
+            sbPostData.Append("&hideHeaderFooter=true&landingPage=launchpad/index.html&landingPageParam=");
+            sbPostData.Append("|isNative=true");
+            sbPostData.Append("|tenant=");
+            sbPostData.Append(Config.Tenant);
+            sbPostData.Append("#assessment"); //bring up assessments module on launch
 
             if (!string.IsNullOrEmpty(strAssessmentID))
             {
-                _sb.Append("?");
-                _sb.Append(strAssessmentID);
+                sbPostData.Append("?");
+                sbPostData.Append(strAssessmentID);
             }
 
-            InternalBrowserManager.Instance.NavigateToURL(Config.AdminURL, _sb.ToString());
+            InternalBrowserManager.Instance.NavigateToURL(Config.AdminURL, sbPostData.ToString());
         }
 
         #region IActionableObject Members
@@ -130,14 +130,14 @@ namespace evranex.com.magic.vm
 
         public void ProcessGetAssessmentAssignmentCountResponse(dynamic dynObj)
         {
-            string _strCount;
-            _strCount = dynObj.pendingAssessmentCount.ToString();
-            UnreadAssessments = Convert.ToInt32(_strCount);
+            string strCount;
+            strCount = dynObj.pendingAssessmentCount.ToString();
+            UnreadAssessments = Convert.ToInt32(strCount);
 
 
-            _strCount = dynObj.pendingAssignmentCount.ToString();
+            strCount = dynObj.pendingAssignmentCount.ToString();
 
-            MainViewModel.Instance.AssignmentsManager.UnreadAssignments = Convert.ToInt32(_strCount);
+            MainViewModel.Instance.AssignmentsManager.UnreadAssignments = Convert.ToInt32(strCount);
         }
 
         public void dispose()

@@ -55,8 +55,7 @@ namespace evranex.com.magic.vm
             // library may show only the products added before the failing row.
             try
             {
-                var _objds = DatabaseManager.Instance.FetchAllProducts();
-                ProcessProductsInfoFromDatabase(_objds);
+                ProcessProductsInfoFromDatabase(DatabaseManager.Instance.FetchAllProducts());
             }
             catch (Exception err)
             {
@@ -69,8 +68,7 @@ namespace evranex.com.magic.vm
         /// </summary>
         protected void LoadDownloadedThumbnails()
         {
-            DataSet _objds = DatabaseManager.Instance.FetchProductInfo(CommonUtil._strProducts);
-            ProcessProductsInfoFromDatabase(_objds);
+            ProcessProductsInfoFromDatabase(DatabaseManager.Instance.FetchProductInfo(CommonUtil._strProducts));
         }
 
         /// <summary>
@@ -93,107 +91,105 @@ namespace evranex.com.magic.vm
                 // for every row.
                 if (row["PRODUCTID"] != null)
                 {
-                    var _objProduct = new Product();
-                    _objProduct.ID = row["PRODUCTID"].ToString();
+                    var objProduct = new Product();
+                    objProduct.ID = row["PRODUCTID"].ToString();
                     // Stored text has single quotes doubled, as in SQL literals; "''" is turned
                     // back into "'" after decryption.
-                    _objProduct.Name = DecodeData(row["Title"].ToString()).Replace("''", "'");
-                    _objProduct.Author = DecodeData(row["Author"].ToString()).Replace("''", "'");
-                    _objProduct.ListImagePath = DecodeData(row["ListThumbnailPath"].ToString());
-                    _objProduct.GridImagePath = DecodeData(row["GridThumbnailPath"].ToString());
+                    objProduct.Name = DecodeData(row["Title"].ToString()).Replace("''", "'");
+                    objProduct.Author = DecodeData(row["Author"].ToString()).Replace("''", "'");
+                    objProduct.ListImagePath = DecodeData(row["ListThumbnailPath"].ToString());
+                    objProduct.GridImagePath = DecodeData(row["GridThumbnailPath"].ToString());
                     // These columns must decrypt to whole numbers, otherwise Convert throws and
                     // the rest of the rows are skipped.
-                    _objProduct.ThumbnailHeight = Convert.ToInt32(DecodeData(row["ThumbnailHeight"].ToString()));
-                    _objProduct.ThumbnailWidth = Convert.ToInt32(DecodeData(row["ThumbnailWidth"].ToString()));
-                    _objProduct.Description = DecodeData(row["MetaData"].ToString()).Replace("''", "'");
-                    _objProduct.ISBN10 = DecodeData(row["ISBN10"].ToString());
-                    _objProduct.ISBN13 = DecodeData(row["ISBN13"].ToString());
-                    _objProduct.ReadingLevel = DecodeData(row["ReadingLevel"].ToString()).Replace("''", "'");
-                    _objProduct.ShowReadingLevelInfo = _objProduct.ReadingLevel != null && _objProduct.ReadingLevel.Trim() != string.Empty;
-                    _objProduct.UDID = DecodeData(row["UDID"].ToString());
-                    _objProduct.ProductServerPath = DecodeData(row["ProductServerPath"].ToString());
-                    _objProduct.RenderMetadata = DecodeData(row["RenderMetadata"].ToString());
-                    _objProduct.IsDownloaded = row["isProductDownloaded"].ToString().ToLower() == "YES".ToLower();
-                    _objProduct.ProductPath = DecodeData(row["ProductPath"].ToString());
+                    objProduct.ThumbnailHeight = Convert.ToInt32(DecodeData(row["ThumbnailHeight"].ToString()));
+                    objProduct.ThumbnailWidth = Convert.ToInt32(DecodeData(row["ThumbnailWidth"].ToString()));
+                    objProduct.Description = DecodeData(row["MetaData"].ToString()).Replace("''", "'");
+                    objProduct.ISBN10 = DecodeData(row["ISBN10"].ToString());
+                    objProduct.ISBN13 = DecodeData(row["ISBN13"].ToString());
+                    objProduct.ReadingLevel = DecodeData(row["ReadingLevel"].ToString()).Replace("''", "'");
+                    objProduct.ShowReadingLevelInfo = objProduct.ReadingLevel != null && objProduct.ReadingLevel.Trim() != string.Empty;
+                    objProduct.UDID = DecodeData(row["UDID"].ToString());
+                    objProduct.ProductServerPath = DecodeData(row["ProductServerPath"].ToString());
+                    objProduct.RenderMetadata = DecodeData(row["RenderMetadata"].ToString());
+                    objProduct.IsDownloaded = row["isProductDownloaded"].ToString().ToLower() == "YES".ToLower();
+                    objProduct.ProductPath = DecodeData(row["ProductPath"].ToString());
                     // The menu is shown only for an unpacked product with no forced update
                     // pending.
-                    _objProduct.ProductMenuVisibility = DecodeData(row["ProductPath"].ToString()).ToLower() == "unzipped".ToLower() && DecodeData(row["ForceUpdate"].ToString()).ToLower() == "false";
-                    _objProduct.DownloadedSize = Convert.ToDouble(DecodeData(row["downloaded"].ToString()));
+                    objProduct.ProductMenuVisibility = DecodeData(row["ProductPath"].ToString()).ToLower() == "unzipped".ToLower() && DecodeData(row["ForceUpdate"].ToString()).ToLower() == "false";
+                    objProduct.DownloadedSize = Convert.ToDouble(DecodeData(row["downloaded"].ToString()));
                     // Size columns are read without decryption, unlike "downloaded".
-                    _objProduct.TotalSize = Convert.ToDouble(row["totalSize"]);
-                    _objProduct.Type = (ProductType)Convert.ToInt32(DecodeData(row["ProductType"].ToString()));
-                    _objProduct.Subject = (SubjectType)Convert.ToInt32(row["Subject"]);
-                    _objProduct.Subject2 = (SubjectType)Convert.ToInt32(row["Subject2"]);
-                    _objProduct.ModifiedDate = DecodeData(row["modified_date"].ToString());
-                    _objProduct.IsArchivable = true;
-                    _objProduct.IsProductExtracted = row["isProductExtracted"].ToString().ToLower() == "YES".ToLower();
-                    _objProduct.ManageSessionData = true;
-                    _objProduct.CollectionChangable = true;
-                    _objProduct.GradeFrom = row["GradeFrom"].ToString();
-                    _objProduct.GradeTo = row["GradeTo"].ToString();
-                    _objProduct.SysDate = DecodeData(row["SysDate"].ToString());
-                    _objProduct.SubStartDate = DecodeData(row["SubStartDate"].ToString());
-                    _objProduct.SubExpiryDate = DecodeData(row["SubExpiryDate"].ToString());
-                    _objProduct.Key = DecodeData(row["ProductAuth"].ToString());
+                    objProduct.TotalSize = Convert.ToDouble(row["totalSize"]);
+                    objProduct.Type = (ProductType)Convert.ToInt32(DecodeData(row["ProductType"].ToString()));
+                    objProduct.Subject = (SubjectType)Convert.ToInt32(row["Subject"]);
+                    objProduct.Subject2 = (SubjectType)Convert.ToInt32(row["Subject2"]);
+                    objProduct.ModifiedDate = DecodeData(row["modified_date"].ToString());
+                    objProduct.IsArchivable = true;
+                    objProduct.IsProductExtracted = row["isProductExtracted"].ToString().ToLower() == "YES".ToLower();
+                    objProduct.ManageSessionData = true;
+                    objProduct.CollectionChangable = true;
+                    objProduct.GradeFrom = row["GradeFrom"].ToString();
+                    objProduct.GradeTo = row["GradeTo"].ToString();
+                    objProduct.SysDate = DecodeData(row["SysDate"].ToString());
+                    objProduct.SubStartDate = DecodeData(row["SubStartDate"].ToString());
+                    objProduct.SubExpiryDate = DecodeData(row["SubExpiryDate"].ToString());
+                    objProduct.Key = DecodeData(row["ProductAuth"].ToString());
 
                     // Example: 45.5 downloaded of 200 total gives floor(22.75) = 22 percent. A
                     // negative total, used as -1 by the check above, leaves the percentage
                     // unchanged.
-                    if (_objProduct.TotalSize > 0)
-                        _objProduct.DownloadedPercentage = Convert.ToInt32(Math.Floor((_objProduct.DownloadedSize / _objProduct.TotalSize) * 100));
-                    else if(_objProduct.TotalSize == 0)
-                        _objProduct.DownloadedPercentage = 0;
+                    if (objProduct.TotalSize > 0)
+                        objProduct.DownloadedPercentage = Convert.ToInt32(Math.Floor((objProduct.DownloadedSize / objProduct.TotalSize) * 100));
+                    else if(objProduct.TotalSize == 0)
+                        objProduct.DownloadedPercentage = 0;
 
-                    _objProduct.ProductOrder = row["ProductOrder"].ToString();
+                    objProduct.ProductOrder = row["ProductOrder"].ToString();
                     // Update flags count only when content update notifications are switched on in
                     // Config.
-                    _objProduct.OptionalUpdate = DecodeData(row["OptionalUpdate"].ToString()).ToLower() == "true" && Config.ContentUpdateNotification;
-                    _objProduct.ForceUpdate = DecodeData(row["ForceUpdate"].ToString()).ToLower() == "true" && Config.ContentUpdateNotification;
+                    objProduct.OptionalUpdate = DecodeData(row["OptionalUpdate"].ToString()).ToLower() == "true" && Config.ContentUpdateNotification;
+                    objProduct.ForceUpdate = DecodeData(row["ForceUpdate"].ToString()).ToLower() == "true" && Config.ContentUpdateNotification;
 
-                    _objProduct.UpdateType = ContentUpdateType.NONE;
+                    objProduct.UpdateType = ContentUpdateType.NONE;
 
-                    _objProduct.Version = row["Version"].ToString();
+                    objProduct.Version = row["Version"].ToString();
 
-                    _objProduct.KeyWords = DecodeData(row["KeyWords"].ToString());
+                    objProduct.KeyWords = DecodeData(row["KeyWords"].ToString());
 
-                    _objProduct.ReaderThemeID = row["ReaderThemeID"].ToString();
-                    DataSet _objDs = null;
-                    _objDs = DatabaseManager.Instance.FetchReaderThemeInfo(_objProduct.ReaderThemeID);
+                    objProduct.ReaderThemeID = row["ReaderThemeID"].ToString();
+                    DataSet objDataSet = DatabaseManager.Instance.FetchReaderThemeInfo(objProduct.ReaderThemeID);
 
                     // A theme with no stored row or no data set is treated as version "0".
-                    if (_objDs != null)
+                    if (objDataSet != null)
                     {
-                        if (_objDs.Tables["ReaderThemeInfo"].Rows.Count > 0)
+                        if (objDataSet.Tables["ReaderThemeInfo"].Rows.Count > 0)
                         {
-                            _objProduct.ReaderThemeVersion = _objDs.Tables["ReaderThemeInfo"].Rows[0]["ReaderThemeVersion"].ToString().Trim();
+                            objProduct.ReaderThemeVersion = objDataSet.Tables["ReaderThemeInfo"].Rows[0]["ReaderThemeVersion"].ToString().Trim();
                         }
                         else
                         {
-                            _objProduct.ReaderThemeVersion = "0";
+                            objProduct.ReaderThemeVersion = "0";
                         }
                     }
                     else
                     {
-                        _objProduct.ReaderThemeVersion = "0";
+                        objProduct.ReaderThemeVersion = "0";
                     }
                     // Filter begin
-                    _objDs = null;
                     // ListProductFilters is left as it was when no filter data set comes back;
                     // otherwise it is replaced by a new list even when no rows are found.
-                    _objDs = DatabaseManager.Instance.FetchProductFilterInfo(_objProduct.ID, "");
-                    if (_objDs != null)
+                    objDataSet = DatabaseManager.Instance.FetchProductFilterInfo(objProduct.ID, "");
+                    if (objDataSet != null)
                     {
-                        _objProduct.ListProductFilters = new List<ProductFilters>();
-                        DataRowCollection _objRowCollection = _objDs.Tables["ProductFilters"].Rows;
-                        foreach (DataRow _objRow in _objRowCollection)
+                        objProduct.ListProductFilters = new List<ProductFilters>();
+                        DataRowCollection objRowCollection = objDataSet.Tables["ProductFilters"].Rows;
+                        foreach (DataRow objRow in objRowCollection)
                         {
-                            ProductFilters _objProductFilters = new ProductFilters(_objRow["FilterName"].ToString(), _objRow["FilterRange"].ToString());
-                            _objProduct.ListProductFilters.Add(_objProductFilters);
+                            ProductFilters objProductFilters = new ProductFilters(objRow["FilterName"].ToString(), objRow["FilterRange"].ToString());
+                            objProduct.ListProductFilters.Add(objProductFilters);
                         }
                        
                     }
                     // Filter End
-                    _objProductsVM.AddProduct(_objProduct);
+                    _objProductsVM.AddProduct(objProduct);
                 }
             }            
         }
@@ -302,14 +298,14 @@ namespace evranex.com.magic.vm
         /// <param name="strData"></param>
         private string DecodeData(string strData)
         {
-            var _objContentSecurer = SecurityVM.Instance.ContentSecurer;
+            var objContentSecurer = SecurityVM.Instance.ContentSecurer;
 
             // With no content securer the stored values are used as they are, which assumes they
             // were saved unencrypted.
-            if (_objContentSecurer == null)
+            if (objContentSecurer == null)
                 return strData;
 
-            return _objContentSecurer.DecryptString(strData);
+            return objContentSecurer.DecryptString(strData);
         }
 
         /// <summary>

@@ -369,7 +369,7 @@ namespace evranex.com.magic.vm
         public void LoadCollectionList()
         {
             _objDatabaseManager = DatabaseManager.Instance;
-            CollectionItem objCollectionInfo = new CollectionItem();
+            CollectionItem objCollectionInfo;
 
             DataSet objDS = _objDatabaseManager.FetchAllProductCollections();
             DataRowCollection objRows = objDS.Tables["product_collection"].Rows;
@@ -378,7 +378,7 @@ namespace evranex.com.magic.vm
                 DataRow objRow = objRows[i];
                 objCollectionInfo = new CollectionItem();
                 // Convert.ToInt16 limits IDs to 32767; a larger value throws instead of loading.
-                objCollectionInfo.ID = (int)Convert.ToInt16(objRow["collection_id"]);
+                objCollectionInfo.ID = Convert.ToInt16(objRow["collection_id"]);
                 objCollectionInfo.Name = objRow["collection_name"].ToString();
                 objCollectionInfo.IsEditable = Convert.ToBoolean(objRow["Is_Editable"]);
                 objCollectionInfo.InEditMode = false;
@@ -504,7 +504,7 @@ namespace evranex.com.magic.vm
                 PopupViewModel.Instance.ShowHideCollectionPopup = false;
             }
 
-            // 3.18 Do not select/ Deselect if item is in edit mode
+            // Do not select/deselect an item that is in edit mode
             if (objCollectionItem.InEditMode || objCollectionItem == _objSelectedCollectionItem)
                 return;
 
@@ -599,15 +599,15 @@ namespace evranex.com.magic.vm
 
                     DataSet objDS = DatabaseManager.Instance.GetProductsForCollection(_objSelectedCollectionItem.ID);
 
-                    DataRowCollection _objRows = objDS.Tables["Product_Collection_Details"].Rows;
-                    for (int i = 0; i < _objRows.Count; i++)
+                    DataRowCollection objRows = objDS.Tables["Product_Collection_Details"].Rows;
+                    for (int i = 0; i < objRows.Count; i++)
                     {
-                        DataRow _objRow = _objRows[i];
+                        DataRow objRow = objRows[i];
                         // The value is never null here; a database null is DBNull.Value, so this
                         // check never skips a row.
-                        if (_objRow["PRODUCT_ID"] != null)
+                        if (objRow["PRODUCT_ID"] != null)
                         {
-                            _objProductsInCurrentCollection.Add(_objRow["Product_ID"].ToString());
+                            _objProductsInCurrentCollection.Add(objRow["Product_ID"].ToString());
 
                         }
                     }
@@ -616,13 +616,13 @@ namespace evranex.com.magic.vm
                 {
                     _objProductsInCurrentCollection = new List<String>();
                     DataSet objDS = DatabaseManager.Instance.FetchAllProducts();
-                    DataRowCollection _objRows = objDS.Tables["Products"].Rows;
-                    for (int i = 0; i < _objRows.Count; i++)
+                    DataRowCollection objRows = objDS.Tables["Products"].Rows;
+                    for (int i = 0; i < objRows.Count; i++)
                     {
-                        DataRow _objRow = _objRows[i];
-                        if (_objRow["PRODUCTID"] != null)
+                        DataRow objRow = objRows[i];
+                        if (objRow["PRODUCTID"] != null)
                         {
-                            _objProductsInCurrentCollection.Add(_objRow["PRODUCTID"].ToString());
+                            _objProductsInCurrentCollection.Add(objRow["PRODUCTID"].ToString());
 
 
                         }

@@ -16,7 +16,6 @@ namespace evranex.com.magic.vm
     {
         private ICommand _cmdSelectAll;
         private ICommand _cmdDeselectAll;
-        private FilterButtonViewModel objFilterButton;
 
         private List<FilterButtonViewModel> _lstAllFilterButton = new List<FilterButtonViewModel>();
         private ObservableCollection<FilterButtonViewModel> _objAllFilterButton = new ObservableCollection<FilterButtonViewModel>();
@@ -45,7 +44,7 @@ namespace evranex.com.magic.vm
 
                 foreach (dynamic objFilter in objDynamic)
                 {
-                    objFilterButton = new FilterButtonViewModel(objFilter);
+                    FilterButtonViewModel objFilterButton = new FilterButtonViewModel(objFilter);
                     // Buttons keep filterList order. The DownloadStatus group relies on this,
                     // since its first button is read as "downloaded" and its last as "not
                     // downloaded".
@@ -350,11 +349,9 @@ namespace evranex.com.magic.vm
             List<string> lstFilterType;
             int iCount = 0;
             int iZeroFilterifactionCnt = 0;
-            List<FilterButtonViewModel> lstFilterButton = new List<FilterButtonViewModel>();
 
             foreach (FilterViewModel objFilterViewModel in FiltersViewModel.Instance.Filters)
             {
-                lstFilterButton.Clear();
                 List<FilterButtonViewModel> lstFilterButtonsSelected = objFilterViewModel._lstAllFilterButton.FindAll(objItem => objItem.Selected == true);
 
                 // A group with every button selected, including an empty group (0 == 0), switches
@@ -367,7 +364,6 @@ namespace evranex.com.magic.vm
                 {
                     objFilterViewModel.DeselectAllFilterVisibility = false;
                 }
-                lstFilterType = null;
                 lstFilterType = new List<string>();
 
                 foreach (FilterButtonViewModel objItem in lstFilterButtonsSelected)

@@ -508,9 +508,9 @@ namespace evranex.com.magic.vm
         {
             try
             {
-                int c;
-                int.TryParse(((dynamic)e.Response).code.ToString(), out c);
-                switch (c)
+                int iResponseCode;
+                int.TryParse(((dynamic)e.Response).code.ToString(), out iResponseCode);
+                switch (iResponseCode)
                 {
                     case (int)ServerResponse.Success:
                         {
@@ -543,9 +543,9 @@ namespace evranex.com.magic.vm
         {
             try
             {
-                int c;
-                int.TryParse(((dynamic)e.Response).userTypeUrlLinkSrvRes.code.ToString(), out c);
-                switch (c)
+                int iResponseCode;
+                int.TryParse(((dynamic)e.Response).userTypeUrlLinkSrvRes.code.ToString(), out iResponseCode);
+                switch (iResponseCode)
                 {
                     case (int)ServerResponse.Success:
                         {

@@ -22,7 +22,6 @@ namespace evranex.com.magic.vm
         /// </summary>
         private PollVM()
         {
-            _bPollAttempted = false;
             
             _bPollAttempted = true;
             _objServiceManager = ServiceManager.Instance;
@@ -432,8 +431,7 @@ namespace evranex.com.magic.vm
 
                 int pollPercentCorrect = dynObj.pollPercentCorrect;
 
-                string questionName = dynObj.questionName;
-                QuestionName = questionName;
+                QuestionName = dynObj.questionName;
 
                 var questionOptions = dynObj["questionOptions"];
                 // The old items are cleared before rebuilding because this runs again after every

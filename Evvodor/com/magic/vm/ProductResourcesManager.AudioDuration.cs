@@ -15,7 +15,7 @@ namespace evranex.com.magic.vm
             IWMPMedia media = null;
 
 
-            bool blnChangePathStatus = true;
+            bool blnDurationRead = true;
 
             dynamic dynData = null;
             string strPath = string.Empty;
@@ -32,15 +32,15 @@ namespace evranex.com.magic.vm
                 media = playerMedia.newMedia(strPath);
                 // durationString comes back as minutes and seconds, e.g. "03:25", which gives 3 *
                 // 60 + 25 = 205 seconds.
-                string[] strMediaPlay = media.durationString.ToString().Split(':');
-                intTime = Convert.ToInt32(strMediaPlay[0]) * 60;
-                intTime += Convert.ToInt32(strMediaPlay[1]);
+                string[] arrDurationParts = media.durationString.Split(':');
+                intTime = Convert.ToInt32(arrDurationParts[0]) * 60;
+                intTime += Convert.ToInt32(arrDurationParts[1]);
             }
             catch (Exception)
             {
                 // Any failure, from bad JSON to an unreadable file, is answered with the 404
                 // result.
-                blnChangePathStatus = false;
+                blnDurationRead = false;
             }
             finally
             {
@@ -52,16 +52,13 @@ namespace evranex.com.magic.vm
                     ProductResourceEventArgs e = new ProductResourceEventArgs();
                     // A zero length is still reported as success, but the reply then carries no
                     // duration field.
-                    if (blnChangePathStatus && intTime == 0)
+                    if (blnDurationRead && intTime == 0)
                     {
                         e.Data = "{\"object\":{\"code\":200,\"diagMessage\":\"Success\"}}";
-                        dynamic dynDatatt = JsonConvert.DeserializeObject(e.Data);
                     }
-                    else if (blnChangePathStatus)
+                    else if (blnDurationRead)
                     {
                         e.Data = "{\"object\":{\"code\":200,\"diagMessage\":\"Success\",\"duration\":\"" + intTime.ToString() + "\"}}";
-                        dynamic dynDatatt = JsonConvert.DeserializeObject(e.Data);
-                        
                     }
                     else
                     {
@@ -70,9 +67,6 @@ namespace evranex.com.magic.vm
 
                     e.ResponseFunction = dynData != null ? dynData.responseFunction : null;
                     handler(this, e); 
-
-                    strPath = "";
-                    dynData = null;
                 }
             }
         }

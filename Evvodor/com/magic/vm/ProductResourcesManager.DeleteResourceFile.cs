@@ -115,7 +115,6 @@ namespace evranex.com.magic.vm
                 if(File.Exists(strPath) && IsFileInFolder(strFolder, strPath))
                 {
                     File.Delete(strPath);
-                    strPath = String.Empty;
                 }
             }
             catch (Exception e)

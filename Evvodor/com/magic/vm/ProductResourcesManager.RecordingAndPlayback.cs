@@ -82,7 +82,6 @@ namespace evranex.com.magic.vm
 
                     _bProductResourcesDataSent = true;
 
-                    objProductResourceEventArgs = null;
                 }
 
                 // The UI is released even when no handler is attached, so the reader never stays
@@ -109,7 +108,6 @@ namespace evranex.com.magic.vm
 
                     _bProductResourcesDataSent = true;
 
-                    objProductResourceEventArgs = null;
                 }
 
                 UnblockReaderUI(false);
@@ -130,7 +128,6 @@ namespace evranex.com.magic.vm
 
                     ProductResourcesDataResponseMethod = string.Empty;
                     _strProductResourcesData = string.Empty;
-                    objProductResourceEventArgs = null;
 
                     _bProductResourcesDataSent = true;
                 }
@@ -259,22 +256,22 @@ namespace evranex.com.magic.vm
                     try
                     {
                         int iCount = 0;
-                        foreach (FileInfo objFileInfo1 in objFileInfoArray)
+                        foreach (FileInfo objTempFileInfo in objFileInfoArray)
                         {
                             // This is a substring match, so for an original named "a", copies of
                             // another original whose name contains "a" (such as "ab_TempFile_1")
                             // also match. Their suffix then fails to parse, and the exception
                             // below skips this original.
-                            bool bResult = Convert.ToBoolean(Path.GetFileNameWithoutExtension(objFileInfo1.FullName).Contains(Path.GetFileNameWithoutExtension(objFileInfo.FullName)));
-                            if (Path.GetFileNameWithoutExtension(objFileInfo1.FullName).Contains("_TempFile_"))
+                            bool bNameMatches = Path.GetFileNameWithoutExtension(objTempFileInfo.FullName).Contains(Path.GetFileNameWithoutExtension(objFileInfo.FullName));
+                            if (Path.GetFileNameWithoutExtension(objTempFileInfo.FullName).Contains("_TempFile_"))
                             {
-                                if (bResult)
+                                if (bNameMatches)
                                 {
                                     // The copy number is taken from the name with the original's
                                     // name and the marker removed. For "rec_TempFile_2" with
                                     // original "rec", this gives 2. iCount keeps the last match
                                     // found, not the highest.
-                                    iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(objFileInfo1.FullName).Replace(Path.GetFileNameWithoutExtension(objFileInfo.FullName), "").Replace("_TempFile_", "").Replace("wav", ""));
+                                    iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(objTempFileInfo.FullName).Replace(Path.GetFileNameWithoutExtension(objFileInfo.FullName), "").Replace("_TempFile_", "").Replace("wav", ""));
                                 }
                             }
                         }
@@ -452,7 +449,6 @@ namespace evranex.com.magic.vm
                     UploadProductResourceOnServer(_objHashtableToUploadResources, strIndex);
                 }
 
-                objProductResource = null;
             }
         }   
      
@@ -626,9 +622,6 @@ namespace evranex.com.magic.vm
                     }
                 }
 
-                strFile = String.Empty;
-                strAction = String.Empty;
-                strResponseFunction = String.Empty;
             }
         }
 

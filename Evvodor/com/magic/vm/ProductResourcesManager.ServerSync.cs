@@ -365,8 +365,8 @@ namespace evranex.com.magic.vm
             try
             {
                 DownloadParams param = (DownloadParams)e.userToken;
-                param.TotalByte = (long)e.TotalBytesToReceive;
-                param.ReceivedByte = (long)e.BytesReceived;
+                param.TotalByte = e.TotalBytesToReceive;
+                param.ReceivedByte = e.BytesReceived;
             }
             catch (Exception oException)
             {
@@ -471,7 +471,7 @@ namespace evranex.com.magic.vm
             {
                 //Audio FilesinProductFolder
                 DirectoryInfo objDirectoryInfo = new DirectoryInfo(Config.ProductSessionDataPath + this._objProductViewModel.ID + @"\UserData\" + LoginVM.Instance.UserName + @"\AudioRecordings\");
-                FileInfo[] objFileInfo = objDirectoryInfo.GetFiles();
+                FileInfo[] arrFileInfo = objDirectoryInfo.GetFiles();
 
                 DataSet objDataSet = DatabaseManager.Instance.FetchProductResourceData(this._objProductViewModel.ID, LoginVM.Instance.UserName, "");//3rd Parameter will send ActionType
                 for (int iCounter = 0; iCounter < objDataSet.Tables["AnnotationFilesData"].Rows.Count; iCounter++)
@@ -483,17 +483,17 @@ namespace evranex.com.magic.vm
                         //actionType,fileCheckSum,fileLocalPath,objectID,pageTitle,productID,userID - for DB                        
                         Hashtable objHashtable = new Hashtable();
                         //Get TempFile - status for Audio
-                        foreach (FileInfo objFilesInfo in objFileInfo)
+                        foreach (FileInfo objFileInfo in arrFileInfo)
                         {
                             // A status is taken from any file whose name is the page title,
                             // "_TempFile_" and a number. If several match, the highest, newest
                             // take wins. For example, "Page1_TempFile_3" gives status 3.
-                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).StartsWith(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString() + "_TempFile_", StringComparison.Ordinal))
+                            if (Path.GetFileNameWithoutExtension(objFileInfo.FullName).StartsWith(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString() + "_TempFile_", StringComparison.Ordinal))
                             {
                                 // The status is whatever remains after removing the page title and
                                 // marker. A leftover that is not numeric makes Convert.ToInt32
                                 // throw into the catch.
-                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString(), "").Replace("_TempFile_", "")));
+                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFileInfo.FullName).Replace(objDataSet.Tables["AnnotationFilesData"].Rows[iCounter]["pageTitle"].ToString(), "").Replace("_TempFile_", "")));
                             }
                         }
 
@@ -516,7 +516,6 @@ namespace evranex.com.magic.vm
             }
             catch (Exception oException)
             {
-				string jsonResponse = JsonConvert.SerializeObject(arrayList);
                 HandleException.ExceptionLogging(Config.LogFile, "ProductResourcesManager : PrepareProductResourcesJSON() " + oException.Message, oException.StackTrace, Config.WriteLog);
             }
         }
@@ -535,7 +534,7 @@ namespace evranex.com.magic.vm
             {
                 //Audio FilesinProductFolder
                 DirectoryInfo objDirectoryInfo = new DirectoryInfo(Config.ProductSessionDataPath + this._objProductViewModel.ID + @"\UserData\" + LoginVM.Instance.UserName + @"\AudioRecordings\");
-                FileInfo[] objFileInfo = objDirectoryInfo.GetFiles();
+                FileInfo[] arrFileInfo = objDirectoryInfo.GetFiles();
 
                 DataSet objDataSet = DatabaseManager.Instance.FetchProductResourceTeacherSubmissionData(this._objProductViewModel.ID, LoginVM.Instance.UserName, "");//3rd Parameter will send ActionType
                 for (int iCounter = 0; iCounter < objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows.Count; iCounter++)
@@ -546,12 +545,12 @@ namespace evranex.com.magic.vm
                         //actionType,fileCheckSum,fileLocalPath,objectID,pageTitle,productID,userID - for DB                        
                         Hashtable objHashtable = new Hashtable();
                         //Get TempFile - status for Audio
-                        string Key = objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["pageTitle"].ToString() + "-" + objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["HotSpotID"].ToString() + "_TempFile_";
-                        foreach (FileInfo objFilesInfo in objFileInfo)
+                        string strTempFilePrefix = objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["pageTitle"].ToString() + "-" + objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["HotSpotID"].ToString() + "_TempFile_";
+                        foreach (FileInfo objFileInfo in arrFileInfo)
                         {
-                            if (Path.GetFileNameWithoutExtension(objFilesInfo.FullName).StartsWith(Key, StringComparison.Ordinal))
+                            if (Path.GetFileNameWithoutExtension(objFileInfo.FullName).StartsWith(strTempFilePrefix, StringComparison.Ordinal))
                             {
-                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFilesInfo.FullName).Replace(Key, "")));
+                                iStatus = Math.Max(iStatus, Convert.ToInt32(Path.GetFileNameWithoutExtension(objFileInfo.FullName).Replace(strTempFilePrefix, "")));
                             }
                         }
 
@@ -564,10 +563,10 @@ namespace evranex.com.magic.vm
                         objHashtable.Add("page_title", objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["pageTitle"].ToString());
                         objHashtable.Add("product_id", Convert.ToInt32(objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["productID"]));
                         objHashtable.Add("resourceName", objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["pageTitle"] + "-" + objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["HotSpotID"] + Path.GetExtension(objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["fileLocalPath"].ToString()));
-                        string Status = objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["resourceStatus"].ToString();
+                        string strStatus = objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["resourceStatus"].ToString();
                         // An empty resourceStatus is reported as STR_STATUS_NOT_SUBMIT.
-                        Status = string.IsNullOrEmpty(Status) ? STR_STATUS_NOT_SUBMIT : Status;
-                        objHashtable.Add("status", Status);
+                        strStatus = string.IsNullOrEmpty(strStatus) ? STR_STATUS_NOT_SUBMIT : strStatus;
+                        objHashtable.Add("status", strStatus);
                         objHashtable.Add("userName", objDataSet.Tables["AnnotationFilesDataTeacherSubmission"].Rows[iCounter]["userID"].ToString());
                         
                         arrayList.Add(objHashtable);
@@ -597,13 +596,13 @@ namespace evranex.com.magic.vm
         {
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot cause a null invocation.
-            EventHandler<MReadBrowserEventArgs> eh1 = this.UnblockUI;
-            if (eh1 != null)
+            EventHandler<MReadBrowserEventArgs> objUnblockUIHandler = this.UnblockUI;
+            if (objUnblockUIHandler != null)
             {
                 MReadBrowserEventArgs args = new MReadBrowserEventArgs();
                 args.CloseBrowser = bCloseBrowser;
 
-                eh1(this, args);
+                objUnblockUIHandler(this, args);
             }
         }
 
@@ -614,11 +613,11 @@ namespace evranex.com.magic.vm
         /// </summary>
         private void OnUploadComplete(object sender, EventArgs e)
         {
-            FileUploader _objFileUploader = (FileUploader)sender;
-            _objFileUploader.UploadComplete -= OnUploadComplete;
-            _objFileUploader.UploadError -= OnUploadError;
+            FileUploader objFileUploader = (FileUploader)sender;
+            objFileUploader.UploadComplete -= OnUploadComplete;
+            objFileUploader.UploadError -= OnUploadError;
 
-            ProductResource objProductResource = (ProductResource)_objFileUploader.Data[_objFileUploader.Key];
+            ProductResource objProductResource = (ProductResource)objFileUploader.Data[objFileUploader.Key];
 
             // ResourceType.ToString() throws if ResourceType is null.
             if (string.IsNullOrEmpty(objProductResource.ResourceType.ToString()) || objProductResource.ResourceType.Equals("1"))
@@ -636,9 +635,9 @@ namespace evranex.com.magic.vm
 
         private void OnUploadError(object sender, EventArgs e)
         {
-            FileUploader _objFileUploader = (FileUploader)sender;
-            _objFileUploader.UploadComplete -= OnUploadComplete;
-            _objFileUploader.UploadError -= OnUploadError;
+            FileUploader objFileUploader = (FileUploader)sender;
+            objFileUploader.UploadComplete -= OnUploadComplete;
+            objFileUploader.UploadError -= OnUploadError;
 
             OnProducteResourceDeletedOrUploaded();
         }
@@ -646,16 +645,16 @@ namespace evranex.com.magic.vm
         {            
             try
             {
-                FileDeleter obj = (FileDeleter)sender;
+                FileDeleter objFileDeleter = (FileDeleter)sender;
                 // An empty HotSpotID routes to product-resource deletion even when the type is
                 // "2".
-                if (string.IsNullOrEmpty(obj.HotSpotID.ToString()) || obj.ResourceType.Equals("1"))
+                if (string.IsNullOrEmpty(objFileDeleter.HotSpotID.ToString()) || objFileDeleter.ResourceType.Equals("1"))
                 {
-                    DatabaseManager.Instance.DeleteProductResource(LoginVM.Instance.UserName, obj.ProductID, obj.ObjectID, obj.ResourceType, true, true);
+                    DatabaseManager.Instance.DeleteProductResource(LoginVM.Instance.UserName, objFileDeleter.ProductID, objFileDeleter.ObjectID, objFileDeleter.ResourceType, true, true);
                 }
-                else if (obj.ResourceType.Equals("2"))
+                else if (objFileDeleter.ResourceType.Equals("2"))
                 {
-                    DatabaseManager.Instance.DeleteProductResourceTeacherSubmission(LoginVM.Instance.UserName, obj.ProductID, obj.ObjectID, obj.HotSpotID, obj.ResourceType, true, true);
+                    DatabaseManager.Instance.DeleteProductResourceTeacherSubmission(LoginVM.Instance.UserName, objFileDeleter.ProductID, objFileDeleter.ObjectID, objFileDeleter.HotSpotID, objFileDeleter.ResourceType, true, true);
                 }
             }
             catch (Exception oException)
@@ -723,17 +722,16 @@ namespace evranex.com.magic.vm
             // path; any other entry is counted as done at once, so the sync still completes.
             if (objStringBuilder != null && !string.IsNullOrEmpty(strFileLocation))
             {
-                FileDeleter _objFileDeleter = new FileDeleter(objStringBuilder.ToString(), objProductResource.ObjectID, objProductResource.HotSpotID, objProductResource.ResourceType, strFileLocation, objProductResource.ProductID.ToString());
-                _objFileDeleter.DeleteComplete += OnDeleteComplete;
-                _objFileDeleter.DeleteError += OnDeleteError;
-                _objFileDeleter.DeleteFile();
+                FileDeleter objFileDeleter = new FileDeleter(objStringBuilder.ToString(), objProductResource.ObjectID, objProductResource.HotSpotID, objProductResource.ResourceType, strFileLocation, objProductResource.ProductID.ToString());
+                objFileDeleter.DeleteComplete += OnDeleteComplete;
+                objFileDeleter.DeleteError += OnDeleteError;
+                objFileDeleter.DeleteFile();
             }
             else
             {
                 OnProducteResourceDeletedOrUploaded();
             }
 
-            objProductResource = null;
         }
 
         /// <summary>
@@ -794,10 +792,10 @@ namespace evranex.com.magic.vm
             {
                 // The hashtable and key are passed along so OnUploadComplete can recover the same
                 // ProductResource from the uploader's Data.
-                FileUploader _objFileUploader = new FileUploader(objStringBuilder.ToString(), objProductResource.FileLocalPath.Replace("/", "\\"), "audio/x-wav", objHashTable, strKey);
-                _objFileUploader.UploadComplete += OnUploadComplete;
-                _objFileUploader.UploadError += OnUploadError;
-                _objFileUploader.Upload();
+                FileUploader objFileUploader = new FileUploader(objStringBuilder.ToString(), objProductResource.FileLocalPath.Replace("/", "\\"), "audio/x-wav", objHashTable, strKey);
+                objFileUploader.UploadComplete += OnUploadComplete;
+                objFileUploader.UploadError += OnUploadError;
+                objFileUploader.Upload();
             }
             else
             {
@@ -805,7 +803,6 @@ namespace evranex.com.magic.vm
                 OnProducteResourceDeletedOrUploaded();
             }
 
-            objProductResource = null;
         }
 		#endregion
 

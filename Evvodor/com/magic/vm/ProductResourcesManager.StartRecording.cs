@@ -23,7 +23,7 @@ namespace evranex.com.magic.vm
         {
             // Reset so the next take number comes only from files found on disk.
             _iCount = 0;
-            int iCount = 0;
+            int iTakeNumber = 0;
             bool bResult = false;
             dynamic msg = null;
             
@@ -63,8 +63,8 @@ namespace evranex.com.magic.vm
                             // Stripping the title and "_TempFile_" must leave only digits, e.g.
                             // "Intro_TempFile_3" gives 3; any other leftover throws and the whole
                             // call reports failure.
-                            iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(fInfo.FullName).Replace(msg.pageTitle.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(fInfo.FullName), ""));
-                            _iCount = iCount > _iCount ? iCount : _iCount;
+                            iTakeNumber = Convert.ToInt32(Path.GetFileNameWithoutExtension(fInfo.FullName).Replace(msg.pageTitle.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(fInfo.FullName), ""));
+                            _iCount = iTakeNumber > _iCount ? iTakeNumber : _iCount;
                         }
                     }
                     else if (msg.resourceType.Value.Equals(2))
@@ -74,8 +74,8 @@ namespace evranex.com.magic.vm
                         if (Path.GetFileNameWithoutExtension(fInfo.FullName).StartsWith(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString() + "_TempFile_", StringComparison.Ordinal))
                         {
                             file_extension = Path.GetExtension(fInfo.FullName);
-                            iCount = Convert.ToInt32(Path.GetFileNameWithoutExtension(fInfo.FullName).Replace(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(fInfo.FullName), ""));
-                            _iCount = iCount > _iCount ? iCount : _iCount;
+                            iTakeNumber = Convert.ToInt32(Path.GetFileNameWithoutExtension(fInfo.FullName).Replace(msg.pageTitle.ToString() + "-" + msg.hotspotId.ToString(), "").Replace("_TempFile_", "").Replace(Path.GetExtension(fInfo.FullName), ""));
+                            _iCount = iTakeNumber > _iCount ? iTakeNumber : _iCount;
                         }
                     }
                 }

@@ -20,7 +20,7 @@ public void StopRecording(string strData)
             string strTempAudioFileName = string.Empty;
             string strAudioFilePath = string.Empty;
             string strSourceAudioFileName = string.Empty;
-            bool bIsStoped = false;
+            bool bSaveRequested = false;
             bool bIsSaved = false;
             string strPath = string.Empty;
 
@@ -31,7 +31,6 @@ public void StopRecording(string strData)
 
             try
             {
-                jsonObjData = JsonConvert.DeserializeObject(strData);
                 if (Config.ReadOnlyMode)
                 {
                     // Read-only mode keeps clips in a shared per-product folder with no user
@@ -49,7 +48,7 @@ public void StopRecording(string strData)
                 waveSource_RecordingStopped(null, null);
                 // The content's save flag; false yields the 202 "Unsaved" response regardless of
                 // what else succeeds.
-                bIsStoped = jsonObjData.save;
+                bSaveRequested = jsonObjData.save;
                 // resourceType 1 is a page-level clip; 2 is a hotspot clip, named
                 // pageTitle-hotspotId. Any other value leaves both names empty and ends in the 404
                 // response.
@@ -122,7 +121,7 @@ public void StopRecording(string strData)
                 {
                     // Insert only when no existing row was updated, so a repeat recording of the
                     // same page or hotspot updates rather than duplicates.
-                    if (bIsStoped == true && bIsSaved == false && Config.ReadOnlyMode == false)
+                    if (bSaveRequested == true && bIsSaved == false && Config.ReadOnlyMode == false)
                     {
                         if (jsonObjData.resourceType.Value.Equals(1))
                         {
@@ -172,7 +171,7 @@ public void StopRecording(string strData)
                     // Read-only responses carry the literal text "null" as the user name, inside
                     // quotes.
                     ownerName = Config.ReadOnlyMode ? "null" : LoginVM.Instance.UserName;
-                    if (bIsStoped && bIsSaved && jsonObjData.resourceType.Value.Equals(1))
+                    if (bSaveRequested && bIsSaved && jsonObjData.resourceType.Value.Equals(1))
                         {
 
                             // The path and checksum are those of the temp file, not the kept copy;
@@ -186,7 +185,7 @@ public void StopRecording(string strData)
                                 + strTempAudioFileName + "\",\"page_title\":\"" + jsonObjData.pageTitle + "\",\"product_id\":"
                                 + _objProductViewModel.ID + "}]}}";
                         }
-                    else if (bIsStoped && bIsSaved && jsonObjData.resourceType.Value.Equals(2))
+                    else if (bSaveRequested && bIsSaved && jsonObjData.resourceType.Value.Equals(2))
                         {
 
                             objProductResourceEventArgs.Data = "{\"audio\":{\"code\":200,\"diagMessage\":\"Success\",\"pageLevelResponseSOList\":[{\"userName\":\""
@@ -201,7 +200,7 @@ public void StopRecording(string strData)
                             // handler is called.
                             JsonConvert.DeserializeObject(objProductResourceEventArgs.Data);
                         }
-                        else if (bIsStoped == false)
+                        else if (bSaveRequested == false)
                         {
                             objProductResourceEventArgs.Data = "{\"audio\":{\"code\":202,\"diagMessage\":\"Unsaved\"}}";
                         }
@@ -213,9 +212,6 @@ public void StopRecording(string strData)
                     objProductResourceEventArgs.ResponseFunction = jsonObjData.responseFunction;
                     handler(this, objProductResourceEventArgs);
 
-                    jsonObjData = null;
-                    strAudioFilePath = string.Empty;
-                    strSourceAudioFileName = string.Empty;
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace evranex.com.magic.vm
         {
             dynamic parsedData = null;
             bool blnStatus = false;
-            string strAudioFileName = string.Empty, strAudioRecordingPath = string.Empty, strObjectID = string.Empty;
+            string strAudioFileName = string.Empty, strAudioRecordingPath = string.Empty;
             try
             {                
                 parsedData = JsonConvert.DeserializeObject(strData);
@@ -82,7 +82,7 @@ namespace evranex.com.magic.vm
                         // Backslashes are doubled so the path stays a valid JSON string. The
                         // checksum is the MD5 of the rebuilt .wav file.
                         eventArgs.Data = "{\"object\":{\"code\":200,\"diagMessage\":\"Success\",\"pageLevelResponseSOList\":[{\"userName\":\"" + LoginVM.Instance.UserName + "\",\"checksum\":\"" + CommonUtil.CalculateMd5OfFile(strAudioRecordingPath + strAudioFileName) + "\",\"object_id\":" + parsedData.objectID.ToString() + ",\"hotspotId\":" + parsedData.hotspotId.ToString() + ",\"audioPath\":\"" + @"file:///" + strAudioRecordingPath.Replace(@"\",@"\\") + strAudioFileName + "\",\"page_title\":\"" + parsedData.pageTitle.ToString() + "\",\"product_id\":" + _objProductViewModel.ID + "}]}}";
-                        dynamic parsedJson = JsonConvert.DeserializeObject(eventArgs.Data);
+                        JsonConvert.DeserializeObject(eventArgs.Data);
                     }
                     else if (!blnStatus)
                     {
@@ -97,9 +97,6 @@ namespace evranex.com.magic.vm
                if (parsedData != null)
                    eventArgs.ResponseFunction = parsedData.responseFunction;
                    InvokeReaderMethodWithProductResourceData(this, eventArgs);
-                    parsedData = null;
-                    strAudioRecordingPath = string.Empty;
-                    strAudioFileName = string.Empty;
                 }
             }
         }

@@ -28,23 +28,23 @@ namespace evranex.com.magic.vm
 
             foreach (dynamic dynArrayItems in dynObj)
             {
-                ProductResource pr = new ProductResource();
+                ProductResource objProductResource = new ProductResource();
 
-                pr.FileDownloadPath = dynArrayItems.audioPath.ToString().Trim();
+                objProductResource.FileDownloadPath = dynArrayItems.audioPath.ToString().Trim();
 
-                pr.FileCheckSum = dynArrayItems.checksum.ToString().Trim();
+                objProductResource.FileCheckSum = dynArrayItems.checksum.ToString().Trim();
 
-                pr.ObjectID = dynArrayItems.object_id.ToString().Trim();
+                objProductResource.ObjectID = dynArrayItems.object_id.ToString().Trim();
 
-                pr.HotSpotID = dynArrayItems.hotspotId.ToString().Trim();
+                objProductResource.HotSpotID = dynArrayItems.hotspotId.ToString().Trim();
 
-                pr.PageTitle = dynArrayItems.page_title.ToString().Trim();
+                objProductResource.PageTitle = dynArrayItems.page_title.ToString().Trim();
 
-                pr.ProductID = dynArrayItems.product_id.ToString().Trim();
+                objProductResource.ProductID = dynArrayItems.product_id.ToString().Trim();
 
-                pr.UserID = dynArrayItems.userName.ToString().Trim();
+                objProductResource.UserID = dynArrayItems.userName.ToString().Trim();
 
-                pr.Status = dynArrayItems.status.ToString().Trim();
+                objProductResource.Status = dynArrayItems.status.ToString().Trim();
 
               
                 string audioPathFileNameExt = System.IO.Path.GetFileName(dynArrayItems.audioPath.ToString());
@@ -62,9 +62,9 @@ namespace evranex.com.magic.vm
                     continue;
                 }
 
-                pr.FileLocalPath = Config.ProductSessionDataPath + productFolderName + "\\UserData\\" + userFolderName + "\\AudioRecordings\\" + audioPathFileNameExt;
+                objProductResource.FileLocalPath = Config.ProductSessionDataPath + productFolderName + "\\UserData\\" + userFolderName + "\\AudioRecordings\\" + audioPathFileNameExt;
 
-                _objProductResourcesTeacherSubmissionList.Add(new KeyValuePair<string, ProductResource>(dynArrayItems.audioPath.ToString(), pr));
+                _objProductResourcesTeacherSubmissionList.Add(new KeyValuePair<string, ProductResource>(dynArrayItems.audioPath.ToString(), objProductResource));
                 
             }
             DownloadResources();

@@ -133,23 +133,23 @@ namespace evranex.com.magic.vm
         //On per-page respones received
         private void OnProductResourcesInfoReceived(Object sender, RestServiceResponseEventArgs e)
         {
-            dynamic _objResponse = e.Response;
+            dynamic dynResponse = e.Response;
 
             try
             {
-                int code;
+                int iResponseCode;
 
                 // If the code is missing or not a number, TryParse leaves it at 0, which takes the
                 // default branch. A null audio member throws instead and reaches the catch.
-                Int32.TryParse(_objResponse.audio.code.ToString(), out code);
-                switch (code)
+                Int32.TryParse(dynResponse.audio.code.ToString(), out iResponseCode);
+                switch (iResponseCode)
                 {
 
                     // Only 200 builds the list, and that path returns early. Every other code,
                     // listed or not, falls through to the fallback below.
                     case 200:
 
-                        CreateProductResourceList(_objResponse.audio.pageLevelResponseSOList);
+                        CreateProductResourceList(dynResponse.audio.pageLevelResponseSOList);
                         return;
                     case 403:
                     case 404:
@@ -192,22 +192,22 @@ namespace evranex.com.magic.vm
         //On per-page respones received
         private void OnProductResourcesTeacherSubmitionInfoReceived(Object sender, RestServiceResponseEventArgs e)
         {
-            dynamic _objResponse = e.Response;
+            dynamic dynResponse = e.Response;
 
             try
             {
-                int code;
+                int iResponseCode;
 
                 // Parsing works as in the per-page handler, with 0 for an unreadable code.
-                Int32.TryParse(_objResponse.audio.code.ToString(), out code);
-                switch (code)                       
+                Int32.TryParse(dynResponse.audio.code.ToString(), out iResponseCode);
+                switch (iResponseCode)                       
                 {
 
                     case 200:
 
                         // A successful response returns here, and the list builder decides what
                         // happens next.
-                        CreateProductResourceTeacherSubmissionList(_objResponse.audio.pageLevelResponseSOList);
+                        CreateProductResourceTeacherSubmissionList(dynResponse.audio.pageLevelResponseSOList);
 
                         return;
                     case 403:

@@ -599,7 +599,7 @@ namespace evranex.com.magic.vm {
         private void DownloadCompleted(object sender, FileDownloadCompletedEventArgs e) {
             DownloadParams objDownloadParams = ((DownloadParams)e.userToken);
             try {
-                DownloadFileAsyncExtended objBackgroundWorker = (DownloadFileAsyncExtended)sender;
+                DownloadFileAsyncExtended objDownloadClient = (DownloadFileAsyncExtended)sender;
                 Thread.Sleep(100);
                 _objDownloadClient.DownloadProgressChanged -= DownloadProgressChanged;
                 _objDownloadClient.DownloadCompleted -= DownloadCompleted;
@@ -616,11 +616,11 @@ namespace evranex.com.magic.vm {
                     }
                 } else if (objDownloadParams.TotalByte != 0)
                     _objDatabaseManager.UpdateIsProductDownloaded(ID, "NO".ToUpper(), objDownloadParams.ReceivedByte, objDownloadParams.TotalByte, null, "NO");
-                if (!objBackgroundWorker.cancelDownload) {
+                if (!objDownloadClient.cancelDownload) {
                     if (e.ErrorMessage != null && !Network.IsAvailable && TotalProductsDownloading == 1) {
                         CommonUtil.ShowMessage(Resources.INTERNET_UNAVAILABLE);
                     } else if (e.ErrorMessage != null && Network.IsAvailable && TotalProductsDownloading == 1) {
-                        CommonUtil.ShowMessage(Errors.GetMessage(12, "COD0: ", LoginVM.Instance.UserInfo.Type));
+                        CommonUtil.ShowMessage(Errors.GetMessage(Errors.ERROR_500, "COD0: ", LoginVM.Instance.UserInfo.Type));
                         HandleException.ExceptionLogging(Config.LogFile, "DownloadCompleted() " + e.ErrorMessage, string.Empty, Config.WriteLog);
                     }
                 }
@@ -675,7 +675,6 @@ namespace evranex.com.magic.vm {
             DownloadParams objDownloadParams = ((DownloadParams)e.userToken);
             try {
                 IsReaderThemeDownloading = false;
-                DownloadFileAsyncExtended objBackgroundWorker = (DownloadFileAsyncExtended)sender;
                 Thread.Sleep(100);
                 _objReaderThemeDownloadClient.DownloadProgressChanged -= ReaderThemeDownloadProgressChanged;
                 _objReaderThemeDownloadClient.DownloadCompleted -= ReaderThemeDownloadCompleted;
@@ -698,7 +697,6 @@ namespace evranex.com.magic.vm {
                 if (objZipFileInfo.Exists) {
                     ShowAnimation = true;
                     bool isValidZip = ZipFile.CheckZip(path);
-                    FileInfo objFileInfo = new FileInfo(path);
                     if (isValidZip) {
                         UnzipTaskVO objUnzipVO = new UnzipTaskVO();
                         objUnzipVO.ZipFilePath = path;
@@ -804,8 +802,7 @@ namespace evranex.com.magic.vm {
             sbQueryPrams.Append(Config.Tenant);
             sbQueryPrams.Append("#blog");
 
-            var viewModel = InternalBrowserManager.Instance;
-            viewModel.NavigateToURL(Config.AdminURL, sbQueryPrams.ToString());
+            InternalBrowserManager.Instance.NavigateToURL(Config.AdminURL, sbQueryPrams.ToString());
         }
         
         private void UpdateProductViewModelInstance(Product objProduct) {

@@ -778,25 +778,24 @@ namespace evranex.com.magic.vm
                 case ProductType.SIMULATION:
                 case ProductType.SCORM:
 					
-					StringBuilder productFilePath = new StringBuilder();
+					StringBuilder sbProductFilePath = new StringBuilder();
 
-                    productFilePath.Append(Config.ProductLocalFilePath);
-                    productFilePath.Append(objViewModel.ID);
-                    productFilePath.Append("/index.htm");
+                    sbProductFilePath.Append(Config.ProductLocalFilePath);
+                    sbProductFilePath.Append(objViewModel.ID);
+                    sbProductFilePath.Append("/index.htm");
 
                     // Falls back to "index.html" when "index.htm" is missing. Appending "l" turns
                     // one name into the other.
-                    if (!File.Exists(productFilePath.ToString()))
+                    if (!File.Exists(sbProductFilePath.ToString()))
                     {
-                        productFilePath.Append("l");
+                        sbProductFilePath.Append("l");
                     }
-                    StringBuilder sb = new StringBuilder();
-                    sb.Append("file:///");
-                    sb.Append(productFilePath);
+                    StringBuilder sbProductURL = new StringBuilder();
+                    sbProductURL.Append("file:///");
+                    sbProductURL.Append(sbProductFilePath);
 					
 					
-                    RusticiSoftware.TinCanAPILibrary.Model.StatementVerb objVerb = Verbs.Played;
-                    AnalyticsEnabledInternalBrowserManager.Instance.Open(sb.ToString(), objViewModel.ID, objViewModel.Name, objViewModel.Type, objVerb);
+                    AnalyticsEnabledInternalBrowserManager.Instance.Open(sbProductURL.ToString(), objViewModel.ID, objViewModel.Name, objViewModel.Type, Verbs.Played);
                     break;
 
                 case ProductType.EXT_RESOURCE:

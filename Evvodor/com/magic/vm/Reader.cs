@@ -51,8 +51,6 @@ namespace evranex.com.magic.vm
         {
             MainViewModel.Instance.PopupManager.PopupMessage = Resources.READER_VERSION_CHECKING_MSG;
             MainViewModel.Instance.PopupManager.DisplayMessagePopup = true;
-            string strFilePath = string.Empty;
-            StreamReader readerStream = null;
             try
             {
                 string versionXMLFilePath = LocalRootPath + "\\version.xml";
@@ -86,11 +84,6 @@ namespace evranex.com.magic.vm
                 OnUpdateComplete();
                 HandleException.ExceptionLogging(Config.LogFile,
                     "Update() " + error.Message, error.StackTrace, Config.WriteLog);
-            }
-            finally
-            {
-                if (readerStream != null)
-                    readerStream.Dispose();
             }
         }
 
@@ -256,7 +249,6 @@ namespace evranex.com.magic.vm
             DownloadParams objDownloadParams = (DownloadParams)e.userToken;
             try
             {
-                DownloadFileAsyncExtended dac = (DownloadFileAsyncExtended)sender;
                 Thread.Sleep(100);
                 _objDownloadClient.DownloadProgressChanged -= DownloadProgressChanged;
                 _objDownloadClient.DownloadCompleted -= DownloadCompleted;

@@ -81,12 +81,12 @@ namespace evranex.com.magic.vm
                 // class.
                 ServiceManager.Instance.OnSynchronizeError += OnSynchronizeError;
 
-                foreach (UpdatableReaders objReader in Enum.GetValues(typeof(UpdatableReaders)))
+                foreach (UpdatableReaders objReaderType in Enum.GetValues(typeof(UpdatableReaders)))
                 {
                     Reader objCurrentReader = null;
 
                     //Direct it to Sapphire Reader
-                    if (objReader == UpdatableReaders.SAPPHIRE)
+                    if (objReaderType == UpdatableReaders.SAPPHIRE)
                     {
                         objCurrentReader = new Reader("Sapphire", Config.MreadReaderPath);
                     }

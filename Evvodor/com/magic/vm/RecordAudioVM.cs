@@ -56,7 +56,7 @@ namespace evranex.com.magic.vm
 
         private bool _bAttachedAudio = false;
 
-        private MediaPlayer background;
+        private MediaPlayer _objMediaPlayer;
 
         public static RecordAudioVM Instance
         {
@@ -316,27 +316,27 @@ namespace evranex.com.magic.vm
                               CurrentProcess = strAction.ToLower();
                               // Each "play" creates a new MediaPlayer and drops the old one
                               // without closing it.
-                              background = new MediaPlayer();
+                              _objMediaPlayer = new MediaPlayer();
 
-                              background.Open(new Uri(_strAudioFile));
-                              background.Play();
-                              background.MediaEnded += new EventHandler(background_MediaEnded);
+                              _objMediaPlayer.Open(new Uri(_strAudioFile));
+                              _objMediaPlayer.Play();
+                              _objMediaPlayer.MediaEnded += new EventHandler(background_MediaEnded);
                               break;
                           case "replay":
                               CurrentProcess = strAction.ToLower();
-                              background.Play();
+                              _objMediaPlayer.Play();
                               // Each replay adds another MediaEnded handler to the same player, so
                               // after n replays OnPlayComplete runs n+1 times when the media ends.
-                              background.MediaEnded += new EventHandler(background_MediaEnded);
+                              _objMediaPlayer.MediaEnded += new EventHandler(background_MediaEnded);
                               break;
                           case "pause":
                               CurrentProcess = strAction.ToLower();
-                              background.Pause();
+                              _objMediaPlayer.Pause();
                               break;
                           // "stop" leaves the player open, so a later "replay" can start it again
                           // from the beginning.
                           case "stop":
-                              background.Stop();
+                              _objMediaPlayer.Stop();
                               CurrentProcess = string.Empty;
                               break;
                       }
@@ -414,7 +414,6 @@ namespace evranex.com.magic.vm
 
             try
             {
-                DownloadFileAsyncExtended objSender = (DownloadFileAsyncExtended)sender;
 
                 // Short pause before the handlers are detached and the file is opened for
                 // playback.
@@ -685,9 +684,6 @@ namespace evranex.com.magic.vm
                     string[] strSplitValue = strAudioFilePath.Split('/');
                     string strAudioFileName = strSplitValue[strSplitValue.Length - 1];
 
-                    strSplitValue = strAudioFileName.Split('.');
-
-                    string strAudioExt = strSplitValue[strSplitValue.Length - 1];
 
                     _strUserDirectory = Config.AttachmentsFolder + LoginVM.Instance.UserName;
                     _strAudioFile = _strUserDirectory + "\\" + strAudioFileName;
@@ -695,12 +691,12 @@ namespace evranex.com.magic.vm
                     if (File.Exists(_strAudioFile))
                     {
                         CurrentProcess = "play".ToLower();
-                        background = new MediaPlayer();
+                        _objMediaPlayer = new MediaPlayer();
 
                         // The local copy is played; this branch runs without the dispatcher.
-                        background.Open(new Uri(_strAudioFile));
-                        background.Play();
-                        background.MediaEnded += new EventHandler(background_MediaEnded);
+                        _objMediaPlayer.Open(new Uri(_strAudioFile));
+                        _objMediaPlayer.Play();
+                        _objMediaPlayer.MediaEnded += new EventHandler(background_MediaEnded);
                     }
                     else
                     {
@@ -710,11 +706,11 @@ namespace evranex.com.magic.vm
                 else
                 {
                     CurrentProcess = "play".ToLower();
-                    background = new MediaPlayer();
+                    _objMediaPlayer = new MediaPlayer();
 
-                    background.Open(new Uri(strAudioFilePath));
-                    background.Play();
-                    background.MediaEnded += new EventHandler(background_MediaEnded);
+                    _objMediaPlayer.Open(new Uri(strAudioFilePath));
+                    _objMediaPlayer.Play();
+                    _objMediaPlayer.MediaEnded += new EventHandler(background_MediaEnded);
                 }
             }
             catch (Exception ex)
@@ -740,9 +736,9 @@ namespace evranex.com.magic.vm
 
                 // The unsubscribe removes one handler per call, so handlers added by several
                 // replays can remain on the player.
-                if (background != null)
+                if (_objMediaPlayer != null)
                 {
-                    background.MediaEnded -= new EventHandler(background_MediaEnded);
+                    _objMediaPlayer.MediaEnded -= new EventHandler(background_MediaEnded);
                 }
             }
             catch (Exception ex)

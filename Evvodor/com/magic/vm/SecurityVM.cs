@@ -159,7 +159,7 @@ namespace evranex.com.magic.vm
 						// A matching file whose remainder is not a number throws here, ending the
 						// scan; the finally block still builds a path with the count reached so
 						// far.
-						fileCount = Convert.ToInt32((((((fileChecking.FullName.Replace(folder, "")).Replace(Path.GetFileNameWithoutExtension(strFile) + "_TempFile_", "")).Replace(fileExtension, ""))).ToString()));
+						fileCount = Convert.ToInt32(fileChecking.FullName.Replace(folder, "").Replace(Path.GetFileNameWithoutExtension(strFile) + "_TempFile_", "").Replace(fileExtension, ""));
 					}
 				}
 
@@ -210,28 +210,28 @@ namespace evranex.com.magic.vm
 				delegate()
 				{
 
-					bool exception = false;
+					bool bResponseParseFailed = false;
 
 					string strMasterKeyFromStorage = null;
 					string strEncodedMasterKeyFromServer = null;
 					try
 					{
-						dynamic resp = e.Response;
+						dynamic dynResponse = e.Response;
 
-						int code;
-						Int32.TryParse(resp.code.ToString(), out code);
-						if (code == 200)
+						int iResponseCode;
+						Int32.TryParse(dynResponse.code.ToString(), out iResponseCode);
+						if (iResponseCode == 200)
 						{
-							strEncodedMasterKeyFromServer = resp.publicKey.ToString();
+							strEncodedMasterKeyFromServer = dynResponse.publicKey.ToString();
 						}
-						else if (code == 7004)
+						else if (iResponseCode == 7004)
 						{
 							strEncodedMasterKeyFromServer = "";
 						}
 					}
 					catch (Exception exp)
 					{
-						exception = true;
+						bResponseParseFailed = true;
 						HandleException.ExceptionLogging(Config.LogFile, "OnMasterKeyReceived:: " + exp.Message, exp.StackTrace, Config.WriteLog);
 					}
 			
@@ -250,7 +250,7 @@ namespace evranex.com.magic.vm
 						// Re-encryption happens only on a parsed response with a key different
 						// from the current one. A code other than 200 or 7004 leaves the server
 						// key null and skips it; 7004 sends an empty key.
-						if ((strEncodedMasterKeyFromServer != null) && (!_objContentSecurer.IsKeySameAsMasterKey(strEncodedMasterKeyFromServer)) && (exception == false))
+						if ((strEncodedMasterKeyFromServer != null) && (!_objContentSecurer.IsKeySameAsMasterKey(strEncodedMasterKeyFromServer)) && (bResponseParseFailed == false))
 						{
 							bool bUpdateKey = false;
 							// A stored key means the Crypto row exists and must be updated;

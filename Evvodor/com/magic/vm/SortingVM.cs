@@ -65,7 +65,7 @@ namespace evranex.com.magic.vm
         {
             _objItems = new List<SortItemVM>();
             SortItemVO objSortItem;
-            SortItemVM objFilter;
+            SortItemVM objSortItemVM;
             Boolean bIsVisible;
             String strName;
 
@@ -104,8 +104,8 @@ namespace evranex.com.magic.vm
                     objSortItem.Selected = false;
                     objSortItem.Type = objType;
 
-                    objFilter = new SortItemVM(objSortItem);
-                    _objItems.Add(objFilter);
+                    objSortItemVM = new SortItemVM(objSortItem);
+                    _objItems.Add(objSortItemVM);
                 }
             }
 
@@ -123,7 +123,7 @@ namespace evranex.com.magic.vm
             }
         }
 
-        public void SetSorting(SortType objSelectedFilter, Boolean bUpdateView)
+        public void SetSorting(SortType objSelectedType, Boolean bUpdateView)
         {
             foreach (SortItemVM objItem in _objItems)
             {
@@ -131,12 +131,12 @@ namespace evranex.com.magic.vm
             }
 
             // An unknown or hidden type leaves every item unselected and keeps the previous sort.
-            SortItemVM objFilter =  _objItems.Find(objItem => objItem.Type == objSelectedFilter);
-            if (objFilter != null)
+            SortItemVM objSelectedItem =  _objItems.Find(objItem => objItem.Type == objSelectedType);
+            if (objSelectedItem != null)
             {
-                objFilter.Selected = true;
+                objSelectedItem.Selected = true;
 
-                _objSelectedSort = objSelectedFilter;
+                _objSelectedSort = objSelectedType;
                 
                 if (bUpdateView)
                 {

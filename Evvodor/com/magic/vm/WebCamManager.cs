@@ -244,13 +244,13 @@ namespace evranex.com.magic.vm
         /// </summary>
         private void UploadFile(string strUserName, string strTenant, string strFilePath)
         {
-            StringBuilder objSBr = new StringBuilder(Config.UploadProfileImageURL);
-            objSBr.Replace("[USERNAME]", strUserName);
-            objSBr.Replace("[TENANT]", strTenant);
+            StringBuilder sbUploadURL = new StringBuilder(Config.UploadProfileImageURL);
+            sbUploadURL.Replace("[USERNAME]", strUserName);
+            sbUploadURL.Replace("[TENANT]", strTenant);
 
             // The upload always sends the file as image/png, matching the fixed .png name built in
             // OnUploadProfileImageButtonClick.
-            FileUploader objUploader = new FileUploader(objSBr.ToString(), strFilePath, "image/png", (Hashtable)null, string.Empty);
+            FileUploader objUploader = new FileUploader(sbUploadURL.ToString(), strFilePath, "image/png", (Hashtable)null, string.Empty);
             objUploader.UploadComplete += new EventHandler(OnUploadComplete);
             objUploader.UploadError += new EventHandler(OnUploadError);
             objUploader.Upload();

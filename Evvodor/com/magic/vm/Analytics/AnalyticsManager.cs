@@ -98,23 +98,23 @@ namespace evranex.com.magic.vm.Analytics
             // strData may be a plain event whose own "id" is kept and the whole object is stored
             // as Data, or a wrapper with "transactionID" and a ready "data" field. JSON text
             // "null" deserializes to null and is dropped.
-            dynamic _objJson = JsonConvert.DeserializeObject(strData);
-            if (_objJson == null)
+            dynamic dynJson = JsonConvert.DeserializeObject(strData);
+            if (dynJson == null)
                 return;
 
-            var _objTincanInfo = new TinCanTransaction();
-            _objTincanInfo.ID = _objJson.id;
-            _objTincanInfo.AdditionalInfo = strAdditionalInfo;
+            var objTincanInfo = new TinCanTransaction();
+            objTincanInfo.ID = dynJson.id;
+            objTincanInfo.AdditionalInfo = strAdditionalInfo;
             
-            if (_objTincanInfo.ID == null)
+            if (objTincanInfo.ID == null)
             {
-                _objTincanInfo.ID = _objJson.transactionID;
-                _objTincanInfo.Data = _objJson.data;
+                objTincanInfo.ID = dynJson.transactionID;
+                objTincanInfo.Data = dynJson.data;
             }
             else
-                _objTincanInfo.Data = JsonConvert.SerializeObject(_objJson);
+                objTincanInfo.Data = JsonConvert.SerializeObject(dynJson);
 
-            AddTransactionData(_objTincanInfo);
+            AddTransactionData(objTincanInfo);
         }
 
         public void AddTransactionData(TinCanTransaction objTransaction)

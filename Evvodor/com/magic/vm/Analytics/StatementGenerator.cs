@@ -108,11 +108,11 @@ namespace evranex.com.magic.vm.Analytics
 
             String strHomePage = strLoginUserURL + "/tenant=" + strTenant;
 
-            AgentAccount objActor = new AgentAccount();
-            objActor.HomePage = strHomePage;
-            objActor.Name = strUserName;
+            AgentAccount objAccount = new AgentAccount();
+            objAccount.HomePage = strHomePage;
+            objAccount.Name = strUserName;
 
-            _objActor = new Actor(strUserName, objActor);
+            _objActor = new Actor(strUserName, objAccount);
         }
 
         /*
@@ -135,8 +135,7 @@ namespace evranex.com.magic.vm.Analytics
         /// </summary>
         private Statement GenerateStatement(StatementVerb objVerb, Activity objActivity)
         {
-            Statement objStatement = new Statement(_objActor, objVerb, objActivity, _objContext);
-            return objStatement;
+            return new Statement(_objActor, objVerb, objActivity, _objContext);
         }
 
         private Activity CreateActivity(string strActivityID, string strActivityName, string strUserType, string strLogInOut)
@@ -192,8 +191,7 @@ namespace evranex.com.magic.vm.Analytics
             //set time in correct format
             objReturnStatement.timestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 
-            string strReturnValue = JsonConvert.SerializeObject(objReturnStatement); 
-            return strReturnValue;
+            return JsonConvert.SerializeObject(objReturnStatement);
         }
         #endregion Private Methods
     }

@@ -32,7 +32,7 @@ namespace evranex.com.magic.vm.assignments
 
         private AssignmentDetailVO _objAssignmentInfo;
         private bool _bSelected;
-        private string _bStatus;
+        private string _strStatus;
         private Thread _thrdCopyFile;
         private DownloadFileAsyncExtended _objAttachmentDownloader = null;
 
@@ -131,12 +131,12 @@ namespace evranex.com.magic.vm.assignments
         {
             get
             {
-                return _bStatus;
+                return _strStatus;
             }
 
             set
             {
-                _bStatus = value;
+                _strStatus = value;
                 RaisePropertyChanged("Status");
             }
         }
@@ -345,19 +345,19 @@ namespace evranex.com.magic.vm.assignments
              //Remove From Attachment Collection
             DatabaseManager.Instance.DeteleAttachment(LoginVM.Instance.UserName, this.ID, sbFullFilePath.ToString());
 
-            AssignmentAttachment TempAssAttachmentInfo = Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
+            AssignmentAttachment objFoundAttachment = Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
             {
                 return objTemp.URL == sbFullFilePath.ToString();
             });
-            if (TempAssAttachmentInfo != null)
+            if (objFoundAttachment != null)
             {
-                Response.Attachments.Remove(TempAssAttachmentInfo);
+                Response.Attachments.Remove(objFoundAttachment);
             }
 
             //Reset Tincan transactions
             TinCanTransactionInfo = null;
-            string bHasAttachment = Response.Attachments.Count == 0 ? "false".ToLower() : "true".ToLower();
-            SetHasAttachment(bHasAttachment);       
+            string strHasAttachment = Response.Attachments.Count == 0 ? "false".ToLower() : "true".ToLower();
+            SetHasAttachment(strHasAttachment);       
         }
 
         public void AddTransactionData(string strData)
@@ -534,7 +534,6 @@ namespace evranex.com.magic.vm.assignments
 
             try
             {
-                DownloadFileAsyncExtended downloader = (DownloadFileAsyncExtended)sender;
                 this._objAttachmentDownloader.DownloadCompleted -= new EventHandler<FileDownloadCompletedEventArgs>(DownloadCompleted);
                 
                 if(System.IO.File.Exists(objDownloadParams.Path))

@@ -73,16 +73,16 @@ namespace evranex.com.magic.vm.assignments
 
                             AssignmentVM objFound;
 
-                            for (int i = 0; i < objKeyValuePairList.Count; i++)
+                            for (int i = 0; i < _lstPendingTeacherImagePaths.Count; i++)
                             {
                                 // IDs are compared as integers, so a key such as "07" still
                                 // matches an ID of 7; a key that cannot convert throws and skips
                                 // the rest of this block.
-                                objFound = objAssignments.Find(objTemp => (Convert.ToInt32(objTemp.ID) == Convert.ToInt32(objKeyValuePairList[i].Key)));
+                                objFound = objAssignments.Find(objTemp => (Convert.ToInt32(objTemp.ID) == Convert.ToInt32(_lstPendingTeacherImagePaths[i].Key)));
 
                                 if (objFound != null)
                                 {
-                                    objFound.TeacherProfileImagePath = objKeyValuePairList[i].Value;
+                                    objFound.TeacherProfileImagePath = _lstPendingTeacherImagePaths[i].Value;
                                 }
                             }
 

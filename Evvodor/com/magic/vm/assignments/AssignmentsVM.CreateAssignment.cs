@@ -5,7 +5,6 @@ using System.Windows;
 using MvvmFoundation.Wpf;
 using Ionic.Zip;
 
-using ww = System;
 using System.Linq;
 using evranex.com.magic.config;
 using evranex.com.magic.vm;
@@ -14,7 +13,6 @@ using evranex.com.magic.model;
 using evranex.com.magic.interfaces;
 using Ionic.Zlib;
 
-using ai = evranex.com.magic.vm.assignments;
 
 namespace evranex.com.magic.vm.assignments
 {
@@ -50,7 +48,6 @@ namespace evranex.com.magic.vm.assignments
             string strDueOn = dynAssignmentInfo.dueDateString;
             if (!string.IsNullOrEmpty(strDueOn))
             {
-                strDueOn.Split('-');
                 objAssignmentDetail.DueOn = dynAssignmentInfo.dueDateString;
             }
             objAssignmentDetail.Response = CreateResponseVO(dynAssignmentInfo);

@@ -41,38 +41,38 @@ namespace evranex.com.magic.vm.assignments
             if (iAssignmentCount == 0)
             {
                 // Available in local DB - Zero Records
-                foreach (AssignmentVM var in objList)
+                foreach (AssignmentVM objAssignment in objList)
                 {
-                    DatabaseManager.Instance.InsertAssignmentDetails(LoginVM.Instance.UserName, var.GetVO());
-                    this._objAssignments.Add(var);
+                    DatabaseManager.Instance.InsertAssignmentDetails(LoginVM.Instance.UserName, objAssignment.GetVO());
+                    this._objAssignments.Add(objAssignment);
                 }
             }
             else
             {
                 // Available in local DB - Have Records
-                foreach (AssignmentVM var in objList)
+                foreach (AssignmentVM objAssignment in objList)
                 {
-                    DataSet objDataSet = DatabaseManager.Instance.FetchAssignmentInfo(LoginVM.Instance.UserName, var.ID, true);
+                    DataSet objDataSet = DatabaseManager.Instance.FetchAssignmentInfo(LoginVM.Instance.UserName, objAssignment.ID, true);
                     DataRowCollection objRows = objDataSet.Tables["AssignmentDetails"].Rows;
                     if (objRows.Count > 0)
                     {
                         DataRow objDataRow = objRows[0];
-                        DateTime ModifiedDate;
+                        DateTime dtLocalModifiedDate;
                         // If the stored ModifiedDate does not parse, neither the response fields
                         // nor the attachments are reconciled, but the assignment is still replaced
                         // in the database below.
-                        if (DateTime.TryParse(objDataRow["ModifiedDate"].ToString(), out ModifiedDate))
+                        if (DateTime.TryParse(objDataRow["ModifiedDate"].ToString(), out dtLocalModifiedDate))
                         {
                             // The local row wins only when its ModifiedDate is strictly newer than
                             // the server response's; on equal dates the server copy is kept
                             // unchanged.
-                            if (ModifiedDate > var.Response.ModifiedDate)
+                            if (dtLocalModifiedDate > objAssignment.Response.ModifiedDate)
                             {
-                                var.Response.ResponseText = objDataRow["LearnerResponseText"].ToString();
-                                var.Response.Status = objDataRow["Status"].ToString();
+                                objAssignment.Response.ResponseText = objDataRow["LearnerResponseText"].ToString();
+                                objAssignment.Response.Status = objDataRow["Status"].ToString();
                                 // "submitted".ToLower() is already lower case, so this is a
                                 // case-sensitive match against the stored status.
-                                if (objDataRow["SubmittedDate"] != null && var.Response.Status == "submitted".ToLower())
+                                if (objDataRow["SubmittedDate"] != null && objAssignment.Response.Status == "submitted".ToLower())
                                 {
                                     string strDateTime = objDataRow["SubmittedDate"].ToString();
                                     if (strDateTime != "undefined".ToLower() && !string.IsNullOrEmpty(strDateTime))
@@ -82,8 +82,8 @@ namespace evranex.com.magic.vm.assignments
                                         // shape makes int.Parse or the index throw out of this
                                         // method.
                                         string[] arrDateTime = strDateTime.Split('-');
-                                        DateTime dateValues = new DateTime(int.Parse(arrDateTime[0]), int.Parse(arrDateTime[1]), int.Parse(arrDateTime[2]));
-                                        var.Response.SubmittedDate = dateValues.ToString("MM-dd-yyyy");
+                                        DateTime dtSubmittedDate = new DateTime(int.Parse(arrDateTime[0]), int.Parse(arrDateTime[1]), int.Parse(arrDateTime[2]));
+                                        objAssignment.Response.SubmittedDate = dtSubmittedDate.ToString("MM-dd-yyyy");
                                     }
                                 }
                                 string strTransactionID = objDataRow["TransactionID"].ToString();
@@ -92,13 +92,13 @@ namespace evranex.com.magic.vm.assignments
                                 // OnTransactionSynchronized clears it.
                                 if (!string.IsNullOrEmpty(strTransactionID))
                                 {
-                                    var.TinCanTransactionInfo = new TinCanTransaction();
-                                    var.TinCanTransactionInfo.ID = strTransactionID ;
-                                    var.TinCanTransactionInfo.Data = objDataRow["TinCanObject"].ToString() ;
-                                    var.Status = Properties.Resources.ASSIGNMENT_SYNCHING;
+                                    objAssignment.TinCanTransactionInfo = new TinCanTransaction();
+                                    objAssignment.TinCanTransactionInfo.ID = strTransactionID ;
+                                    objAssignment.TinCanTransactionInfo.Data = objDataRow["TinCanObject"].ToString() ;
+                                    objAssignment.Status = Properties.Resources.ASSIGNMENT_SYNCHING;
                                 }
                             }
-                            DataSet objDSAttachment = DatabaseManager.Instance.FetchAttachmentDetails(LoginVM.Instance.UserName, var.ID);
+                            DataSet objDSAttachment = DatabaseManager.Instance.FetchAttachmentDetails(LoginVM.Instance.UserName, objAssignment.ID);
                             DataRowCollection objRowsAttachments = objDSAttachment.Tables["AttachmentDetails"].Rows;
                             if (objRowsAttachments.Count > 0)
                             {
@@ -107,36 +107,36 @@ namespace evranex.com.magic.vm.assignments
                                     string strAttachmentURL = objRowsAttachments[iRecordNo]["AttachmentURL"].ToString();
                                     // IsDirty is true when the stored flag reads "false" and false
                                     // for every other value, including "true" or an empty cell.
-                                    Boolean IsDirty = objRowsAttachments[iRecordNo]["isDirty"].ToString() == "false".ToLower() ? true : false;
+                                    Boolean bIsDirty = objRowsAttachments[iRecordNo]["isDirty"].ToString() == "false".ToLower() ? true : false;
                                     // The same date comparison decides attachments: a newer local
                                     // row re-adds stored attachments missing from the response,
                                     // otherwise the stored attachment is dropped from the response
                                     // and its local file deleted.
-                                    if (ModifiedDate > var.Response.ModifiedDate)
+                                    if (dtLocalModifiedDate > objAssignment.Response.ModifiedDate)
                                     {
                                         AssignmentAttachment objAttachment = new AssignmentAttachment();
                                         objAttachment.URL = strAttachmentURL;
-                                        objAttachment.IsDirty = IsDirty;
+                                        objAttachment.IsDirty = bIsDirty;
                                         // Matching is by exact URL, so an attachment already in
                                         // the response is not added twice.
-                                        AssignmentAttachment objTempAttachment = var.Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
+                                        AssignmentAttachment objTempAttachment = objAssignment.Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
                                         {
                                             return objTemp.URL == strAttachmentURL;
                                         });
                                         if (objTempAttachment == null)
                                         {
-                                            var.Response.Attachments.Add(objAttachment);
+                                            objAssignment.Response.Attachments.Add(objAttachment);
                                         }
                                     }
                                     else
                                     {
-                                        AssignmentAttachment objTempAttachment = var.Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
+                                        AssignmentAttachment objTempAttachment = objAssignment.Response.Attachments.Find(delegate(AssignmentAttachment objTemp)
                                         {
                                             return objTemp.URL == strAttachmentURL;
                                         });
                                         if (objTempAttachment != null)
                                         {
-                                            var.Response.Attachments.Remove(objTempAttachment);
+                                            objAssignment.Response.Attachments.Remove(objTempAttachment);
                                         }
                                         if (File.Exists(strAttachmentURL))
                                         {
@@ -148,12 +148,12 @@ namespace evranex.com.magic.vm.assignments
                         }
                         // Every assignment found locally is deleted and reinserted with the merged
                         // values, so the database always ends up holding the reconciled copy.
-                        UpdateAssignmentInfo(var);
+                        UpdateAssignmentInfo(objAssignment);
                     }
                     else
                     {
                         // new assignment is available
-                        UpdateAssignmentInfo(var);
+                        UpdateAssignmentInfo(objAssignment);
                     }
                 }
             }
@@ -301,8 +301,7 @@ namespace evranex.com.magic.vm.assignments
         {
             if (this._objAssignments.Count > 0)
             {
-                AssignmentVM objAssignments = this._objAssignments.First();
-                objAssignments.Select();
+                this._objAssignments.First().Select();
                 return;
             }
         }

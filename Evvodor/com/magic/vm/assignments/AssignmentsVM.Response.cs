@@ -47,9 +47,9 @@ namespace evranex.com.magic.vm.assignments
                 {
                      // The timestamp must convert to DateTime here; a value that cannot bind
                      // throws at run time.
-                     DateTime tryCompleted = dynAssignmentInfo.assignmentResponseSO.timeStampData;
+                     DateTime dtSubmitted = dynAssignmentInfo.assignmentResponseSO.timeStampData;
                      // Month-day-year with dashes; a timestamp of 7 March 2011 gives "03-07-2011".
-                     assignmentResponseVO.SubmittedDate = tryCompleted.ToString("MM-dd-yyyy");
+                     assignmentResponseVO.SubmittedDate = dtSubmitted.ToString("MM-dd-yyyy");
                 }
 
                 // if the user has some atachments... then add them as well
@@ -63,12 +63,12 @@ namespace evranex.com.magic.vm.assignments
                     {
                         // The identifier comes from the outer assignment info, not from the
                         // response object.
-                        AssignmentAttachment aAtach = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList);
+                        AssignmentAttachment objAttachment = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList);
                         // A null from CreateAttachment is skipped, so the record can hold fewer
                         // attachments than the list.
-                        if (aAtach != null)
+                        if (objAttachment != null)
                         {
-                            assignmentResponseVO.Attachments.Add(aAtach);
+                            assignmentResponseVO.Attachments.Add(objAttachment);
                         }
                     }
                     else
@@ -76,10 +76,10 @@ namespace evranex.com.magic.vm.assignments
                         // An empty list adds nothing.
                         for (int i = 0; i < attachmentList.Count; i++)
                         {
-                            AssignmentAttachment aAtach = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList[i]);
-                            if (aAtach != null)
+                            AssignmentAttachment objAttachment = CreateAttachment(dynAssignmentInfo.assignmentId.ToString(), attachmentList[i]);
+                            if (objAttachment != null)
                             {
-                                assignmentResponseVO.Attachments.Add(aAtach);
+                                assignmentResponseVO.Attachments.Add(objAttachment);
                             }
                         }
                     }

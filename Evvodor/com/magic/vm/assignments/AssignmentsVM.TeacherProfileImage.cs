@@ -18,20 +18,20 @@ namespace evranex.com.magic.vm.assignments
         /// Starts one teacher picture download; the assignment ID rides along in ExtraInfo so the
         /// completion handler can find the matching assignment.
         /// </summary>
-        private void StartAsynchronousDownload(string strURL, string strLocation, string strProductID)
+        private void StartAsynchronousDownload(string strURL, string strLocation, string strAssignmentID)
         {
             // A new client per call replaces the field, so only the latest download is reachable
             // through it; earlier ones still report through their own sender.
             _objDownloadClient = new DownloadFileAsyncExtended();
             _objDownloadClient.DownloadCompleted += new EventHandler<FileDownloadCompletedEventArgs>(TeacherProfileImageDownloadCompleted);
-            DownloadParams objNewProductDownload = new DownloadParams();
-            objNewProductDownload.Uri = new Uri(strURL);
-            objNewProductDownload.Path = strLocation;
-            objNewProductDownload.ExtraInfo = strProductID;
+            DownloadParams objImageDownloadParams = new DownloadParams();
+            objImageDownloadParams.Uri = new Uri(strURL);
+            objImageDownloadParams.Path = strLocation;
+            objImageDownloadParams.ExtraInfo = strAssignmentID;
 
             // The teacher pictures' folder is not there on a new data folder (nor after the content is deleted).
             CommonUtil.createDirectory(Config.TeacherProfileImagePath);
-            _objDownloadClient.DowloadFileAsync(strURL, strLocation, objNewProductDownload, false, true);
+            _objDownloadClient.DowloadFileAsync(strURL, strLocation, objImageDownloadParams, false, true);
         }
 
         private void TeacherProfileImageDownloadCompleted(object sender, FileDownloadCompletedEventArgs e)
@@ -54,7 +54,7 @@ namespace evranex.com.magic.vm.assignments
                 {
                     // No assignment has this ID yet, so the path is kept by numeric ID; a
                     // non-numeric ID throws here and is only logged.
-                    objKeyValuePairList.Add(new KeyValuePair<int, string>(Convert.ToInt32(param.ExtraInfo), "file:///" + param.Path.ToString().Trim().Replace("\\", "/")));
+                    _lstPendingTeacherImagePaths.Add(new KeyValuePair<int, string>(Convert.ToInt32(param.ExtraInfo), "file:///" + param.Path.ToString().Trim().Replace("\\", "/")));
                 }
             }
             catch (Exception exc)

@@ -41,8 +41,7 @@ namespace evranex.com.magic.vm.assignments
                                                                 {
                                                                     // The maximum assignment score is stored in
                                                                     // HighScore as text, like Grade and Score.
-                                                                    string t = dynScoring.maxAssignmentScore.ToString();
-                                                                    objLastResponse.HighScore = t;
+                                                                    objLastResponse.HighScore = dynScoring.maxAssignmentScore.ToString();
                                                                 }
                                                             }
                                                             return objLastResponse;

@@ -34,8 +34,7 @@ namespace evranex.com.magic.vm.assignments {
                 }
                 // The list holds at least one entry here, and only the last entry receives
                 // the teacher's score.
-                AssignmentTeacherResponse lastResponse = retResponses[retResponses.Length - 1];
-                lastResponse = SetScore(lastResponse, grading);
+                SetScore(retResponses[retResponses.Length - 1], grading);
             }
             else {
                 // There are no teacher responses.

@@ -48,7 +48,7 @@ namespace evranex.com.magic.vm.assignments
 
         private DownloadFileAsyncExtended _objDownloadClient;
 
-        private List<KeyValuePair<int, string>> objKeyValuePairList=new List<KeyValuePair<int, string>>();
+        private List<KeyValuePair<int, string>> _lstPendingTeacherImagePaths=new List<KeyValuePair<int, string>>();
 
 		#endregion
 

@@ -81,8 +81,7 @@ namespace evranex.com.magic.vm.externalComponents
                 _objOpenPDF = new Thread(() =>
                 {
                     Thread.Sleep(500);
-                    String strDecryptedFile = SecurityVM.Instance.CreateDecryptedFile(sbProductPath.ToString(), strKey, false);
-                    this.Source = strDecryptedFile;
+                    this.Source = SecurityVM.Instance.CreateDecryptedFile(sbProductPath.ToString(), strKey, false);
 
                     Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                     {

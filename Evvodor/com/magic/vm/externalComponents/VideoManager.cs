@@ -85,8 +85,7 @@ namespace evranex.com.magic.vm.externalComponents
                     _objPlayVideo = new Thread(() =>
                     {
                         Thread.Sleep(500);
-                        String objFilePath = SecurityVM.Instance.CreateDecryptedFile(sbProductPath.ToString(),strKey,false);
-                        Source = objFilePath;
+                        Source = SecurityVM.Instance.CreateDecryptedFile(sbProductPath.ToString(),strKey,false);
 
                         // UI state changes are marshalled to the dispatcher thread. Invoke blocks
                         // this thread until they finish.
