@@ -85,17 +85,17 @@ namespace evranex.com.magic.WindowFormAndBrowser
         /// <param name="strFilePath">Local URL to open</param>
         private void loadURL(string strFilePath)
         {
-            StringBuilder strboldURL = new StringBuilder();
+            StringBuilder sbLauncherHtml = new StringBuilder();
 
-            strboldURL.Append("<html>");
-            strboldURL.Append("<head>");
-            strboldURL.Append("<script>");
-            strboldURL.Append("window.location='");
-            strboldURL.Append(strFilePath.Replace('\\', '/'));
-            strboldURL.Append("';");
-            strboldURL.Append("</script>");
-            strboldURL.Append("</head>");
-            strboldURL.Append("</html>");
+            sbLauncherHtml.Append("<html>");
+            sbLauncherHtml.Append("<head>");
+            sbLauncherHtml.Append("<script>");
+            sbLauncherHtml.Append("window.location='");
+            sbLauncherHtml.Append(strFilePath.Replace('\\', '/'));
+            sbLauncherHtml.Append("';");
+            sbLauncherHtml.Append("</script>");
+            sbLauncherHtml.Append("</head>");
+            sbLauncherHtml.Append("</html>");
 
             string strLauncherFilePath = GetLauncherPath();
 
@@ -113,7 +113,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
                 }
 
                 objStreamWriter = new StreamWriter(strLauncherFilePath);
-                objStreamWriter.WriteLine(strboldURL.ToString());
+                objStreamWriter.WriteLine(sbLauncherHtml.ToString());
                 objStreamWriter.Close();
             }
             catch (Exception objException)
@@ -138,8 +138,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
         {
             CommonUtil.createDirectory(Path.GetTempPath()); 
 
-            string strLauncherFilePath = Path.GetTempPath() + "launcher.html";
-            return strLauncherFilePath;
+            return Path.GetTempPath() + "launcher.html";
         }
         /// <summary>
         /// Event handler for the dialog box load event.  Sets the location hosting and properties of the geckofx browser.

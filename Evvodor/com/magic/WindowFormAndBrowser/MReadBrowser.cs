@@ -264,13 +264,13 @@ namespace evranex.com.magic.WindowFormAndBrowser
 				vm.AnnotationsManager.Instance.UpdateProductDataOnServer(_strID, null);
 				return;
 			}
-			Thread _threadUpdateProductData = new Thread(() =>
+			Thread objLockedMessageThread = new Thread(() =>
 			{
 				vm.MainViewModel.Instance.ShowProductResourcesLockedMessage(lstAppNames);
 				_bProductClosing = false;
 				Thread.CurrentThread.Abort();
 			});
-			_threadUpdateProductData.Start();
+			objLockedMessageThread.Start();
 		}
 
 		#endregion
@@ -284,8 +284,8 @@ namespace evranex.com.magic.WindowFormAndBrowser
 			StringBuilder sbScriptToExecute = new StringBuilder();
 			sbScriptToExecute.Append(e.ResponseFunction);
 			sbScriptToExecute.Append("(");
-			String strAnnotationData1 = "{\"annotations\": {\"object\":";
-			String strAnnotationData2 = "}}";
+			String strAnnotationPrefix = "{\"annotations\": {\"object\":";
+			String strAnnotationSuffix = "}}";
 			switch (e.DataType)
 			{
 				case enums.JSPropertyType.STRING:
@@ -297,7 +297,7 @@ namespace evranex.com.magic.WindowFormAndBrowser
 					String strData = e.Data;
 					if (strData == string.Empty || strData == null)
 						strData = "null";
-					sbScriptToExecute.Append(JsonConvert.DeserializeObject(strAnnotationData1 + strData + strAnnotationData2));
+					sbScriptToExecute.Append(JsonConvert.DeserializeObject(strAnnotationPrefix + strData + strAnnotationSuffix));
 					break;
 				case enums.JSPropertyType.INT:
 				case enums.JSPropertyType.BOOL:

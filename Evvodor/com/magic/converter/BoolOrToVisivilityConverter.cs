@@ -26,8 +26,7 @@ namespace evranex.com.magic.converter
             }
             catch (Exception)
             { }
-            Visibility res = isTrue ? Visibility.Visible : Visibility.Hidden;
-            return res;
+            return isTrue ? Visibility.Visible : Visibility.Hidden;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

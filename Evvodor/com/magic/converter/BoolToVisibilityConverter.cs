@@ -29,8 +29,7 @@ namespace evranex.com.magic.converter
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The bound value must be a bool. Null or any other type throws on the cast.
-            Visibility objVisibility = (bool)value ? Value_True : Value_False;
-            return objVisibility;
+            return (bool)value ? Value_True : Value_False;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

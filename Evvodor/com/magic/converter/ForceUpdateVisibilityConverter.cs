@@ -25,9 +25,9 @@ namespace evranex.com.magic.converter {
             strList = strList.Trim();
 
             if (!String.IsNullOrEmpty(strList)) {
-                String[] objList = strList.Split(',');
-                for (int i = 0; i < objList.Length; i++) {
-                    _objList.Add(Int32.Parse(objList[i].Trim()));
+                String[] strListArray = strList.Split(',');
+                for (int i = 0; i < strListArray.Length; i++) {
+                    _objList.Add(Int32.Parse(strListArray[i].Trim()));
                 }
             }
         }

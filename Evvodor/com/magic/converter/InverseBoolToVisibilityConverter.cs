@@ -31,9 +31,7 @@ namespace evranex.com.magic.converter
         {
             // False maps to Value_True and true to Value_False, so by default false shows and true
             // hides. A null value throws on this cast.
-            Visibility res = ((bool)value == false) ? Value_True : Value_False;
-
-            return res;
+            return ((bool)value == false) ? Value_True : Value_False;
         }
 
         /// <summary>

@@ -19,24 +19,24 @@ namespace evranex.com.magic.converter
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             DateTime dtValue = (DateTime)value;
-            String dtFormat;
-            String dateFormat;
+            String strToday;
+            String strTime;
 
             DateTime dtToday = DateTime.Now;
-            dtFormat = dtToday.ToString("MM/dd/yyyy");
+            strToday = dtToday.ToString("MM/dd/yyyy");
 
             StringBuilder sb = new StringBuilder();
 
-            dateFormat = dtValue.ToString("hh:mm tt");
+            strTime = dtValue.ToString("hh:mm tt");
 
             // Comparing the formatted dates matches the calendar day on the local clock and
             // ignores the time. A value from today at 15:05 shows as the today text plus "03:05
             // PM".
-            if (dtValue.ToString("MM/dd/yyyy") == dtFormat) //For Today
+            if (dtValue.ToString("MM/dd/yyyy") == strToday) //For Today
             {
                 sb.Append(Resources.TODAY_TEXT);
                 sb.Append(" ");
-                sb.Append(dateFormat);
+                sb.Append(strTime);
                 return sb.ToString();
             }
             else
@@ -45,7 +45,7 @@ namespace evranex.com.magic.converter
                 sb = new StringBuilder();
                 sb.Append(dtValue.ToString("dd-MMM-yyyy"));
                 sb.Append(" ");
-                sb.Append(dateFormat);
+                sb.Append(strTime);
 
                 return sb.ToString();
             }

@@ -22,9 +22,9 @@ namespace evranex.com.magic.view
         private void Logout(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // DataContext must be a MainViewModel; any other type makes this cast throw.
-            MainViewModel m = (MainViewModel)this.DataContext;
+            MainViewModel objMainVM = (MainViewModel)this.DataContext;
 
-            m.LoginManager.Logout();
+            objMainVM.LoginManager.Logout();
         }
     }
 }

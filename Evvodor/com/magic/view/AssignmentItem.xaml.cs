@@ -136,9 +136,7 @@ namespace evranex.com.magic.view
                 return evranex.Properties.Resources.TOMORROW_TEXT;
             else
             {
-                StringBuilder dFormat = new StringBuilder();
-                dFormat.Append(dtTmpDate.ToString("dd-MMM-yyyy"));
-                return dFormat.ToString();
+                return dtTmpDate.ToString("dd-MMM-yyyy");
             }
         }
 

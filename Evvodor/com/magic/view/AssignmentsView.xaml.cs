@@ -55,7 +55,7 @@ namespace evranex.com.magic.view
         private WindowsFormsHost objHost;
         private ShelfView _objShelfView;
         private static double dVerticalOffSet = 0;
-        private double dHeight = 0;
+        private double dNewVerticalOffset = 0;
         private DispatcherTimer _objSendingMsgDisplayTimer = null;
         #endregion
 
@@ -417,8 +417,8 @@ namespace evranex.com.magic.view
                     return;
                 }
 
-                var type = strURL.Split('.');
-                var extension = type[type.Length - 1].ToLower();
+                var arrURLParts = strURL.Split('.');
+                var extension = arrURLParts[arrURLParts.Length - 1].ToLower();
 
                 switch (extension)
                 {
@@ -716,8 +716,7 @@ namespace evranex.com.magic.view
             }
             _objAssignmentInfo = (AssignmentVM)sender;
             _objAssignmentInfo.HideSyncStatus += _objAssignmentInfo_HideSyncStatus;
-            string strSelectedAssignmentJson = "{}";
-            _dynSelectedAssignmentJson = JsonConvert.DeserializeObject(strSelectedAssignmentJson);
+            _dynSelectedAssignmentJson = JsonConvert.DeserializeObject("{}");
 
             if (_objAssignmentInfo.IsBookPrompt)
                 ShowPromptDetail();
@@ -953,15 +952,15 @@ namespace evranex.com.magic.view
         //On Manipulation Delta
         private void AssignmentsScroller_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
-            dHeight = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
-            AssignmentsScroller.ScrollToVerticalOffset(dHeight);
+            dNewVerticalOffset = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
+            AssignmentsScroller.ScrollToVerticalOffset(dNewVerticalOffset);
             AssignmentsVM.Instance.AssignmentsManipulations = true;
         }
 
         //On Manipulation Complete
         private void AssignmentsScroller_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            dVerticalOffSet = dHeight;
+            dVerticalOffSet = dNewVerticalOffset;
             if (dVerticalOffSet < 0)
             {
                 dVerticalOffSet = 0;

@@ -37,40 +37,37 @@ namespace evranex.com.magic.view
                 // space.
                 BoolToVisibilityConverter boolConverter = new BoolToVisibilityConverter();
                 boolConverter.Value_False = Visibility.Collapsed;
-                InverseBoolToVisibilityConverter InverseboolConverterTextBox = new InverseBoolToVisibilityConverter();
-                InverseboolConverterTextBox.Value_False = Visibility.Collapsed;
 
                 WPRegisterNewUser.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowRegisterNewUser", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
                 WPForgotPassword.SetBinding(WrapPanel.VisibilityProperty, CommonUtil.GetBinding("ShowForgotPassword", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
                 CleverLogin.SetBinding(Button.VisibilityProperty, CommonUtil.GetBinding("CleverLogInVisibility", boolConverter, ComponentVisibilityManager.Instance, PropertyType.VISIBILITY));
 
-                BitmapImage bi = new BitmapImage();
+                BitmapImage objBackgroundImage = new BitmapImage();
 
-                bi.BeginInit();
-                bi.CreateOptions = BitmapCreateOptions.DelayCreation;
+                objBackgroundImage.BeginInit();
+                objBackgroundImage.CreateOptions = BitmapCreateOptions.DelayCreation;
                 // The image is decoded at the main window's current size; if the window is still
                 // unsized, the height is 0 and the ratio is not 4/3, so the 16:9 image is used.
-                bi.DecodePixelWidth = Convert.ToInt32(Application.Current.MainWindow.ActualWidth);
-                bi.DecodePixelHeight = Convert.ToInt32(Application.Current.MainWindow.ActualHeight);
+                objBackgroundImage.DecodePixelWidth = Convert.ToInt32(Application.Current.MainWindow.ActualWidth);
+                objBackgroundImage.DecodePixelHeight = Convert.ToInt32(Application.Current.MainWindow.ActualHeight);
 
-                double widthToheightRatio = Convert.ToDouble(bi.DecodePixelWidth) / Convert.ToDouble(bi.DecodePixelHeight);
+                double widthToheightRatio = Convert.ToDouble(objBackgroundImage.DecodePixelWidth) / Convert.ToDouble(objBackgroundImage.DecodePixelHeight);
                 double widthToheightBenchmark = (double)4 / 3;
 
                 // Only an exact 4:3 window gets the 4:3 image, e.g. 1024x768 gives 1.333…;
                 // 1366x768 gives about 1.78, so it falls to the 16:9 image.
                 if (widthToheightRatio == widthToheightBenchmark)
                 {
-                    bi.StreamSource = CommonUtil.GetImageStreamFromAppResources(Config.LoginScreenPath4By3);
+                    objBackgroundImage.StreamSource = CommonUtil.GetImageStreamFromAppResources(Config.LoginScreenPath4By3);
                 }
                 else //16:9 can be anything else
                 {
-                    bi.StreamSource = CommonUtil.GetImageStreamFromAppResources(Config.LoginScreenPath16By9);
+                    objBackgroundImage.StreamSource = CommonUtil.GetImageStreamFromAppResources(Config.LoginScreenPath16By9);
                 }
 
-                bi.EndInit();
+                objBackgroundImage.EndInit();
 
-                ImageBrush ib = new ImageBrush(bi);
-                MainGrid.Background = ib;
+                MainGrid.Background = new ImageBrush(objBackgroundImage);
                 // DataContext must already be a LoginVM when the control loads, or the cast throws
                 // and no view model handlers are attached.
                 _objLoginVM = (LoginVM)this.DataContext;
@@ -151,9 +148,9 @@ namespace evranex.com.magic.view
 
 				// Any failure to start the on-screen keyboard is ignored, so touching a field
 				// never raises an error.
-				System.Diagnostics.Process p = System.Diagnostics.Process.Start("C:\\Program Files\\Common Files\\Microsoft Shared\\ink\\TabTip.exe");
-				p.CloseMainWindow();
-				p.Close();
+				System.Diagnostics.Process objProcess = System.Diagnostics.Process.Start("C:\\Program Files\\Common Files\\Microsoft Shared\\ink\\TabTip.exe");
+				objProcess.CloseMainWindow();
+				objProcess.Close();
 			}
 			catch
 			{
@@ -163,11 +160,11 @@ namespace evranex.com.magic.view
         {
             try
             {
-                Process[] p = Process.GetProcessesByName("TabTip");
-                foreach (Process pro in p)
+                Process[] objTabTipProcesses = Process.GetProcessesByName("TabTip");
+                foreach (Process objProcess in objTabTipProcesses)
                 {
-                    pro.Kill();
-                    pro.Dispose();
+                    objProcess.Kill();
+                    objProcess.Dispose();
                 }
             }
             catch
@@ -223,8 +220,8 @@ namespace evranex.com.magic.view
 		{
 			try
 			{
-				Process[] p = Process.GetProcessesByName("TabTip");
-				if (p.Length > 0)
+				Process[] objTabTipProcesses = Process.GetProcessesByName("TabTip");
+				if (objTabTipProcesses.Length > 0)
 				{
 					if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width)
 					{

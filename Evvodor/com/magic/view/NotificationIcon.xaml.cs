@@ -26,7 +26,6 @@ namespace evranex.com.magic.view
             // unbound.
             try
             {
-                NotificationIcon control = (NotificationIcon)sender;
                 UnreadNotificationCountToIconConverter converterInstance = Resources["UnreadNotificationCountToIconConverter"] as UnreadNotificationCountToIconConverter;
 
                 IntValueToVisibilityConverter intValueToVisibilityConverter = Resources["IntValueToVisibilityConverter"] as IntValueToVisibilityConverter;

@@ -19,7 +19,7 @@ namespace evranex.com.magic.view
         /// it.
         /// </summary>
         private static double dVerticalOffSet = 0;
-        private double dHeight;
+        private double dNewVerticalOffset;
 
         public NotificationPopUp() 
         {
@@ -57,15 +57,15 @@ namespace evranex.com.magic.view
         private void ScrollViewerNotifications_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
             // Dragging down scrolls up: a base of 100 and a drag of +30 gives offset 70.
-            dHeight = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
-            ScrollViewerNotifications.ScrollToVerticalOffset(dHeight);
+            dNewVerticalOffset = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
+            ScrollViewerNotifications.ScrollToVerticalOffset(dNewVerticalOffset);
 
             NotificationItemsVM.Instance.NotificationManipulation = true;    
         }
 
         private void ScrollViewerNotifications_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {           
-            dVerticalOffSet = dHeight;
+            dVerticalOffSet = dNewVerticalOffset;
 
             // Clamp the saved base to the scrollable range, so an overshooting drag does not leave
             // the next drag starting out of range.

@@ -33,7 +33,6 @@ namespace evranex.com.magic.view
             YesPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("YesPercent", pollInfoConverter, _objPollVM, PropertyType.STRING));
             NoPercent.SetBinding(ContentProperty, CommonUtil.GetBinding("NoPercent", pollInfoConverter, _objPollVM, PropertyType.STRING));
             var visibilityConverter = new BoolToVisibilityConverter();
-            new InverseBoolToVisibilityConverter();
             GrdPollErrorMsg.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollErrorMsgVisibility", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
             GrdPoll.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollVisibility", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));
             PieChart.SetBinding(VisibilityProperty, CommonUtil.GetBinding("PollAttempted", visibilityConverter, _objPollVM, PropertyType.VISIBILITY));

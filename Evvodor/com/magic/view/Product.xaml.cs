@@ -232,7 +232,7 @@ namespace evranex.com.magic.view
                 ProductMenuControl.ProductMenuPopup.Closed += ProductMenuPopup_Closed;
                 ProductMenuToggleButton.StylusUp += ProductMenuToggleButton_StylusUp;
             }
-            catch (Exception objException)
+            catch (Exception)
             {
                 objProductViewModel.Visible = Visibility.Collapsed;
                 objProductViewModel.AllowVisibilityChange = false;

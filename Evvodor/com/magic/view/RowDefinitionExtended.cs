@@ -66,7 +66,7 @@ namespace evranex.com.magic.view
                 // Get the correct control to hide
                 for (int i = 0; i < nCount; i++)
                 {
-                    objControl = objGrid.Children[i] as UIElement;
+                    objControl = objGrid.Children[i];
                     int iRow = Grid.GetRow(objControl);
                     if (iRow == nIndex)
                         break;

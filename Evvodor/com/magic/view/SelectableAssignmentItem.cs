@@ -149,17 +149,17 @@ namespace evranex.com.magic.view
         {
             if (_objAssignmentInfo.Selected)
             {
-                SolidColorBrush b = CommonUtil.ConvertColorToBrush(SELECTED_COLOR);
-                txtTitle.Foreground = b;
-                txtDescription.Foreground = b;
+                SolidColorBrush objForegroundBrush = CommonUtil.ConvertColorToBrush(SELECTED_COLOR);
+                txtTitle.Foreground = objForegroundBrush;
+                txtDescription.Foreground = objForegroundBrush;
                 SelectedBg.Visibility = Visibility.Visible;
                 SelectedIcon.Visibility = Visibility.Visible;
             }
             else
             {
-                SolidColorBrush b = CommonUtil.ConvertColorToBrush(TITLE_DESC_COLOR);
-                txtTitle.Foreground = b;
-                txtDescription.Foreground = b;
+                SolidColorBrush objForegroundBrush = CommonUtil.ConvertColorToBrush(TITLE_DESC_COLOR);
+                txtTitle.Foreground = objForegroundBrush;
+                txtDescription.Foreground = objForegroundBrush;
 
                 // The date colour is picked by searching the shown text for "Due" or "Submitted".
                 // If neither word appears, as with Status text, the date keeps whatever brush it
@@ -189,47 +189,45 @@ namespace evranex.com.magic.view
 
             // Comparing formatted strings compares only the calendar day, so the time of
             // DateTime.Now never affects the today, yesterday or tomorrow match.
-            String constStrToday = DateTime.Now.ToString("MM/dd/yyyy");
-            String constStrYesterday = (DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0))).ToString("MM/dd/yyyy");
-            String constStrTomorrow = (DateTime.Now.Add(new TimeSpan(1, 0, 0, 0))).ToString("MM/dd/yyyy");
+            String strToday = DateTime.Now.ToString("MM/dd/yyyy");
+            String strYesterday = (DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0))).ToString("MM/dd/yyyy");
+            String strTomorrow = (DateTime.Now.Add(new TimeSpan(1, 0, 0, 0))).ToString("MM/dd/yyyy");
 
-            if (chosenDate.ToString("MM/dd/yyyy") == constStrToday)
+            if (chosenDate.ToString("MM/dd/yyyy") == strToday)
             {
                 return evranex.Properties.Resources.TODAY_TEXT;
             }
-            else if (chosenDate.ToString("MM/dd/yyyy") == constStrYesterday)
+            else if (chosenDate.ToString("MM/dd/yyyy") == strYesterday)
             {
                 return evranex.Properties.Resources.YESTERDAY_TEXT;
             }
-            else if (chosenDate.ToString("MM/dd/yyyy") == constStrTomorrow)
+            else if (chosenDate.ToString("MM/dd/yyyy") == strTomorrow)
             {
                 return evranex.Properties.Resources.TOMORROW_TEXT;
             }
             else
             {
-                StringBuilder objBuilder = new StringBuilder();
                 // Any other day is shown as day, abbreviated month name and year, using the
                 // current culture.
-                objBuilder.Append(chosenDate.ToString("dd-MMM-yyyy"));
-                return objBuilder.ToString();
+                return chosenDate.ToString("dd-MMM-yyyy");
             }
         }
 
         private void TextBlockSizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Capping the height lets TextTrimming cut off the wrapped text with an ellipsis.
-            double constHeight = 26; // two lines for description text block
+            double dMaxHeight = 26; // two lines for description text block
 
             TextBlock objCurrTxtBlock = (TextBlock)sender;
 
-            if (objCurrTxtBlock.ActualHeight > constHeight) // precaution, in case the text becomes longer
+            if (objCurrTxtBlock.ActualHeight > dMaxHeight) // precaution, in case the text becomes longer
             {
-                objCurrTxtBlock.Height = constHeight; // Add ... to the text
+                objCurrTxtBlock.Height = dMaxHeight; // Add ... to the text
             }
 
             // Exact comparison: the 2-pixel gap is added only when the title's height is exactly
             // the cap.
-            if (objCurrTxtBlock == txtTitle && txtTitle.ActualHeight == constHeight) // title is showing only one line
+            if (objCurrTxtBlock == txtTitle && txtTitle.ActualHeight == dMaxHeight) // title is showing only one line
             {
                 LineGap.Height = new GridLength(2);
             }

@@ -15,14 +15,14 @@ namespace evranex.com.magic.view
             Point offset = new Point();
             Point point = new Point();
 
-            double _Dif = 44;
+            double dPointerMargin = 44;
             // Read only on load, so later filter visibility changes leave the pointer margin as
             // is.
             if (!ComponentVisibilityManager.Instance.FilterVisibility)
             {
-                _Dif = 25;
+                dPointerMargin = 25;
             }
-            pointer.Margin = new Thickness(0, 0, _Dif, 0);
+            pointer.Margin = new Thickness(0, 0, dPointerMargin, 0);
             offset.X = SortPopup.Width * -1;
             point.Y = this.ActualHeight;
             // For Width 220 this spans (-220,0) to (0,ActualHeight), so Bottom placement opens the

@@ -11,7 +11,7 @@ namespace evranex.com.magic.view {
         /// starts from it.
         /// </summary>
         private static double dVerticalOffSet = 0.0;
-        private double dHeight;
+        private double dNewVerticalOffset;
 
         public StudentsAssignmentsSection() {
             InitializeComponent();
@@ -36,8 +36,8 @@ namespace evranex.com.magic.view {
             ManipulationDeltaEventArgs e) {
             // Finger movement is inverted: from offset 200, dragging up 50 pixels (Y = -50) gives
             // 250.
-            dHeight = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
-            StudentAssignmentsScroller.ScrollToVerticalOffset(dHeight);
+            dNewVerticalOffset = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
+            StudentAssignmentsScroller.ScrollToVerticalOffset(dNewVerticalOffset);
 
             vm.assignments.AssignmentsVM.Instance.AssignmentsManipulations = true;
         }
@@ -45,7 +45,7 @@ namespace evranex.com.magic.view {
         private void StudentAssignmentsScroller_ManipulationCompleted(object sender,
             ManipulationCompletedEventArgs e) {
             // Keeps the last drag position for the next drag, clamped to zero at the top.
-            dVerticalOffSet = dHeight;
+            dVerticalOffSet = dNewVerticalOffset;
 
             if(dVerticalOffSet < 0) {
                 dVerticalOffSet = 0;

@@ -72,13 +72,13 @@ namespace evranex.com.magic.view
             System.Windows.Forms.MessageBoxManager.Register();
             Action yesAction = delegate()
             {
-                WebcamWindow w = new WebcamWindow();
+                WebcamWindow objWebcamWindow = new WebcamWindow();
                 // The webcam window is only shown when at least one video device is listed.
-                if (w.VideoDevicesComboBox.Items.Count > 0)
+                if (objWebcamWindow.VideoDevicesComboBox.Items.Count > 0)
                 {
 
-                    w.Owner = Application.Current.MainWindow;
-                    w.ShowDialog();
+                    objWebcamWindow.Owner = Application.Current.MainWindow;
+                    objWebcamWindow.ShowDialog();
                 }
                 else
                 {
@@ -111,14 +111,14 @@ namespace evranex.com.magic.view
                         string dirPath = Config.UserProfileImage;
                         // Every chosen file lands under this one .png name whatever its format.
                         // File.Copy keeps the bytes as they are and overwrites the previous copy.
-                        string filePath = "UserProfileImage" + CommonUtil.ConcatenateString(".","png");
+                        string strFileName = "UserProfileImage" + CommonUtil.ConcatenateString(".","png");
 
                         if (!Directory.Exists(dirPath))
                         {
                             Directory.CreateDirectory(dirPath);
                         }
 
-                        File.Copy(dlg.FileName, dirPath + @"\" + filePath, true);
+                        File.Copy(dlg.FileName, dirPath + @"\" + strFileName, true);
 
                         ImageCropper imageCropperWindow = new ImageCropper();
                         imageCropperWindow.Owner = Application.Current.MainWindow;

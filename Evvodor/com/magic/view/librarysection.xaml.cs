@@ -39,8 +39,8 @@ namespace evranex.com.magic.view
 		private WrapPanel _objPanel;
 		private List<ProductViewGrid> _objList;
 		private int _iNoOfThumbnailsInEachRow;
-		private double dHeight;
-		private double dWidth;
+		private double dNewVerticalOffset;
+		private double dNewHorizontalOffset;
 		private static double dVerticalOffSet;
 		private static double dHorizontalOffSet;
 		private MultiBinding multiBinding;
@@ -167,9 +167,9 @@ namespace evranex.com.magic.view
 		/// </summary>
 		private void TimerPrepareGridView_Tick(object sender, EventArgs e)
 		{
-			DispatcherTimer _objDispatcherTimer = (DispatcherTimer)sender;
-			_objDispatcherTimer.Stop();
-			_objDispatcherTimer.Tick -= TimerPrepareGridView_Tick;
+			DispatcherTimer objTimer = (DispatcherTimer)sender;
+			objTimer.Stop();
+			objTimer.Tick -= TimerPrepareGridView_Tick;
 			setBindingToView(GridViewItemsControl);
 			MainViewModel.Instance.BaseUserManager.PrepareView();
 			MainViewModel.Instance.BaseUserManager.LibraryLoaded();
@@ -244,9 +244,9 @@ namespace evranex.com.magic.view
 		{
 			// One-shot timer: it stops and unhooks itself so the scroller is shown only once per
 			// timer.
-			DispatcherTimer _objDispatcherTimer = (DispatcherTimer)sender;
-			_objDispatcherTimer.Stop();
-			_objDispatcherTimer.Tick -= MakeFilterScrollerVisible;
+			DispatcherTimer objTimer = (DispatcherTimer)sender;
+			objTimer.Stop();
+			objTimer.Tick -= MakeFilterScrollerVisible;
 			FilterScrollViewer.Visibility = Visibility.Visible;
 		}
 
@@ -508,8 +508,8 @@ namespace evranex.com.magic.view
 			// Cumulative translation is applied to the offset saved at the start of the gesture,
 			// and an upward drag scrolls down. Example: start 400, finger moved up 150, new offset
 			// 550. The offsets are static, so they carry over to other instances.
-			dHeight = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
-			GridScrollViewer.ScrollToVerticalOffset(dHeight);
+			dNewVerticalOffset = dVerticalOffSet - e.CumulativeManipulation.Translation.Y;
+			GridScrollViewer.ScrollToVerticalOffset(dNewVerticalOffset);
 			ProductsViewModel.Instance.ProductsManipulation = true;
 		}
 		private void GridScrollViewer_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
@@ -517,7 +517,7 @@ namespace evranex.com.magic.view
 			// The end offset is saved as the start of the next gesture and clamped to 0 …
 			// ExtentHeight-ViewportHeight, so it matches the position the ScrollViewer actually
 			// reached.
-			dVerticalOffSet = dHeight;
+			dVerticalOffSet = dNewVerticalOffset;
 			if (dVerticalOffSet < 0)
 			{
 				dVerticalOffSet = 0;
@@ -537,14 +537,14 @@ namespace evranex.com.magic.view
 		private void FilterScrollViewer_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
 		{
 			// Same scheme as vertical panning, applied to X on the filter row.
-			dWidth = dHorizontalOffSet - e.CumulativeManipulation.Translation.X;
-			FilterScrollViewer.ScrollToHorizontalOffset(dWidth);
+			dNewHorizontalOffset = dHorizontalOffSet - e.CumulativeManipulation.Translation.X;
+			FilterScrollViewer.ScrollToHorizontalOffset(dNewHorizontalOffset);
 			ProductsViewModel.Instance.ProductsManipulation = true;
 		}
 		private void FilterScrollViewer_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
 		{
 			// Clamped to 0 … ExtentWidth-ViewportWidth for the same reason as the vertical offset.
-			dHorizontalOffSet = dWidth;
+			dHorizontalOffSet = dNewHorizontalOffset;
 			if (dHorizontalOffSet < 0)
 			{
 				dHorizontalOffSet = 0;

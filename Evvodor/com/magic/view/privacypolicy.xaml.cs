@@ -42,10 +42,10 @@ namespace evranex.com.magic.view
                     objFileStream.Close();
                 }
             }
-            catch (Exception e1)
+            catch (Exception objException)
             {
                 // Failures are only logged; the window still opens.
-                HandleException.ExceptionLogging(Config.LogFile, "PrivacyPolicy Window_Loaded() " + e1.Message, e1.StackTrace, Config.WriteLog);
+                HandleException.ExceptionLogging(Config.LogFile, "PrivacyPolicy Window_Loaded() " + objException.Message, objException.StackTrace, Config.WriteLog);
             }
         }
 
@@ -55,8 +55,8 @@ namespace evranex.com.magic.view
         private void Hyperlink_MouseLeftButtonDown(object sender, MouseEventArgs e)
         {
             // Opens the link with the shell's default handler; NavigateUri must be set.
-            Hyperlink hl = (Hyperlink)sender;
-            Process.Start(hl.NavigateUri.ToString());
+            Hyperlink objHyperlink = (Hyperlink)sender;
+            Process.Start(objHyperlink.NavigateUri.ToString());
         }
     }
 }

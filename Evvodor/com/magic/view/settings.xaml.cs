@@ -46,15 +46,15 @@ namespace evranex.com.magic.view
             // gives 25.
             double dPointerMargin = 67;
 
-            bool bVisibilityManager = ComponentVisibilityManager.Instance.FilterVisibility || ComponentVisibilityManager.Instance.SortingVisibility;
+            bool bFilterOrSortVisible = ComponentVisibilityManager.Instance.FilterVisibility || ComponentVisibilityManager.Instance.SortingVisibility;
 
             if(!ComponentVisibilityManager.Instance.FilterVisibility || !ComponentVisibilityManager.Instance.SortingVisibility)
             {
-                if(bVisibilityManager)
+                if(bFilterOrSortVisible)
                 {
                     dPointerMargin = 48;
                 }
-                else if(!bVisibilityManager)
+                else if(!bFilterOrSortVisible)
                 {
                     dPointerMargin = 25;
                 }
@@ -133,17 +133,17 @@ namespace evranex.com.magic.view
 
         void ProductSelectionChanged(object sender, EventArgs e)
         {  
-            int unselectedCount = 0;
+            int iSelectedCount = 0;
             foreach (ProductViewModel product in ProductsViewModel.Instance.Products)
             {
                 if (product.Selected)
                 {
-                    unselectedCount++;
+                    iSelectedCount++;
                 }
             }
 
             // An empty product list yields 0 == 0, so the label shows "deselect all".
-            SetSelectDelectAllButtonState(unselectedCount == ProductsViewModel.Instance.Products.Count);
+            SetSelectDelectAllButtonState(iSelectedCount == ProductsViewModel.Instance.Products.Count);
         }
         
         void ResetAndClosePopup()

@@ -41,11 +41,11 @@ namespace evranex.com.magic.view.externalComponents
                 return;
 
             // The reader is a WinForms control hosted in WPF, docked to fill its host.
-            var objWindows = new WindowsFormsHost();
+            var objHost = new WindowsFormsHost();
             _objBrowser = new evranex.com.magic.WindowFormAndBrowser.MReadBrowser();
             _objBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
-            objWindows.Child = _objBrowser;
-            WFHContainer.Children.Add(objWindows);
+            objHost.Child = _objBrowser;
+            WFHContainer.Children.Add(objHost);
 
             _objBrowser.OnClose += OnClose;
             _objBrowser.AllowDataSavingChanged += OnAllowDataSavingChanged;

@@ -236,13 +236,10 @@ namespace evranex.com.magic.view.externalComponents
                 }
                 else
                 {  //Here redirect to PDFViewer
-                    bool appInstalled = PDFManager.Instance.IsAdobeReaderInstalled();
-
-                    if (appInstalled == true)
+                    if (PDFManager.Instance.IsAdobeReaderInstalled())
                     {
                         PDFDialog objPDFDocument = new PDFDialog();
-                        Icon objIcon = new Icon(CommonUtil.GetImageStreamFromAppResources(Config.FavIcon));
-                        objPDFDocument.Icon = objIcon;
+                        objPDFDocument.Icon = new Icon(CommonUtil.GetImageStreamFromAppResources(Config.FavIcon));
                         objPDFDocument.Open(e.Uri);
                         objPDFDocument.StartPosition = FormStartPosition.CenterScreen;
                         objPDFDocument.Text = Config.ApplicationName;
