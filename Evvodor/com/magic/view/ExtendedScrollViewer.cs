@@ -19,12 +19,6 @@ namespace evranex.com.magic.view {
         void ExtendedScrollViewer_Loaded(object sender, EventArgs e)
         {
             EnableScrolling = true;
-            Unloaded -= ExtendedScrollViewer_Unloaded;
-            Unloaded += ExtendedScrollViewer_Unloaded;
-            PreviewKeyDown -= ExtendedScrollViewer_PreviewKeyDown;
-            PreviewKeyDown += ExtendedScrollViewer_PreviewKeyDown;
-            PreviewMouseWheel -= ExtendedScrollViewer_PreviewMouseWheel;
-            PreviewMouseWheel += ExtendedScrollViewer_PreviewMouseWheel;
         }
 
         void ExtendedScrollViewer_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -41,12 +35,9 @@ namespace evranex.com.magic.view {
 
         void ExtendedScrollViewer_Unloaded(object sender, EventArgs e)
         {
+            // The handlers stay attached; the Loaded handler enables scrolling again if the
+            // control is loaded again.
             EnableScrolling = false;
-            // The handlers removed here are attached again, with scrolling enabled, in the
-            // Loaded handler if the control is loaded again.
-            Unloaded -= ExtendedScrollViewer_Unloaded;
-            PreviewKeyDown -= ExtendedScrollViewer_PreviewKeyDown;
-            PreviewMouseWheel -= ExtendedScrollViewer_PreviewMouseWheel;
         }
     }
 }
