@@ -5,7 +5,6 @@ using evranex.Properties;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
