@@ -6,6 +6,8 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using System.IO;
+using System.Security;
+using System.Security.Cryptography;
 using System.Security.Principal;
 using Newtonsoft.Json;
 using RusticiSoftware.TinCanAPILibrary.Model;
@@ -1323,19 +1325,20 @@ namespace evranex.com.magic.vm
             objStringBuilder.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>"
                                     + "\n" + "<services version=\"1.0\">"
                                         + "\n\t" + "<UserName>");
-            objStringBuilder.Append(Instance.UserName + "</UserName>"
+            objStringBuilder.Append(SecurityElement.Escape(Instance.UserName) + "</UserName>"
                                         + "\n\t" + "<Password>");
-            objStringBuilder.Append(Instance.Password + "</Password>"
+            // The password is kept encrypted for this Windows user; MainViewModel.CheckPersistentLogIn decrypts it.
+            objStringBuilder.Append(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Instance.Password ?? string.Empty), null, DataProtectionScope.CurrentUser)) + "</Password>"
                                         + "\n\t" + "<UserDetails>");
             CommonUtil._strUserDetails = string.IsNullOrEmpty(CommonUtil._strUserDetails) == true ? "{\"code\": 0}" : CommonUtil._strUserDetails;
-            objStringBuilder.Append(CommonUtil._strUserDetails + "</UserDetails>"
+            objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strUserDetails) + "</UserDetails>"
                                         + "\n\t" + "<ExternalLinkInfo>");
             CommonUtil._strExternalLinkInfo = string.IsNullOrEmpty(CommonUtil._strExternalLinkInfo) == true ? "" : CommonUtil._strExternalLinkInfo;
-            objStringBuilder.Append(CommonUtil._strExternalLinkInfo + "</ExternalLinkInfo>"
+            objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strExternalLinkInfo) + "</ExternalLinkInfo>"
                                         + "\n\t" + "<ProductList>");
             if (Instance.UserInfo.Type == UserType.LEARNER)
             {
-                objStringBuilder.Append(CommonUtil._strProducts + "</ProductList>"
+                objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strProducts) + "</ProductList>"
                                             + "\n\t" + "<PollData>");
                 CommonUtil._strPollData = string.IsNullOrEmpty(CommonUtil._strPollData) == true ? "{\"code\": 0}" : CommonUtil._strPollData;
                 objStringBuilder.Append(CommonUtil._strPollData.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("'", "&apos;") + "</PollData>"
@@ -1350,16 +1353,16 @@ namespace evranex.com.magic.vm
                 objStringBuilder.Append(CommonUtil._strAssessmentAssignmentCountResponse.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("'", "&apos;") + "</AssessmentAssignmentCount>"
                                             + "\n\t" + "<CleverData>");
                 CommonUtil._strCleverResponseData = string.IsNullOrEmpty(CommonUtil._strCleverResponseData) == true ? "{\"CleverResponse\": null}" : CommonUtil._strCleverResponseData;
-                objStringBuilder.Append(CommonUtil._strCleverResponseData + "</CleverData>"
+                objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strCleverResponseData) + "</CleverData>"
                                         + "\n" + "</services>"
                                     );
             }
             else
             {
-                objStringBuilder.Append(CommonUtil._strProducts + "</ProductList>"
+                objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strProducts) + "</ProductList>"
                                             + "\n\t" + "<CleverData>");
                 CommonUtil._strCleverResponseData = string.IsNullOrEmpty(CommonUtil._strCleverResponseData) == true ? "{\"CleverResponse\": null}" : CommonUtil._strCleverResponseData;
-                objStringBuilder.Append(CommonUtil._strCleverResponseData + "</CleverData>"
+                objStringBuilder.Append(SecurityElement.Escape(CommonUtil._strCleverResponseData) + "</CleverData>"
                                         + "\n" + "</services>"
                                     );
             }

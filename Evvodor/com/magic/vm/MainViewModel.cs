@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.ComponentModel;
 using System.IO;
+using System.Security.Cryptography;
 
 using evranex.com.magic.config;
 using evranex.com.utils;
@@ -324,6 +325,14 @@ namespace evranex.com.magic.vm
                                         LoginManager.UserName = strValue;
                                         break;
                                     case "password":
+                                        try
+                                        {
+                                            strValue = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(strValue), null, DataProtectionScope.CurrentUser));
+                                        }
+                                        catch
+                                        {
+                                            // A file written before the password was encrypted holds it as typed.
+                                        }
                                         LoginManager.Password = strValue;
                                         break;
                                     case "userdetails":
