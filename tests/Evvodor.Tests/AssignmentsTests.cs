@@ -120,8 +120,11 @@ namespace Evvodor.Tests
             DatabaseManager.Instance.OpenConnection();
             string strID = Guid.NewGuid().ToString();
             string strRejectedID = "rejected" + Guid.NewGuid().ToString("N");
+            string strUndecodableID = "undecodable" + Guid.NewGuid().ToString("N");
             try
             {
+                // A record that can't be decoded is passed over and stays stored.
+                Execute("INSERT INTO ProductTinCanInformation (Transaction_ID, TinCanObject, additionalInfo) VALUES (@p0, '{not json', 'product')", strUndecodableID);
                 // Rows as AnalyticsManager.AddTransactionData stores them; a stored "null" is posted as it is,
                 // and the server refuses it.
                 Execute("INSERT INTO ProductTinCanInformation (Transaction_ID, TinCanObject, additionalInfo) VALUES (@p0, 'null', 'product')", strRejectedID);
@@ -143,7 +146,7 @@ namespace Evvodor.Tests
             }
             finally
             {
-                Execute("DELETE FROM ProductTinCanInformation WHERE Transaction_ID IN (@p0, @p1)", strID, strRejectedID);
+                Execute("DELETE FROM ProductTinCanInformation WHERE Transaction_ID IN (@p0, @p1, @p2)", strID, strRejectedID, strUndecodableID);
             }
         }
 

@@ -125,10 +125,24 @@ namespace evranex.com.magic.backgroundTasks
                     this.OnTaskComplete();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                this.OnTaskComplete();
-            }        
+                WebException objWebException = ex as WebException;
+                if (objWebException != null && objWebException.Response == null)
+                {
+                    // The server can't be reached: the run ends, and the records wait for the next one.
+                    this.OnTaskComplete();
+                    return;
+                }
+                if (objWebException != null)
+                {
+                    objWebException.Response.Close();
+                }
+                // This record can't be decoded or the server refused it: like a rejected record, it
+                // stays in the database and the run goes on with the next one.
+                this._objTransactions.RemoveAt(0);
+                this.SendTransactionData();
+            }
         }
   
         /// <summary>
