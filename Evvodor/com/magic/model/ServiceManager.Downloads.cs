@@ -325,7 +325,7 @@ namespace evranex.com.magic.model
 
                     string strImageURL = string.Empty;
                     // The directory is created without the trailing separator. If creation fails,
-                    // nothing is counted for this product.
+                    // the product is counted without its image.
                     string strProductThumbnailPath = Config.GridThumbnailPath.Replace("\\ThumbNails\\", "\\ThumbNails");
                     if (CommonUtil.createDirectory(strProductThumbnailPath))
                     {
@@ -348,6 +348,13 @@ namespace evranex.com.magic.model
                             }));
                         }
                     }
+                    else
+                    {
+                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                        {
+                            OnProductThumbnailsDownload();
+                        }));
+                    }
                 }
                 else
                 {
@@ -359,6 +366,7 @@ namespace evranex.com.magic.model
             }
             catch (Exception ex)
             {
+                OnProductThumbnailsDownload();
                 HandleException.ExceptionLogging(Config.LogFile, "DownloadThumbnailImage() " + ex.Message, ex.StackTrace, Config.WriteLog);
             }
         }

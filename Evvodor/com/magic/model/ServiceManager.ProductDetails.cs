@@ -40,10 +40,8 @@ namespace evranex.com.magic.model
                                 }
                                 catch (Exception Ex)
                                 {
-                                    // A failing record empties everything gathered so far,
-                                    // including earlier batches, but the loop goes on with the
+                                    // A failing record is skipped; the loop goes on with the
                                     // remaining records.
-                                    _objList.Clear();
                                     HandleException.ExceptionLogging(Config.LogFile, "GetJSONfromService() " + Ex.Message, Ex.StackTrace, Config.WriteLog);
                                 }
                             }
