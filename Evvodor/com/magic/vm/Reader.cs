@@ -152,6 +152,7 @@ namespace evranex.com.magic.vm
                     case 6002:
                     case 6003:
                     case 6004:
+                    default:
                         OnUpdateComplete();
                         //update failed, use local book
                         break;
