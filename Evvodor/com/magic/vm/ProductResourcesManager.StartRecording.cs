@@ -106,7 +106,7 @@ namespace evranex.com.magic.vm
                 bResult = false;
                 // Only the first word of the message is compared, so any device error whose
                 // message starts with "BadDeviceId" shows the missing-microphone warning.
-                if (ex.Message.Substring(0, ex.Message.IndexOf(" ", 0)) == "BadDeviceId")
+                if (ex.Message.Split(' ')[0] == "BadDeviceId")
                 {
                     CommonUtil.ShowMessage(Properties.Resources.MIC_NOT_DETECTED);
                 }

@@ -76,9 +76,7 @@ namespace evranex.com.magic.vm
             get { return _strCurrentProcess; }
             set
             {
-                // The notification names "CurrentAction", not "CurrentProcess", so bindings to
-                // CurrentProcess are not told when this value changes.
-                _strCurrentProcess = value; RaisePropertyChanged("CurrentAction");
+                _strCurrentProcess = value; RaisePropertyChanged("CurrentProcess");
             }
         }
 
@@ -567,9 +565,8 @@ namespace evranex.com.magic.vm
 
                 Recording = false;
 
-                // A message whose first word is "BadDeviceId" means no microphone. A message with
-                // no space makes IndexOf return -1 and Substring throw, which escapes this catch.
-                if (ex.Message.Substring(0, ex.Message.IndexOf(" ", 0)).Equals("BadDeviceId"))
+                // A message whose first word is "BadDeviceId" means no microphone.
+                if (ex.Message.Split(' ')[0].Equals("BadDeviceId"))
                 {
                     CommonUtil.ShowMessage(Properties.Resources.MIC_NOT_DETECTED);
                 }
