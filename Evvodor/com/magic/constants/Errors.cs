@@ -35,7 +35,7 @@ namespace evranex.com.magic.constants
         public const int REDOWNLOAD_BOOK = 20;
         public const int ARCHIVED_BOOKS = 21;
         public const int ASSIGNMENTS_WITH_UNSYNCHED_CONTENT = 22;
-        public const int MAX_SIMULTANEOUS_DOWNLOADS = 23;
+        public const int MAX_SIMULTANEOUS_DOWNLOADS = 30;
         public const int NO_ACCESS_CODE_ASSIGNED = 23;
         public const int COPPA_ACTIVATION_APPROVAL = 24;
         public const int INACTIVE_LICENSE_ERROR = 25;

@@ -394,6 +394,8 @@ namespace evranex.com.magic.view
 			StudentsAssignmentsSection.CloseOpenedPopUps -= new EventHandler(OnCloseOpenedPopUps);
 			AssignmentsView.CloseOpenedPopUps -= new EventHandler(OnCloseOpenedPopUps);
 			DynamicFilter.CloseOpenedPopUps -= new EventHandler(OnCloseOpenedPopUps);
+			HeaderPanelVM.Instance.ResetFilterViewCount -= new EventHandler(Instance_ResetFilterViewCount);
+			MultiLanguagePopUp.SetMultiLanguagePopUpMargin -= new EventHandler(SetMultiLanguagePopUpMargin);
 			// Loaded and SizeChanged are detached, so an instance added again does not redo setup
 			// on fields that are cleared below.
 			this.Loaded -= new RoutedEventHandler(UserControl_Loaded);
